@@ -117,7 +117,7 @@ namespace TCG.UI
                 AnimateProfileBar = (ProfileBarPresenter bar, long from, long to, float duration) => bar.AnimateDiamonds(from, to, duration),
                 IgnoreUpdates = (ProfileBarPresenter bar, bool value) => bar.IgnoreDiamondUpdates = value,
                 FlySpawner = flyingDiamondsSpawner,
-                FlyTweener = flyingCoinTweener,
+                FlyTweener = flyingDiamondTweener,
                 ValueAnimator = diamondsField
             };
         }
