@@ -63,4 +63,43 @@ namespace TCG
         public string DistributedFileName { get; private set; }
         public int DistributedPropsPerFile { get; private set; }
     }
+
+    /// <summary>
+    /// Marks a property class with the block of balance properties it reads. A class may read
+    /// several blocks (e.g. the AI settings of each battle tutorial).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
+    public class BalancePropertyClassAttribute : Attribute
+    {
+        /// <summary>
+        /// isExactKey is false when the key only names a family of blocks (the checkpoints are
+        /// read from the blocks campaign_T_C).
+        /// </summary>
+        public BalancePropertyClassAttribute(string key, bool isExactKey)
+        {
+            Key = key;
+            IsExactKey = isExactKey;
+        }
+
+        public string Key { get; private set; }
+        public bool IsExactKey { get; private set; }
+    }
+
+    /// <summary>
+    /// Marks a member that is read from the balance property with the given key, relative to the
+    /// block of its class.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false, Inherited = true)]
+    public class BalancePropertyAttribute : Attribute
+    {
+        public BalancePropertyAttribute(string key)
+        {
+            Key = key;
+            RequiredKey = true;
+        }
+
+        public string Key { get; private set; }
+        public Type ParseType { get; set; }
+        public bool RequiredKey { get; set; }
+    }
 }

@@ -6,7 +6,6 @@
  * behind the splash loader only when none of these apply.
  */
 using UnityEngine;
-using IXBERO.Native;
 using TCG.Controller;
 using SimpleJSON;
 using TCG.Webservice;

@@ -893,7 +893,7 @@ namespace TCG.Battle
     
         /// <summary>
         /// Skips identifiers already cached, so repeated calls and duplicate cards load each
-        /// texture once. A sprite without a texture is logged and left out of the cache.
+        /// texture once. A missing sprite or texture is logged and left out of the cache.
         /// </summary>
         private void LoadLargeTextures(List<PlayerCard> cards)
         {
@@ -902,7 +902,7 @@ namespace TCG.Battle
                 if (!_cardTextures.ContainsKey(playerCard.Properties.SpriteIdentifier))
                 {
                     Sprite cardSprite = RootController.Instance.CardSpriteLoadingController.GetCardFullSprite(playerCard.Properties.SpriteIdentifier);
-                    Texture cardTexture = cardSprite.texture;
+                    Texture cardTexture = cardSprite != null ? cardSprite.texture : null;
                     if (cardTexture == null)
                     {
                         Debug.LogWarningFormat("Unable to get large texture for '{0}'", playerCard.Properties.SpriteIdentifier);

@@ -239,8 +239,8 @@ namespace TCG.Controller
             UpdateTime();
 
             // While paused the clock is frozen by UpdateTime, and every battle step is skipped
-            // here as well.
-            if (!IsPaused)
+            // here as well, as it is once UpdateTime has ended the battle by timeout.
+            if (!IsPaused && !_battleEnded)
             {
                 UpdateCardTimers();
                 ProcessActions();

@@ -8,8 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Hotfix.Localization.Scripts.Core;
-using TCG.AudioHandling;
 using TCG.CardPacks;
 using TCG.ExtensionMethods;
 using TCG.Model;

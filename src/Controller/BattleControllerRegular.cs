@@ -8,9 +8,7 @@
  */
 using System.Linq;
 using System.Text;
-using Persistence;
 using TCG.Battle;
-using TCG.Controller.Actions;
 using TCG.Effects;
 using TCG.ExtensionMethods;
 using TCG.Model;
@@ -69,6 +67,9 @@ namespace TCG.Controller {
 		}
 
 		public virtual void PlayerRestarts() {
+			// A battle that has already ended (retry from the defeat screen) keeps its applied
+			// result.
+			if (IsEnded) return;
 			// Restart ends the current battle as a tie; nothing in this method starts a new one.
 			_result.Result = Battle.BattleResult.ResultType.Tie;
 

@@ -102,6 +102,10 @@ namespace TCG.Controller
                             {
                                 Debug.LogErrorFormat("Error downloading user props: {0}", result.Response);
                             }
+                            else
+                            {
+                                FillOpponentsFromProps(props);
+                            }
                             
                             // The callback reports only whether the props download succeeded. A
                             // failed download still calls back, with false.
@@ -152,6 +156,51 @@ namespace TCG.Controller
             _availableOpponents.Clear();
         }
         
+        /// <summary>
+        ///     Replaces the pool with the opponents listed in the user props; one whose deck can't
+        ///     be read is skipped.
+        /// </summary>
+        private void FillOpponentsFromProps(Dictionary<string, string> props)
+        {
+            string totalText;
+            int total;
+            if ( !props.TryGetValue(TotalOpponentsKey, out totalText) || !int.TryParse(totalText, out total) )
+            {
+                return;
+            }
+
+            _availableOpponents.Clear();
+            for ( int i = 0; i < total; ++i )
+            {
+                string opponentKey = string.Format(OpponentKeyFormat, i);
+                string deckText;
+                List<PlayerCard> deck;
+                if ( !props.TryGetValue(string.Format(DeckKeyFormat, opponentKey), out deckText) || !CreateDeckFromProps(deckText, out deck) || deck.Count == 0 )
+                {
+                    continue;
+                }
+
+                string name;
+                props.TryGetValue(string.Format(NameKeyFormat, opponentKey), out name);
+                _availableOpponents.Add(new OnlinePlayer
+                {
+                    Name = name ?? string.Empty,
+                    Trophies = ReadLong(props, string.Format(TrophiesKeyFormat, opponentKey)),
+                    TrophiesDeltaWin = ReadLong(props, string.Format(TrophiesDeltaWinKeyFormat, opponentKey)),
+                    TrophiesDeltaLose = ReadLong(props, string.Format(TrophiesDeltaLoseKeyFormat, opponentKey)),
+                    Level = (int)ReadLong(props, string.Format(LevelKeyFormat, opponentKey)),
+                    Deck = deck
+                });
+            }
+        }
+
+        private static long ReadLong(Dictionary<string, string> props, string key)
+        {
+            string text;
+            long value;
+            return props.TryGetValue(key, out text) && long.TryParse(text, out value) ? value : 0;
+        }
+
         private bool CreateDeckFromProps(string props, out List<PlayerCard> deck)
         {
             deck = new List<PlayerCard>();

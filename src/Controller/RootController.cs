@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using IXBERO.Storage;
-using IXBERO.Storage.Migration;
 using TCG.CardPacks;
 using TCG.Migration;
 using TCG.Properties;
@@ -194,7 +193,7 @@ namespace TCG.Controller
 			{
 				Dictionary<string, object> playerStorage = GetRootStorage( StorageLifecycle.Player );
 				playerStorage.Set( TutorialControllerKey, TutorialController.Serialize() );
-				playerStorage.Set( PropertiesManagerKey, PropertiesManager.Serialize() );
+				GetRootStorage( StorageLifecycle.Game ).Set( PropertiesManagerKey, PropertiesManager.Serialize() );
 				playerStorage.Set( CampaignDataKey, CampaignController.Serialize() );
 				playerStorage.Set( EnduranceDataKey, EnduranceController.Serialize() );
 				playerStorage.Set( PlayerDataKey, Player.Serialize() );

@@ -10,14 +10,12 @@ using System;
 using GameSparks;
 using GameSparks.Api.Requests;
 using TCG.Model;
-using TCG.Serialization.Deck;
 using System.Collections.Generic;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
 using UnityEngine;
 using TCG.Utilities;
 using TCG.ExtensionMethods;
-using TCG.Service.Bridge.Io;
 
 namespace TCG.GameSparks
 {

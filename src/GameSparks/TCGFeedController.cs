@@ -583,7 +583,7 @@ namespace TCG.GameSparks
 
                         bool valid = !string.IsNullOrEmpty(userId) && amountDonated.HasValue;
                         if (!valid)
-                            throw new InvalidJsonException(data.ToString(), String.Format("Can't parse the JSON to a class of type {0}.", GetType().Name));
+                            throw new InvalidJsonException(dataObject.JSON, String.Format("Can't parse the JSON to a class of type {0}.", GetType().Name));
 
                         DonatedData formattedData = new DonatedData(userId, amountDonated.Value);
                         donatedData.Add(formattedData);

@@ -117,8 +117,9 @@ namespace TCG.GameSparks
 				}
 				// Adopts the server's map only after FetchCloudSaveMetaData has compared it with
 				// the old local one; assigning it earlier would compare the server with itself and
-				// find no conflict.
-				_cloudSaveDeviceIndices = meta.DeviceSyncIndices;
+				// find no conflict. A failed fetch carries no map and keeps the local one.
+				if (meta.Success)
+					_cloudSaveDeviceIndices = meta.DeviceSyncIndices;
 				switch (conflict)
 				{
 				// The callback is not fired on a version mismatch, nor when the player picks the

@@ -597,9 +597,9 @@ namespace TCG.Model
             List<PlayerCard> originalHand = new List<PlayerCard>(this.Hand);
 
             // Refresh the hand and invoke the callbacks
-            for (int i = 0; i < this.Hand.Length && i < hand.Count; i++)
+            for (int i = 0; i < this.Hand.Length; i++)
             {
-                this.Hand[i] = hand[i];
+                this.Hand[i] = i < hand.Count ? hand[i] : null;
             }
 
             // Moves are reported first: a card found in the old hand at a different index triggers

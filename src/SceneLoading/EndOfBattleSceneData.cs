@@ -3,7 +3,7 @@
  * once, the view to go to and asking for notification permission.
  */
 using TCG.Battle;
-using TCG.UI.ViewController;
+using TCG.UI;
 using UnityEngine;
 
 namespace TCG.SceneLoading

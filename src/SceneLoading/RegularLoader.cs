@@ -22,7 +22,7 @@ namespace TCG.SceneLoading
 		[SerializeField]
 		private ProgressBar progressbar;
 
-		public static void LoadScene(string scene, ISceneData data)
+		public static void LoadScene(string scene, ISceneData data = null)
 		{
 			Loader.LoadSceneWithScene(scene, data, SCENE_LOADING);
 		}

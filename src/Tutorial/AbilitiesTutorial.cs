@@ -21,9 +21,9 @@ using TCG.Controller;
 using TCG.Audio;
 using static TCG.Utilities.EventTools;
 using static TCG.Audio.AudioPlayer;
-using static TCG.StorageHelpers;
+using StorageHelpers;
 using TCG.ExtensionMethods;
-using static TCG.StorageHelpers.SubList<int>;
+using static StorageHelpers.SubList<int>;
 
 namespace TCG.Tutorial
 {

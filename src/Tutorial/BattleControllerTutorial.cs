@@ -15,7 +15,6 @@ using TCG.Model;
 using TCG.Properties;
 using TCG.SceneLoading;
 using TCG.UI;
-using TCG.UI.Card;
 using TCG.Utilities;
 using UnityEngine;
 

@@ -18,7 +18,6 @@ using TCG.Model;
 using TCG.Properties;
 using TCG.SceneLoading;
 using TCG.UI;
-using TCG.UI.Card;
 using UnityEngine;
 
 namespace TCG.Tutorial

@@ -9,7 +9,6 @@
 using IXBERO;
 using IXBERO.Localization;
 using TCG.Controller;
-using TCG.Introduction;
 using TCG.Properties;
 using TCG.Track;
 using IXBERO.AlertSystem;

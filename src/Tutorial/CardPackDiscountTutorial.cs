@@ -82,7 +82,7 @@ namespace TCG.Tutorial
                         {
                             // Any screen click ends the tutorial and marks it as finished, after
                             // the discount has already been enabled.
-                            EndTutorial(setTutorialAsFinished: true, wasForceQuitted: true);
+                            EndTutorial(markAsFinished: true, animateOut: true);
                         });
                     }
                     break;
@@ -94,7 +94,7 @@ namespace TCG.Tutorial
                         ShowStoreBadge();
                         RunOnClick(() =>
                         {
-                            EndTutorial(setTutorialAsFinished: true, wasForceQuitted: true);
+                            EndTutorial(markAsFinished: true, animateOut: true);
                         });
                     }
                     break;
@@ -103,7 +103,7 @@ namespace TCG.Tutorial
                         // This tutorial should only be run on login, so if we're in group C then on logout
                         // the player is guaranteed to be in the same group, so make sure that base game experience
                         // in this AB test group is flawless, just as if this tutorial did not appear at all
-                        EndTutorial(setTutorialAsFinished: true, wasForceQuitted: true);
+                        EndTutorial(markAsFinished: true, animateOut: true);
                     }
                     break;
             }
@@ -120,7 +120,7 @@ namespace TCG.Tutorial
 
             if (UIBehaviourSingleton<TabBarController>.IsAvailable && UIBehaviourSingleton<TabBarController>.Instance.IsFullyShown)
             {
-                Presenter.ShowBadge("storeButtonBadge");
+                Presenter.ShowBadge("storeButtonBadge", true);
                 PointAt("storeButtonPointer");
             }
         }

@@ -133,7 +133,7 @@ namespace TCG.Tutorial
                 {
                     UnityEngine.Debug.LogWarning(GetType().Name + " was started, but something went wrong. Force quitting this tutorial.");
                 }
-                EndTutorial(setTutorialAsFinished: false, wasForceQuitted: true);
+                EndTutorial(markAsFinished: false, animateOut: true);
                 return;
             }
 
@@ -215,7 +215,7 @@ namespace TCG.Tutorial
             {
                 case Step.ShowCardPackInSlot:
                     EnableScreenClick();
-                    ShowCenterText(Localization.Key("tutorial_cardpack_slots"), drawArrow: true);
+                    ShowCenterText(Localization.Key("tutorial_cardpack_slots"));
                     FocusOnSlot(_usedCardPackSlot);
                     RunOnClick(GoToNextStep);
                     break;
@@ -279,7 +279,7 @@ namespace TCG.Tutorial
                     break;
 
                 case Step.TutorialExit:
-                    EndTutorial(setTutorialAsFinished: true, wasForceQuitted: true);
+                    EndTutorial(markAsFinished: true, animateOut: true);
                     break;
             }
         }
@@ -288,7 +288,7 @@ namespace TCG.Tutorial
         {
             // This is never marked as finished here. After OpenCardPack,
             // MarkCurrentTutorialAsFinished has already recorded completion.
-            EndTutorial(setTutorialAsFinished: false, wasForceQuitted: true);
+            EndTutorial(markAsFinished: false, animateOut: true);
         }
 
         void OnShowingCampaignView(ViewController viewController)
@@ -305,10 +305,10 @@ namespace TCG.Tutorial
         void OnHiddenCampaignView(ViewController viewController)
         {
             // This relies on OnShowingView having flagged the replacing view. Moving to any view
-            // other than a CardPackView ends the tutorial unfinished and not force-quit.
+            // other than a CardPackView ends the tutorial unfinished, without the exit animation.
             if (!_cardPackViewIsOpening)
             {
-                EndTutorial(setTutorialAsFinished: false, wasForceQuitted: false);
+                EndTutorial(markAsFinished: false, animateOut: false);
                 return;
             }
             
@@ -352,7 +352,7 @@ namespace TCG.Tutorial
         {
             // This restores the slot focus and the saved text that OnAlertShowing hid.
             FocusOnSlot(_usedCardPackSlot);
-            ShowCenterText(_textHiddenByAlert, drawArrow: false, smallText: false);
+            ShowCenterText(_textHiddenByAlert);
         }
 
         void OnAlertShowing(Alert alert)
@@ -425,14 +425,14 @@ namespace TCG.Tutorial
         void ShowStoreBadge()
         {
             Controller.SetStoreBadgeShown();
-            Presenter.ShowBadge("storeButtonBadge");
+            Presenter.ShowBadge("storeButtonBadge", true);
             PointAt("storeButtonPointer");
         }
 
         void ShowCardCollectionBadge()
         {
             Controller.SetCardCollectionBadgeShown();
-            Presenter.ShowBadge("cardCollectionButtonBadge");
+            Presenter.ShowBadge("cardCollectionButtonBadge", true);
             PointAt("cardCollectionButtonPointer");
         }
 

@@ -7,6 +7,7 @@
  */
 using TCG.CardPacks;
 using TCG.Model;
+using IXBERO.Localization;
 using TCG.Track;
 using TCG.UI;
 using TCG.Controller;
@@ -89,7 +90,7 @@ namespace TCG.Tutorial
             if (step == Step.CardText)
             {
                 EnableScreenClick();
-                ShowTopText(Localization.Localization.Key("tutorial_coins_multiple_copies"), playSound: true);
+                ShowTopText(Localization.Key("tutorial_coins_multiple_copies"), playSound: true);
 
                 PointAt("cardPackViewProgresBar");
                 RunOnClick(() =>
@@ -100,7 +101,7 @@ namespace TCG.Tutorial
             else if (step == Step.CoinText)
             {
                 EnableScreenClick();
-                ShowCenterText(Localization.Localization.Key("tutorial_coins_few_coins"));
+                ShowCenterText(Localization.Key("tutorial_coins_few_coins"));
 
                 RunOnClick(() =>
                 {
@@ -128,7 +129,7 @@ namespace TCG.Tutorial
             }
         }
 
-        protected void ShowTopText(Localization.Localization.RawString localizationKey, bool showOverlay = false, bool playSound = false, bool animateIn = true)
+        protected void ShowTopText(Localization.RawString localizationKey, bool showOverlay = false, bool playSound = false, bool animateIn = true)
         {
             // Anchors the text at the topOfCoinsTutorial target and leaves the overlay off by
             // default.

@@ -83,13 +83,13 @@ namespace TCG.Tutorial
                     ScrollToAndRun(() => { _deckView.ScrollToDeck(0f); },
                         () =>
                         {
-                            ShowCenterText(Localization.Localization.Key("tutorial_deck_view_look"), playSound: true);
+                            ShowCenterText(Localization.Key("tutorial_deck_view_look"), playSound: true);
                             RunOnClick(GoToNextStep);
                         });
                     break;
 
                 case Step.TellPlayerAboutHisDeck:
-                    ShowTextBelowDeck(Localization.Localization.Format(Localization.Localization.Key("tutorial_deck_view_can_be_switched"), SharedKeys.GetCreatureTypePlural()));
+                    ShowTextBelowDeck(Localization.Format(Localization.Key("tutorial_deck_view_can_be_switched"), SharedKeys.GetCreatureTypePlural()));
                     Highlight("deck", true);
                     RunOnClick(GoToNextStep);
                     break;
@@ -99,13 +99,13 @@ namespace TCG.Tutorial
                     // No follow-up is passed, so the text and the wait for a click start right
                     // away instead of after the scroll.
                     ScrollToAndRun(() => { _deckView.ScrollToPosition.ScrollTo(Vector2.zero, 10f); }, null);
-                    ShowCenterText(Localization.Localization.Key("tutorial_deck_view_many_cards"));
+                    ShowCenterText(Localization.Key("tutorial_deck_view_many_cards"));
                     RunOnClick(GoToNextStep);
                     break;
 
                 case Step.TellPlayerToGoToTheBattlegrounds:
                     ScrollToAndRun(() => { _deckView.ScrollToDeck(-1f); }, () => {
-                        ShowCenterText(Localization.Localization.Format(Localization.Localization.Key("tutorial_deck_view_go_to_battlegrounds"), SharedKeys.GetCreatureTypePlural()));
+                        ShowCenterText(Localization.Format(Localization.Key("tutorial_deck_view_go_to_battlegrounds"), SharedKeys.GetCreatureTypePlural()));
                         
                         Controller.SetCampaignViewBadgeShown();
                         Presenter.ShowBadge("campaignButtonBadge", true);
@@ -157,7 +157,7 @@ namespace TCG.Tutorial
             _deckView.ScrollToPosition.ScrollAnimationCancelledEvent -= OnScrollFinished;
         }
 
-        void ShowTextBelowDeck( Localization.Localization.RawString text )
+        void ShowTextBelowDeck( Localization.RawString text )
         {
             ShowText(text, "belowDeck");
         }

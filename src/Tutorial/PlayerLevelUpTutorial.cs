@@ -57,7 +57,7 @@ namespace TCG.Tutorial
           break;
 
         case Step.TellThatPlayerHealthIncreases:
-          ShowCenterText(Localization.Key("tutorial_levelup_health_increase"), pointing: false);
+          ShowCenterText(Localization.Key("tutorial_levelup_health_increase"));
           RunOnClick(GoToNextStep);
           break;
 

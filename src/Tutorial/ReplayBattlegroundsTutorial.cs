@@ -47,7 +47,7 @@ namespace TCG.Tutorial
       switch(_step)
       {
         case Step.ProgressIsResetAfterWinningBossBattle:
-          ShowCenterText(Localization.Key("tutorial_replay_battleground_reset_progress"), pointing: false);
+          ShowCenterText(Localization.Key("tutorial_replay_battleground_reset_progress"));
           RunOnClick(GoToNextStep);
           break;
 

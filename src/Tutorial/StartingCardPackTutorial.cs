@@ -45,7 +45,7 @@ namespace TCG.Tutorial
       switch(_step)
       {
         case Step.Text:
-          ShowCenterText(Localization.Key("cards_to_get_you_started"), pointing: false);
+          ShowCenterText(Localization.Key("cards_to_get_you_started"));
           RunOnClick(GoToNextStep);
           break;
 

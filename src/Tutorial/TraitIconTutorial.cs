@@ -88,9 +88,9 @@ namespace TCG.Tutorial
             break;
           }
 
-          PointAt(rectTransform, offset:TraitPointerOffset, extraRotation:TraitPointerRotation);
+          PointAt(rectTransform, TraitPointerOffset, TraitPointerRotation);
 
-          ShowCenterText(Localization.Key("tutorial_trait_icon"), pointing: false);
+          ShowCenterText(Localization.Key("tutorial_trait_icon"));
           RunOnClick(GoToNextStep);
           break;
 

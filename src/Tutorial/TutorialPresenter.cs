@@ -17,7 +17,6 @@ using IXBERO.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TCG.Localization;
 using UnityEngine;
 
 namespace TCG.Tutorial

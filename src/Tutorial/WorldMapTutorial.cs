@@ -11,7 +11,7 @@ using TCG.Controller;
 using TCG.Track;
 using UnityEngine;
 using IXBERO.Localization;
-using TCG.Tweening;
+using Tweening;
 using TCG.SceneLoading;
 
 namespace TCG.Tutorial
@@ -131,7 +131,7 @@ namespace TCG.Tutorial
 					_nextStepWhenZoomIn = true;
 					_prevStepWhenZoomOut = false;
 					_endTutorialWhenEnteringBattleScene = false;
-					_director.NavigateToTerritoryInOverviewMode(FrozenWastesIndex, offset: new Vector2(0, -0.25f));
+					_director.NavigateToTerritoryInOverviewMode(FrozenWastesIndex, new Vector2(0, -0.25f));
 					// Points at the territory at once; later camera moves call MapCameraChanged
 					// again to keep the pointer on it.
 					MapCameraChanged();

@@ -7,13 +7,12 @@
  * repeating routine checks video availability, and OnDisable stops it.
  */
 using IXBERO.AlertSystem;
-using IXBERO.Invoker;
+using Invoker;
 using IXBERO.Localization;
 using IXBERO.UI;
 using System.Collections;
 using TCG.Ads;
 using TCG.SceneLoading;
-using TCG.Utils;
 using TMPro;
 using UnityEngine;
 
@@ -95,13 +94,13 @@ namespace TCG.UI
             // removes the handler to keep culture changes from reaching a destroyed view. The
             // optional culture parameter lets SetEnduranceText act both as this handler and as a
             // direct call.
-            Localization.Localization.CurrentCultureChangedEvent += SetEnduranceText;
+            Localization.CurrentCultureChangedEvent += SetEnduranceText;
         }
         protected override void OnDestroy()
         {
             base.OnDestroy();
 
-            Localization.Localization.CurrentCultureChangedEvent -= SetEnduranceText;
+            Localization.CurrentCultureChangedEvent -= SetEnduranceText;
         }
 
         protected override void OnShown()
@@ -149,7 +148,7 @@ namespace TCG.UI
             {
                 AlertController.Instance.Show<GenericAlert>(delegate (GenericAlert x)
                 {
-                    x.LookLikeYesNoAlert(Localization.Localization.Key("cardpack_slots_full"), delegate
+                    x.LookLikeYesNoAlert(Localization.Key("cardpack_slots_full"), delegate
                     {
                         RegularLoader.LoadScene("WorldMap");
                     });
@@ -221,16 +220,16 @@ namespace TCG.UI
             SetEnduranceText();
         }
 
-        private void SetEnduranceText(Localization.Localization.Culture culture = null)
+        private void SetEnduranceText(Localization.Culture culture = null)
         {
-            Localization.TextLocalizer.SetOriginalText(campaignGameModeText, Localization.Localization.ToUpper(Localization.Localization.Key("single_player_campaign_noun")));
-            Localization.TextLocalizer.SetOriginalText(enduranceLockedGameModeText, Localization.Localization.ToUpper(Localization.Localization.Key("endurance_mode")));
-            Localization.TextLocalizer.SetOriginalText(enduranceUnlockedGameModeText, Localization.Localization.ToUpper(Localization.Localization.Key("endurance_mode")));
+            TextLocalizer.SetOriginalText(campaignGameModeText, Localization.ToUpper(Localization.Key("single_player_campaign_noun")));
+            TextLocalizer.SetOriginalText(enduranceLockedGameModeText, Localization.ToUpper(Localization.Key("endurance_mode")));
+            TextLocalizer.SetOriginalText(enduranceUnlockedGameModeText, Localization.ToUpper(Localization.Key("endurance_mode")));
             // If the feature is enabled, the locked root shows the unlock level, for example
             // UnlockLevel 5 filled into unlocked_at_level. Otherwise it shows the text of the
             // QUANOTRO_COMING key.
-            Localization.Localization.RawString endranceLockedText = EnduranceController.IsFeatureEnabled ? Localization.Localization.Format(Localization.Localization.Key("unlocked_at_level"), Localization.Localization.Integer(EnduranceController.UnlockLevel)) : Localization.Localization.Key("QUANOTRO_COMING");
-            Localization.TextLocalizer.SetOriginalText(enduranceLockedText, endranceLockedText);
+            Localization.RawString endranceLockedText = EnduranceController.IsFeatureEnabled ? Localization.Format(Localization.Key("unlocked_at_level"), Localization.Integer(EnduranceController.UnlockLevel)) : Localization.Key("QUANOTRO_COMING");
+            TextLocalizer.SetOriginalText(enduranceLockedText, endranceLockedText);
         }
     }
 }

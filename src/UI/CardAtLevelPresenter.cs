@@ -10,6 +10,7 @@ using System.Collections;
 using IXBERO.AlertSystem;
 using IXBERO.Localization;
 using TCG.Battle;
+using TCG.Controller;
 using TCG.Model;
 using TCG.Properties;
 using TCG.Utilities;

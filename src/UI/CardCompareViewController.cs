@@ -195,11 +195,11 @@ namespace TCG.UI
 			if(Mathf.Abs(cardIndexFromPosition - _stickToCardIndex) > 0.001f)
 			{
 				// The remaining offset from the shown card's position is scaled by
-				// scrollStickStrength to the power of -Time.deltaTime, so the per-frame factor
+				// scrollStickStrength to the power of Time.deltaTime, so the per-frame factor
 				// follows elapsed time rather than frame count.
 				float targetNormal = _showingCardIndex * 1f / (_activePresenters - 1);
 				cardsScrollView.horizontalNormalizedPosition =
-					(normalizedPosition - targetNormal) * Mathf.Pow(scrollStickStrength, -Time.deltaTime) + targetNormal;
+					(normalizedPosition - targetNormal) * Mathf.Pow(scrollStickStrength, Time.deltaTime) + targetNormal;
 			}
 			else
 			{

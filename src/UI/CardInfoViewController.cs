@@ -85,7 +85,7 @@ namespace TCG.UI
 		private float cardIdleWidth = 0.25f;
 
 		/// <summary>
-		/// Base of the per-frame factor Mathf.Pow(scrollStickStrength, -Time.deltaTime) applied
+		/// Base of the per-frame factor Mathf.Pow(scrollStickStrength, Time.deltaTime) applied
 		/// while snapping toward _stickToIndex.
 		/// </summary>
 		[SerializeField]
@@ -307,7 +307,7 @@ namespace TCG.UI
 		}
 
 		/// <summary>
-		/// Clamped first to [_invisibleLevels, Card.MaxLevel] and then to the pool's index range.
+		/// Clamped first to [_invisibleLevels, last active presenter] and then to the pool's index range.
 		/// Stats and the swipe sound update only when the index changes, and a changed target turns
 		/// snapping back on so Update moves the row there.
 		/// </summary>
@@ -317,9 +317,9 @@ namespace TCG.UI
 			{
 				index = _invisibleLevels;
 			}
-			else if (index > Card.MaxLevel)
+			else if (index > _activePresenter - 1)
 			{
-				index = Card.MaxLevel;
+				index = _activePresenter - 1;
 			}
 			if (index < 0)
 			{
@@ -365,7 +365,7 @@ namespace TCG.UI
 			if (Mathf.Abs(newValue - _stickToIndex) > 0.001f)
 			{
 				var level = ((float) _stickToIndex) / (_activePresenter - 1);
-				cardsScrollView.horizontalNormalizedPosition = (sPos - level) * Mathf.Pow(scrollStickStrength, -Time.deltaTime) + level;
+				cardsScrollView.horizontalNormalizedPosition = (sPos - level) * Mathf.Pow(scrollStickStrength, Time.deltaTime) + level;
 			}
 			else
 			{

@@ -3,15 +3,13 @@
  * move track that a league presenter uses to fly the pack to a target point and to wait for the
  * tween to finish. SetReward stores the reward and passes its pack type on to the base SetData.
  */
-using TCG.AssetManagement;
 using TCG.CardPacks;
 using TCG.Controller;
-using TCG.Templates;
 using TCG.Model;
 using UnityEngine;
 using UnityEngine.UI;
 using IXBERO.AlertSystem.Animation;
-using TCG.Tweening;
+using Tweening;
 using UnityEngine.EventSystems;
 
 namespace TCG.UI

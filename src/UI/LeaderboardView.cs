@@ -81,6 +81,8 @@ namespace TCG.UI
 		/// </summary>
 		int _lastPlayerIndex = -1;
 
+		int _entryCount;
+
 		global::IXBERO.Pool<LeaderboardEntryPresenter> _entriesPool;
 
 		public LeaderboardView()
@@ -114,6 +116,8 @@ namespace TCG.UI
 		{
 			GameSparksControllerGame gsg = RootController.Instance.GameSparksControllerGame;
 			gsg.TournamentController.TournamentChangedEvent -= OnTournamentEnded;
+			// Disabling stops a fetch still waiting for GameSparks, so a later enable may fetch.
+			_isFetchingCurrentLeaderboard = false;
 		}
 
         public override void ShowContent(bool show)
@@ -174,8 +178,8 @@ namespace TCG.UI
 		        OnEntriesSet();
 
 		        // Runs on the next frame, after the rows were placed. The player's row maps to a
-		        // normalized position measured from the top: index 25 with 101 children under
-		        // content gives 1 - 25/100 = 0.75. With no player row the list scrolls to the top.
+		        // normalized position measured from the top: index 25 with 101 rows shown
+		        // gives 1 - 25/100 = 0.75. With no player row the list scrolls to the top.
 		        StartCoroutine(ActionRoutine.InvokeActionNextFrame(() =>
 		        {
 			        float verticalNormalizedPosition;
@@ -185,7 +189,7 @@ namespace TCG.UI
 			        }
 			        else
 			        {
-				        verticalNormalizedPosition = 1.0f - (_lastPlayerIndex / (content.transform.childCount - 1.0f));
+				        verticalNormalizedPosition = 1.0f - (_lastPlayerIndex / Mathf.Max(1.0f, _entryCount - 1.0f));
 			        }
 			        scrollRect.verticalNormalizedPosition = verticalNormalizedPosition;
 		        }));
@@ -201,6 +205,7 @@ namespace TCG.UI
 	        // All rows return to the pool first. The rows taken below are reactivated and moved to
 	        // the end in board order, and any rows still left in the pool afterwards are hidden.
 	        _lastPlayerIndex = -1;
+	        _entryCount = count;
 	        _entriesPool.ReturnAll();
 	        for (int i = 0; i < count; i++)
 	        {

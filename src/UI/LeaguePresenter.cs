@@ -10,18 +10,15 @@
 using System;
 using System.Collections;
 using IXBERO.Localization;
-using TCG.AssetManagement;
 using TCG.CardPacks;
 using TCG.Controller;
-using TCG.Extensions;
 using TCG.Model;
 using IXBERO.AlertSystem.Animation;
 using IXBERO.UI;
 using TCG.Effects;
 using TCG.ExtensionMethods;
 using TCG.GameSparks;
-using TCG.Templates;
-using TCG.Tweening;
+using Tweening;
 using UnityEngine;
 using Image = UnityEngine.UI.Image;
 using TMPro;
@@ -447,7 +444,7 @@ namespace TCG.UI
             leagueIcon.material = isRewardCollected ? _checkedMaterial : _uncheckedMaterial;
 
             // Set the trophy boundary
-            TextLocalizer.SetOriginalText(trophyBoundary, Localization.Localization.Integer(_league.MinimumTrophies));
+            TextLocalizer.SetOriginalText(trophyBoundary, Localization.Integer(_league.MinimumTrophies));
             trophyIcon.material = isRewardCollected ? _checkedMaterial : _uncheckedMaterial;
 
             // Update background images based on the state of the league
@@ -501,7 +498,7 @@ namespace TCG.UI
                 diamondsReward.gameObject.SetActive(!isChecked);
                 if (!isChecked)
                 {
-                    TextLocalizer.SetOriginalText(diamondsReward, Localization.Localization.Integer(diamondReward));
+                    TextLocalizer.SetOriginalText(diamondsReward, Localization.Integer(diamondReward));
                 }
                 diamondsIcon.material = isChecked ? _checkedMaterial : _uncheckedMaterial;
             }

@@ -6,7 +6,6 @@ using UnityEngine;
 using IXBERO.AlertSystem;
 using IXBERO.Localization;
 using TMPro;
-using CalrofenLocalizations = TCG.Localization.CalrofenLocalizations;
 using CardProperties = TCG.Properties.CardProperties;
 
 namespace TCG.UI

@@ -3,7 +3,6 @@
  * count, each formatted as a localized integer. The values are read only when the component is
  * enabled.
  */
-using IXBERO.AudioManagement;
 using IXBERO.Localization;
 using IXBERO.UI;
 using TCG.Controller;
@@ -57,15 +56,15 @@ namespace TCG.UI
             {
                 // Any field left unassigned is skipped, so one prefab can show any subset of the
                 // stats.
-                TextLocalizer.SetOriginalText(experienceTextField, Localization.Localization.Integer(player.Experience));
+                TextLocalizer.SetOriginalText(experienceTextField, Localization.Integer(player.Experience));
             }
             if (levelTextField != null)
             {
-                TextLocalizer.SetOriginalText(levelTextField, Localization.Localization.Integer(player.Level));
+                TextLocalizer.SetOriginalText(levelTextField, Localization.Integer(player.Level));
             }
             if (coinsTextField != null)
             {
-                TextLocalizer.SetOriginalText(coinsTextField, Localization.Localization.Integer(player.Coins));
+                TextLocalizer.SetOriginalText(coinsTextField, Localization.Integer(player.Coins));
             }
 
         }

@@ -4,9 +4,7 @@
  * the head sprite from the root controller's sprite loading controller. SetData only activates
  * roots and never deactivates the others, and reward types outside the four cases show nothing.
  */
-using TCG.AssetManagement;
 using TCG.Controller;
-using TCG.Templates;
 using TCG.Model;
 using System.Linq;
 using TCG.Properties;

@@ -34,7 +34,8 @@ namespace TCG.UI
 			for (int i = 0; i < len; i++)
 			{
 				TrailRenderer tr = trailRenderers[i];
-				_baseWidths[i] = new Vector2(tr.startWidth, tr.endWidth);
+				// Widths already scaled by an earlier enable are brought back to their base.
+				_baseWidths[i] = new Vector2(tr.startWidth, tr.endWidth) / (_currentScale > 0f ? _currentScale : 1f);
 			}
 		}
 

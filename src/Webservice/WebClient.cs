@@ -15,6 +15,7 @@ using GameSparks.Core;
 
 using IXBERO.Native2;
 using IXBERO.Storage;
+using StorageHelpers;
 
 using TCG.Properties;
 using TCG.IAP;

@@ -29,7 +29,7 @@ namespace TCG.UI.Shop
 			CardShopProperties properties = new CardShopProperties();
 			long timesBought = _timesBought + purchaseAmount;
 			long cost = 0;
-			for (long i=0, n=timesBought; i < n; i++)
+			for (long i=_timesBought, n=timesBought; i < n; i++)
 			{
 				cost += _originalCoinCost + (long) (_originalCoinCost * (float) i * properties.CostIncreaseAmount);
 			}

@@ -1,0 +1,11 @@
+/*
+ * Why the locked-game screen blocks play.
+ */
+namespace TCG.SceneLoading
+{
+    public enum LockReason
+    {
+        BetaEnded,
+        NewVersionAvailable
+    }
+}

@@ -1,0 +1,41 @@
+/*
+ * The analytics events the game reports.
+ */
+namespace TCG.Track
+{
+    public enum EventIDs
+    {
+        ArenaGiveUp,
+        ArenaRestart,
+        EnduranceBattleLost,
+        EnduranceBattleWon,
+        EnduranceRewardRerolled,
+        FeedCardDonated,
+        FeedCardRequested,
+        TutorialAbilityExtensive,
+        TutorialAbilityN,
+        TutorialArenaPostCountdown,
+        TutorialArenaStart,
+        TutorialBattleCardpack,
+        TutorialBattleRealtime,
+        TutorialBattleStarted_01,
+        TutorialBattleStarted_02,
+        TutorialBattleStarted_03,
+        TutorialBossBattleStart,
+        TutorialCardpackSpeedup,
+        TutorialCardpackStart,
+        TutorialCoinsStart,
+        TutorialDeckStart,
+        TutorialLevelupStart,
+        TutorialLevelupStoreSale,
+        TutorialNewBattlegroundStart,
+        TutorialNewCardsStart,
+        TutorialNewCardsSwapped,
+        TutorialPreviousBattlegroundStart,
+        TutorialReplayBattlegroundStart,
+        TutorialStartingCardPack,
+        TutorialUpgradeDone,
+        TutorialUpgradeStart,
+        TutorialWorldmapStart
+    }
+}

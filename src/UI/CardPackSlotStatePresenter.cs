@@ -1,0 +1,90 @@
+/*
+ * The visuals inside a pack slot: the pack image, its opening time or remaining time, the
+ * speed-up cost in diamonds and the speed-up icon, plus the intro played when a new pack lands and
+ * the outro played after it was opened. The outro shows the pack's coins and diamonds and calls
+ * back once it has run for outroDuration seconds.
+ */
+using System;
+using System.Collections;
+using IXBERO.Localization;
+using TCG.CardPacks;
+using TMPro;
+using UnityEngine;
+
+namespace TCG.UI
+{
+    public class CardPackSlotStatePresenter : MonoBehaviour
+    {
+        private static readonly int IntroTriggerHash = Animator.StringToHash("Intro");
+        private static readonly int OutroTriggerHash = Animator.StringToHash("Outro");
+
+        [SerializeField] private CardPackPresenter cardPack;
+        [SerializeField] private TextMeshProUGUI timeLabel;
+        [SerializeField] private TextMeshProUGUI costLabel;
+        [SerializeField] private GameObject upspeedIcon;
+        [SerializeField] private Animator animator;
+
+        [SerializeField, Header("Outro")] private TextMeshProUGUI outroCoinsLabel;
+        [SerializeField] private TextMeshProUGUI outroDiamondsLabel;
+        [SerializeField] private float outroDuration = 1f;
+
+        public void SetData(CardPackType type, int upSpeedCostDiamonds, TimeSpan openingTime)
+        {
+            cardPack.SetData(type);
+            UpdateCost(upSpeedCostDiamonds);
+            UpdateTime(openingTime);
+        }
+
+        public void UpdateTime(TimeSpan timeLeft)
+        {
+            TextLocalizer.SetOriginalText(timeLabel, Localization.Literal(FormatTime(timeLeft)));
+        }
+
+        public void UpdateCost(int diamonds)
+        {
+            TextLocalizer.SetOriginalText(costLabel, Localization.Integer(diamonds));
+        }
+
+        public void SetUpspeedIcon(bool show)
+        {
+            upspeedIcon.SetActive(show);
+        }
+
+        public void PlayIntro()
+        {
+            animator.SetTrigger(IntroTriggerHash);
+        }
+
+        public void PlayOutro(Action onDone, int coins, int diamonds)
+        {
+            outroCoinsLabel.gameObject.SetActive(coins > 0);
+            outroDiamondsLabel.gameObject.SetActive(diamonds > 0);
+            TextLocalizer.SetOriginalText(outroCoinsLabel, Localization.Integer(coins));
+            TextLocalizer.SetOriginalText(outroDiamondsLabel, Localization.Integer(diamonds));
+            animator.SetTrigger(OutroTriggerHash);
+            StartCoroutine(CallAfterOutro(onDone));
+        }
+
+        private IEnumerator CallAfterOutro(Action onDone)
+        {
+            yield return new WaitForSeconds(outroDuration);
+            if (onDone != null)
+            {
+                onDone();
+            }
+        }
+
+        /// <summary>
+        /// Hours, minutes and seconds; a day or more shows as hours, so 26 hours is "26:00:00".
+        /// </summary>
+        private static string FormatTime(TimeSpan time)
+        {
+            if (time < TimeSpan.Zero)
+            {
+                time = TimeSpan.Zero;
+            }
+
+            return string.Format("{0:D2}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds);
+        }
+    }
+}

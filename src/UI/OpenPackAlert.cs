@@ -1,0 +1,81 @@
+/*
+ * Shown for a pack slot whose pack is still locked. It shows the pack and its remaining time,
+ * starts unlocking it when no other slot is unlocking, and otherwise offers to open it at once for
+ * the speed-up diamonds, which opens it like a ready pack. The time and cost refresh every second while it is shown.
+ */
+using System;
+using System.Collections;
+using IXBERO.AlertSystem;
+using IXBERO.Localization;
+using TCG.CardPacks;
+using TCG.Controller;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TCG.UI
+{
+    public class OpenPackAlert : Alert
+    {
+        [SerializeField] private CardPackPresenter cardPack;
+        [SerializeField] private TextMeshProUGUI timeLabel;
+        [SerializeField] private TextMeshProUGUI costLabel;
+        [SerializeField] private Button startUnlockingButton;
+        [SerializeField] private Button openNowButton;
+
+        public CardPackPromise Promise { get; private set; }
+
+        public void SetData(CardPackPromise promise)
+        {
+            Promise = promise;
+            cardPack.SetData(promise.Type);
+            UpdateContent();
+            if (isActiveAndEnabled)
+            {
+                StopAllCoroutines();
+                StartCoroutine(UpdateEverySecond());
+            }
+        }
+
+        private IEnumerator UpdateEverySecond()
+        {
+            while (Promise != null)
+            {
+                yield return new WaitForSeconds(1f);
+                UpdateContent();
+            }
+        }
+
+        private void UpdateContent()
+        {
+            var controller = RootController.Instance.CardPackController;
+            TimeSpan timeLeft = Promise.IsUnlocking ? Promise.TimeLeft : Promise.Properties.OpeningTime;
+            TextLocalizer.SetOriginalText(timeLabel, Localization.Literal(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeLeft.TotalHours, timeLeft.Minutes, timeLeft.Seconds)));
+            TextLocalizer.SetOriginalText(costLabel, Localization.Integer(Promise.UpSpeedCostDiamonds));
+            startUnlockingButton.gameObject.SetActive(!Promise.IsUnlocking && !controller.IsUnlockingSomeSlot);
+            openNowButton.interactable = RootController.Instance.Player.Diamonds >= Promise.UpSpeedCostDiamonds;
+        }
+
+        public void OnStartUnlockingClicked()
+        {
+            RootController.Instance.CardPackController.StartUnlocking(Promise.OccupiedSlotIndex);
+            Hide();
+        }
+
+        public void OnOpenNowClicked()
+        {
+            var slot = Promise.OccupiedSlotIndex;
+            var controller = RootController.Instance.CardPackController;
+            Hide();
+            if (controller.SpeedUp(slot))
+            {
+                controller.OpenPack(slot);
+            }
+        }
+
+        public void OnCloseClicked()
+        {
+            Hide();
+        }
+    }
+}

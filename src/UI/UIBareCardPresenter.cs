@@ -1,0 +1,26 @@
+/*
+ * A flat card face without stats: the card's head image in its rarity frame.
+ */
+using TCG.Controller;
+using TCG.Model;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TCG.UI
+{
+    public class UIBareCardPresenter : MonoBehaviour
+    {
+        [SerializeField] private CardFrameImages cardRarityImages;
+        [SerializeField] private Image frame;
+        [SerializeField] private Image frontImage;
+
+        public PlayerCard Card { get; private set; }
+
+        public void SetCard(PlayerCard card)
+        {
+            Card = card;
+            frontImage.sprite = RootController.Instance.CardSpriteLoadingController.GetCardHeadSprite(card.Properties.SpriteIdentifier);
+            frame.sprite = cardRarityImages.GetFrameImage2D(card.Rarity);
+        }
+    }
+}

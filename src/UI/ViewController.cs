@@ -1,0 +1,169 @@
+/*
+ * Base of every screen the NavigationController switches between. A view has a type, may be a
+ * pager tab (laid out side by side with the other tabs), and a status that the navigation sets;
+ * each change of status calls the matching OnShowing/OnShown/OnHiding/OnHidden hook and event.
+ * ShowOpenTransition plays the optional open transition and calls back when it ends, also when it
+ * is fast-forwarded; without a transition it calls back at once.
+ */
+using System;
+using IXBERO.AlertSystem.Animation;
+using IXBERO.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace TCG.UI
+{
+    public abstract class ViewController : UIBehaviour
+    {
+        public enum ViewType
+        {
+            Campaign,
+            CardCollection,
+            CardCompare,
+            CardInfo,
+            CardUpgrade,
+            CardPack,
+            Shop,
+            Tournament,
+            EnduranceTiers
+        }
+
+        public event Action<ViewController> OnShowingEvent;
+        public event Action<ViewController> OnShownEvent;
+        public event Action<ViewController> OnHidingEvent;
+        public event Action<ViewController> OnHiddenEvent;
+
+        [SerializeField]
+        private bool isPagerTab;
+
+        [SerializeField]
+        private CanvasGroup canvasGroup;
+
+        [SerializeField]
+        private UIAnimation openTransition;
+
+        private ViewStatus _viewStatus = ViewStatus.None;
+
+        private Action<UIAnimation> _onOpenTransitionDone;
+
+        public abstract ViewType Type { get; }
+
+        public bool IsPagerTab
+        {
+            get { return isPagerTab; }
+        }
+
+        public CanvasGroup CanvasGroup
+        {
+            get { return canvasGroup; }
+        }
+
+        public ViewStatus ViewStatus
+        {
+            get { return _viewStatus; }
+        }
+
+        public bool IsShowingOpenAnimation
+        {
+            get { return _onOpenTransitionDone != null; }
+        }
+
+        /// <summary>
+        /// Called once by the NavigationController before any view is shown.
+        /// </summary>
+        public virtual void Initialize()
+        {
+        }
+
+        public void SetViewStatus(ViewStatus status)
+        {
+            if (status == _viewStatus)
+            {
+                return;
+            }
+
+            _viewStatus = status;
+            switch (status)
+            {
+                case ViewStatus.Showing:
+                    OnShowing();
+                    Fire(OnShowingEvent);
+                    break;
+                case ViewStatus.Shown:
+                    OnShown();
+                    Fire(OnShownEvent);
+                    break;
+                case ViewStatus.Hiding:
+                    OnHiding();
+                    Fire(OnHidingEvent);
+                    break;
+                case ViewStatus.Hidden:
+                    OnHidden();
+                    Fire(OnHiddenEvent);
+                    break;
+            }
+        }
+
+        public void ShowOpenTransition(Action<UIAnimation> onDone)
+        {
+            if (openTransition == null)
+            {
+                if (onDone != null)
+                {
+                    onDone(null);
+                }
+                return;
+            }
+
+            FastForwardTransitionsToEnd();
+
+            _onOpenTransitionDone = onDone;
+            openTransition.AnimationCompletedEvent += OnOpenTransitionCompleted;
+            openTransition.enabled = true;
+            openTransition.ResetToBegin();
+        }
+
+        public void FastForwardTransitionsToEnd()
+        {
+            if (openTransition != null && IsShowingOpenAnimation)
+            {
+                openTransition.FastForwardToEnd();
+            }
+        }
+
+        protected virtual void OnShowing()
+        {
+        }
+
+        protected virtual void OnShown()
+        {
+        }
+
+        protected virtual void OnHiding()
+        {
+        }
+
+        protected virtual void OnHidden()
+        {
+        }
+
+        private void OnOpenTransitionCompleted(UIAnimation animation)
+        {
+            openTransition.AnimationCompletedEvent -= OnOpenTransitionCompleted;
+            Action<UIAnimation> onDone = _onOpenTransitionDone;
+            _onOpenTransitionDone = null;
+            if (onDone != null)
+            {
+                onDone(animation);
+            }
+        }
+
+        private void Fire(Action<ViewController> handler)
+        {
+            if (handler != null)
+            {
+                handler(this);
+            }
+        }
+    }
+}

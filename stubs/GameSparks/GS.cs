@@ -1,0 +1,155 @@
+// Stand-in for the GameSparks SDK's client (GameSparks.Core.GS and its Unity driver), written for this
+// port. Requests go to the in-process server stand-in (GameSparksServer); replies and availability
+// changes are delivered on the next frame by a small driver object, as the SDK delivers them on the
+// main thread.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace GameSparks.Core
+{
+    public class GSPlatform
+    {
+        public string UserId { get; set; }
+    }
+
+    public static class GS
+    {
+        private static readonly List<Action> Pending = new List<Action>();
+        private static GSPlatform _platform = new GSPlatform();
+        private static bool _available = true;
+
+        public static event Action<bool> GameSparksAvailable;
+        public static event Action<string> GameSparksAuthenticated;
+
+        public static bool Available
+        {
+            get { return _available && GameSparks.Server.GameSparksServer.Available; }
+        }
+
+        public static bool Authenticated { get; private set; }
+
+        public static GSPlatform GSPlatform
+        {
+            get { return _platform; }
+        }
+
+        /// <summary>The id the device authenticates with (the SDK uses the device's unique id).</summary>
+        public static string DeviceId
+        {
+            get { return string.IsNullOrEmpty(_deviceId) ? SystemInfo.deviceUniqueIdentifier : _deviceId; }
+            set { _deviceId = value; }
+        }
+        private static string _deviceId;
+
+        /// <summary>Drops the session: not authenticated, no user; available again on the next frame.</summary>
+        public static void Reset()
+        {
+            Authenticated = false;
+            _platform.UserId = null;
+            _available = false;
+            Enqueue(() =>
+            {
+                _available = true;
+                FireAvailable(Available);
+            });
+        }
+
+        /// <summary>Forgets every client state and pending delivery (for test isolation).</summary>
+        public static void ResetClient()
+        {
+            Pending.Clear();
+            Authenticated = false;
+            _platform = new GSPlatform();
+            _available = true;
+            _deviceId = null;
+            GameSparksAvailable = null;
+            GameSparksAuthenticated = null;
+        }
+
+        internal static void FireAvailable(bool available)
+        {
+            var handler = GameSparksAvailable;
+            if (handler != null) handler(available);
+        }
+
+        internal static void SetAuthenticated(string userId)
+        {
+            Authenticated = true;
+            _platform.UserId = userId;
+            var handler = GameSparksAuthenticated;
+            if (handler != null) handler(userId);
+        }
+
+        internal static void Enqueue(Action action)
+        {
+            Pending.Add(action);
+            GameSparksUnity.EnsureRunning();
+        }
+
+        /// <summary>Delivers everything queued so far (called each frame by the driver).</summary>
+        public static void Update()
+        {
+            if (Pending.Count == 0) return;
+            var actions = Pending.ToArray();
+            Pending.Clear();
+            foreach (var action in actions)
+            {
+                action();
+            }
+        }
+    }
+
+    /// <summary>The SDK's per-frame driver.</summary>
+    public class GameSparksUnity : MonoBehaviour
+    {
+        private static GameSparksUnity _instance;
+
+        internal static void EnsureRunning()
+        {
+            if (_instance == null)
+            {
+                var go = new GameObject("GameSparks");
+                DontDestroyOnLoad(go);
+                _instance = go.AddComponent<GameSparksUnity>();
+            }
+        }
+
+        private void Update()
+        {
+            GS.Update();
+        }
+    }
+}
+
+namespace GameSparks.Api.Messages
+{
+    /// <summary>Base of the SDK's pushed messages (none are sent by the stand-in).</summary>
+    public abstract class GSMessage
+    {
+    }
+}
+
+namespace GameSparks.RT
+{
+    /// <summary>The SDK's real-time session (unused by the game).</summary>
+    public class GameSparksRTUnity
+    {
+    }
+}
+
+namespace GameSparks.Platform
+{
+    /// <summary>The SDK's platform base (unused by the game).</summary>
+    public abstract class PlatformBase
+    {
+    }
+}
+
+namespace GameSparks.InternalUtilities
+{
+    /// <summary>The SDK's internal helpers (unused by the game).</summary>
+    public static class GSUtils
+    {
+    }
+}

@@ -1,0 +1,95 @@
+// Plain stand-in for Unity's UnityEngine.Events (UnityAction, UnityEvent), written for this port: listeners are
+// kept in order and invoked by Invoke.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        internal readonly List<Delegate> Listeners = new List<Delegate>();
+
+        public void RemoveAllListeners()
+        {
+            Listeners.Clear();
+        }
+
+        public int GetPersistentEventCount()
+        {
+            return 0;
+        }
+
+        protected void AddDelegate(Delegate d)
+        {
+            if (d != null)
+            {
+                Listeners.Add(d);
+            }
+        }
+
+        protected void RemoveDelegate(Delegate d)
+        {
+            int index = Listeners.LastIndexOf(d);
+            if (index >= 0)
+            {
+                Listeners.RemoveAt(index);
+            }
+        }
+
+        protected Delegate[] Snapshot()
+        {
+            return Listeners.ToArray();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) { AddDelegate(call); }
+        public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
+
+        public void Invoke()
+        {
+            foreach (Delegate d in Snapshot())
+            {
+                ((UnityAction)d)();
+            }
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) { AddDelegate(call); }
+        public void RemoveListener(UnityAction<T0> call) { RemoveDelegate(call); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (Delegate d in Snapshot())
+            {
+                ((UnityAction<T0>)d)(arg0);
+            }
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) { AddDelegate(call); }
+        public void RemoveListener(UnityAction<T0, T1> call) { RemoveDelegate(call); }
+
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (Delegate d in Snapshot())
+            {
+                ((UnityAction<T0, T1>)d)(arg0, arg1);
+            }
+        }
+    }
+}

@@ -1,0 +1,554 @@
+// Plain stand-in for Unity's Transform and RectTransform, written for this port: the parent/child hierarchy,
+// sibling order and plain transform math (local/world position, rotation, scale; anchored UI rectangles).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        private readonly List<Transform> _children = new List<Transform>();
+        private Transform _parent;
+        private Vector3 _localPosition = Vector3.zero;
+        private Quaternion _localRotation = Quaternion.identity;
+        private Vector3 _localScale = Vector3.one;
+
+        internal Transform()
+        {
+        }
+
+        public Transform parent
+        {
+            get { return _parent; }
+            set { SetParent(value, true); }
+        }
+
+        public Transform root
+        {
+            get
+            {
+                Transform t = this;
+                while (t._parent != null)
+                {
+                    t = t._parent;
+                }
+                return t;
+            }
+        }
+
+        public int childCount
+        {
+            get { return _children.Count; }
+        }
+
+        public Transform GetChild(int index)
+        {
+            if (index < 0 || index >= _children.Count)
+            {
+                throw new UnityException("Transform child out of bounds");
+            }
+            return _children[index];
+        }
+
+        internal Transform[] ChildrenSnapshot()
+        {
+            return _children.ToArray();
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return ChildrenSnapshot().GetEnumerator();
+        }
+
+        public Transform Find(string n)
+        {
+            string[] parts = n.Split('/');
+            Transform current = this;
+            foreach (string part in parts)
+            {
+                Transform next = null;
+                foreach (Transform c in current._children)
+                {
+                    if (c.name == part)
+                    {
+                        next = c;
+                        break;
+                    }
+                }
+                if (next == null)
+                {
+                    return null;
+                }
+                current = next;
+            }
+            return current;
+        }
+
+        public bool IsChildOf(Transform parent)
+        {
+            for (Transform t = this; t != null; t = t._parent)
+            {
+                if (t == parent)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void SetParent(Transform p)
+        {
+            SetParent(p, true);
+        }
+
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == _parent)
+            {
+                return;
+            }
+            if (p != null && p.IsChildOf(this))
+            {
+                Debug.LogError("Cannot make a Transform a child of itself or of its own children.");
+                return;
+            }
+            Vector3 worldPos = position;
+            Quaternion worldRot = rotation;
+            Vector3 worldScale = lossyScale;
+            bool wasActive = gameObject.activeInHierarchy;
+            SetParentLocal(p);
+            if (worldPositionStays)
+            {
+                position = worldPos;
+                rotation = worldRot;
+                Vector3 parentScale = p != null ? p.lossyScale : Vector3.one;
+                _localScale = new Vector3(Div(worldScale.x, parentScale.x), Div(worldScale.y, parentScale.y), Div(worldScale.z, parentScale.z));
+            }
+            bool nowActive = gameObject.activeInHierarchy;
+            if (!wasActive && nowActive)
+            {
+                gameObject.Activate();
+            }
+            else if (wasActive && !nowActive)
+            {
+                gameObject.Deactivate();
+            }
+        }
+
+        internal void SetParentLocal(Transform p)
+        {
+            if (_parent != null)
+            {
+                _parent._children.Remove(this);
+            }
+            _parent = p;
+            if (p != null)
+            {
+                p._children.Add(this);
+                if (!(gameObject.OwnerScene == p.gameObject.OwnerScene))
+                {
+                    gameObject.MoveToScene(p.gameObject.OwnerScene);
+                }
+            }
+        }
+
+        private static float Div(float a, float b)
+        {
+            return b == 0f ? a : a / b;
+        }
+
+        public void SetAsFirstSibling()
+        {
+            SetSiblingIndex(0);
+        }
+
+        public void SetAsLastSibling()
+        {
+            if (_parent != null)
+            {
+                SetSiblingIndex(_parent._children.Count - 1);
+            }
+        }
+
+        public void SetSiblingIndex(int index)
+        {
+            if (_parent == null)
+            {
+                return;
+            }
+            List<Transform> siblings = _parent._children;
+            siblings.Remove(this);
+            index = Mathf.Clamp(index, 0, siblings.Count);
+            siblings.Insert(index, this);
+        }
+
+        public int GetSiblingIndex()
+        {
+            return _parent != null ? _parent._children.IndexOf(this) : 0;
+        }
+
+        public void DetachChildren()
+        {
+            foreach (Transform c in ChildrenSnapshot())
+            {
+                c.SetParent(null, true);
+            }
+        }
+
+        internal void CopyLocalTo(Transform other)
+        {
+            other._localPosition = _localPosition;
+            other._localRotation = _localRotation;
+            other._localScale = _localScale;
+            RectTransform from = this as RectTransform;
+            RectTransform to = other as RectTransform;
+            if (from != null && to != null)
+            {
+                from.CopyRectTo(to);
+            }
+        }
+
+        // ---- local values ----
+
+        public Vector3 localPosition
+        {
+            get { return _localPosition; }
+            set { _localPosition = value; }
+        }
+
+        public Quaternion localRotation
+        {
+            get { return _localRotation; }
+            set { _localRotation = Quaternion.Normalize(value); }
+        }
+
+        public Vector3 localScale
+        {
+            get { return _localScale; }
+            set { _localScale = value; }
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get { return _localRotation.eulerAngles; }
+            set { _localRotation = Quaternion.Euler(value); }
+        }
+
+        // ---- world values ----
+
+        public Vector3 position
+        {
+            get { return _parent != null ? _parent.TransformPoint(_localPosition) : _localPosition; }
+            set { _localPosition = _parent != null ? _parent.InverseTransformPoint(value) : value; }
+        }
+
+        public Quaternion rotation
+        {
+            get { return _parent != null ? _parent.rotation * _localRotation : _localRotation; }
+            set { localRotation = _parent != null ? Quaternion.Inverse(_parent.rotation) * value : value; }
+        }
+
+        public Vector3 eulerAngles
+        {
+            get { return rotation.eulerAngles; }
+            set { rotation = Quaternion.Euler(value); }
+        }
+
+        public Vector3 lossyScale
+        {
+            get { return _parent != null ? Vector3.Scale(_parent.lossyScale, _localScale) : _localScale; }
+        }
+
+        public Vector3 right
+        {
+            get { return rotation * Vector3.right; }
+        }
+
+        public Vector3 up
+        {
+            get { return rotation * Vector3.up; }
+        }
+
+        public Vector3 forward
+        {
+            get { return rotation * Vector3.forward; }
+        }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            Vector3 inParent = _localPosition + _localRotation * Vector3.Scale(_localScale, p);
+            return _parent != null ? _parent.TransformPoint(inParent) : inParent;
+        }
+
+        public Vector3 TransformPoint(float x, float y, float z)
+        {
+            return TransformPoint(new Vector3(x, y, z));
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 inParent = _parent != null ? _parent.InverseTransformPoint(p) : p;
+            Vector3 v = Quaternion.Inverse(_localRotation) * (inParent - _localPosition);
+            return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
+        }
+
+        public Vector3 TransformVector(Vector3 v)
+        {
+            Vector3 inParent = _localRotation * Vector3.Scale(_localScale, v);
+            return _parent != null ? _parent.TransformVector(inParent) : inParent;
+        }
+
+        public Vector3 InverseTransformVector(Vector3 v)
+        {
+            Vector3 inParent = _parent != null ? _parent.InverseTransformVector(v) : v;
+            Vector3 r = Quaternion.Inverse(_localRotation) * inParent;
+            return new Vector3(Div(r.x, _localScale.x), Div(r.y, _localScale.y), Div(r.z, _localScale.z));
+        }
+
+        public Vector3 TransformDirection(Vector3 direction)
+        {
+            return rotation * direction;
+        }
+
+        public Vector3 InverseTransformDirection(Vector3 direction)
+        {
+            return Quaternion.Inverse(rotation) * direction;
+        }
+
+        public void Translate(Vector3 translation)
+        {
+            position = position + rotation * translation;
+        }
+
+        public void Rotate(Vector3 eulers)
+        {
+            localRotation = _localRotation * Quaternion.Euler(eulers);
+        }
+
+        public void Rotate(float xAngle, float yAngle, float zAngle)
+        {
+            Rotate(new Vector3(xAngle, yAngle, zAngle));
+        }
+
+        public void Rotate(Vector3 axis, float angle)
+        {
+            localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
+        }
+
+        public void LookAt(Vector3 worldPosition)
+        {
+            rotation = Quaternion.LookRotation(worldPosition - position);
+        }
+    }
+
+    public class RectTransform : Transform
+    {
+        public enum Axis
+        {
+            Horizontal = 0,
+            Vertical = 1
+        }
+
+        public enum Edge
+        {
+            Left = 0,
+            Right = 1,
+            Top = 2,
+            Bottom = 3
+        }
+
+        private Vector2 _anchorMin = new Vector2(0.5f, 0.5f);
+        private Vector2 _anchorMax = new Vector2(0.5f, 0.5f);
+        private Vector2 _sizeDelta = new Vector2(100f, 100f);
+        private Vector2 _pivot = new Vector2(0.5f, 0.5f);
+
+        internal RectTransform()
+        {
+        }
+
+        internal void CopyRectTo(RectTransform other)
+        {
+            other._anchorMin = _anchorMin;
+            other._anchorMax = _anchorMax;
+            other._sizeDelta = _sizeDelta;
+            other._pivot = _pivot;
+        }
+
+        private Rect ParentRect
+        {
+            get
+            {
+                RectTransform p = parent as RectTransform;
+                return p != null ? p.rect : new Rect(0f, 0f, 0f, 0f);
+            }
+        }
+
+        /// <summary>Where the anchored position is measured from, in the parent's local space.</summary>
+        private Vector2 AnchorReference
+        {
+            get
+            {
+                Rect pr = ParentRect;
+                return new Vector2(
+                    pr.xMin + pr.width * Mathf.LerpUnclamped(_anchorMin.x, _anchorMax.x, _pivot.x),
+                    pr.yMin + pr.height * Mathf.LerpUnclamped(_anchorMin.y, _anchorMax.y, _pivot.y));
+            }
+        }
+
+        public Rect rect
+        {
+            get
+            {
+                Rect pr = ParentRect;
+                float w = _sizeDelta.x + pr.width * (_anchorMax.x - _anchorMin.x);
+                float h = _sizeDelta.y + pr.height * (_anchorMax.y - _anchorMin.y);
+                return new Rect(-_pivot.x * w, -_pivot.y * h, w, h);
+            }
+        }
+
+        public Vector2 anchorMin
+        {
+            get { return _anchorMin; }
+            set
+            {
+                Vector2 ap = anchoredPosition;
+                _anchorMin = value;
+                anchoredPosition = ap;
+            }
+        }
+
+        public Vector2 anchorMax
+        {
+            get { return _anchorMax; }
+            set
+            {
+                Vector2 ap = anchoredPosition;
+                _anchorMax = value;
+                anchoredPosition = ap;
+            }
+        }
+
+        public Vector2 pivot
+        {
+            get { return _pivot; }
+            set
+            {
+                Vector2 ap = anchoredPosition;
+                _pivot = value;
+                anchoredPosition = ap;
+            }
+        }
+
+        public Vector2 sizeDelta
+        {
+            get { return _sizeDelta; }
+            set { _sizeDelta = value; }
+        }
+
+        public Vector2 anchoredPosition
+        {
+            get
+            {
+                Vector3 lp = localPosition;
+                Vector2 reference = AnchorReference;
+                return new Vector2(lp.x - reference.x, lp.y - reference.y);
+            }
+            set
+            {
+                Vector2 reference = AnchorReference;
+                localPosition = new Vector3(value.x + reference.x, value.y + reference.y, localPosition.z);
+            }
+        }
+
+        public Vector3 anchoredPosition3D
+        {
+            get
+            {
+                Vector2 ap = anchoredPosition;
+                return new Vector3(ap.x, ap.y, localPosition.z);
+            }
+            set
+            {
+                anchoredPosition = new Vector2(value.x, value.y);
+                Vector3 lp = localPosition;
+                localPosition = new Vector3(lp.x, lp.y, value.z);
+            }
+        }
+
+        public Vector2 offsetMin
+        {
+            get { return anchoredPosition - Vector2.Scale(_sizeDelta, _pivot); }
+            set
+            {
+                Vector2 offset = value - offsetMin;
+                _sizeDelta -= offset;
+                anchoredPosition += Vector2.Scale(offset, Vector2.one - _pivot);
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get { return anchoredPosition + Vector2.Scale(_sizeDelta, Vector2.one - _pivot); }
+            set
+            {
+                Vector2 offset = value - offsetMax;
+                _sizeDelta += offset;
+                anchoredPosition += Vector2.Scale(offset, _pivot);
+            }
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            int i = (int)axis;
+            Rect pr = ParentRect;
+            float parentSize = i == 0 ? pr.width : pr.height;
+            Vector2 sd = _sizeDelta;
+            sd[i] = size - parentSize * (_anchorMax[i] - _anchorMin[i]);
+            _sizeDelta = sd;
+        }
+
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            float anchor = end ? 1f : 0f;
+            Vector2 min = _anchorMin;
+            Vector2 max = _anchorMax;
+            min[axis] = anchor;
+            max[axis] = anchor;
+            Vector2 ap = anchoredPosition;
+            _anchorMin = min;
+            _anchorMax = max;
+            anchoredPosition = ap;
+            Vector2 sd = _sizeDelta;
+            sd[axis] = size;
+            _sizeDelta = sd;
+            ap = anchoredPosition;
+            ap[axis] = end ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
+            anchoredPosition = ap;
+        }
+
+        public void GetLocalCorners(Vector3[] fourCornersArray)
+        {
+            Rect r = rect;
+            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
+            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
+            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
+            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
+        }
+
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            GetLocalCorners(fourCornersArray);
+            for (int i = 0; i < 4; i++)
+            {
+                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
+            }
+        }
+
+        public void ForceUpdateRectTransforms()
+        {
+        }
+    }
+}

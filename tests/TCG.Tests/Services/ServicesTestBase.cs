@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using Billing;
+using Facebook.Unity;
+using GameSparks;
+using GameSparks.Server;
+using StudioWebApi;
+using TCG.Controller;
+using TCG.Webservice;
+using UnityEngine;
+
+namespace TCG.Tests.Services
+{
+    /// <summary>
+    /// Fresh service stand-ins and no RootController at the start of every test.
+    /// </summary>
+    public abstract class ServicesTestBase : GameTest
+    {
+        protected ServicesTestBase()
+        {
+            if (RootController.Instance != null)
+            {
+                RootController.Delete();
+            }
+            GameSparksServer.Reset();
+            WebApiServer.Reset();
+            BillingStore.ResetForTests();
+            AdNetwork.RewardedVideo.ResetForTests();
+            FB.ResetForTests();
+        }
+
+        protected static string BundledProperties
+        {
+            get { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "BalanceProperties.txt")); }
+        }
+
+        protected static RootController StartSession()
+        {
+            RootController.Create(BundledProperties);
+            return RootController.Instance;
+        }
+
+        protected static void EndSession()
+        {
+            RootController.Instance.SaveAll();
+            RootController.Delete();
+        }
+
+        protected static WebClient AddWebClient()
+        {
+            return new GameObject("WebClient").AddComponent<WebClient>();
+        }
+
+        /// <summary>Runs frames until the callback has given its result.</summary>
+        protected static T Await<T>(Action<Action<T>> call) where T : class
+        {
+            T result = null;
+            call(r => result = r);
+            Xunit.Assert.True(EngineLoop.RunUntil(() => result != null, 10f), "no answer");
+            return result;
+        }
+
+        protected static Result Register(string name, string password)
+        {
+            return Await<Result>(cb => RootController.Instance.GameSparksControllerForever.Authenticator.Register(name, name, password, cb));
+        }
+
+        protected static Result Login(string name, string password)
+        {
+            var auth = RootController.Instance.GameSparksControllerForever.Authenticator;
+            auth.Logout();
+            EngineLoop.Step();
+            return Await<Result>(cb => auth.Login(name, password, cb));
+        }
+    }
+}

@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using IXBERO.AlertSystem;
+using TCG.Battle;
+using TCG.Controller;
+using TCG.SceneLoading;
+using TCG.Tests.Battle;
+using TCG.Tests.UIFoundation;
+using TCG.Track;
+using TCG.Tutorial;
+using TCG.UI;
+using TCG.Webservice;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace TCG.Tests.Tutorial
+{
+    /// <summary>
+    /// What the scenes of the start and of the tutorials would hold. Objects are built inactive,
+    /// their serialized fields set (an empty one gets a child object of its type, as the scene's
+    /// object would have), and then woken, as a loaded scene is.
+    /// </summary>
+    internal static class TutorialScenes
+    {
+        public static string Properties
+        {
+            get { return Resources.Load<TextAsset>("BalanceProperties").text; }
+        }
+
+        /// <summary>
+        /// The boot scene: First with the properties and its inactive initializers object, which
+        /// carries the always-on components and the tutorial overlay.
+        /// </summary>
+        public static First Boot(string properties)
+        {
+            var initializers = new GameObject("Initializers");
+            initializers.SetActive(false);
+            initializers.AddComponent<DontDestroyOnLoad>();
+            initializers.AddComponent<WebClient>();
+            initializers.AddComponent<Tracking>();
+            initializers.AddComponent<StorageController>();
+            initializers.AddComponent<CloudSaveRoutineController>();
+            initializers.AddComponent<FacebookController>();
+            initializers.AddComponent<ExceptionReporter>();
+            initializers.AddComponent<PlayerDataServerCallHandler>();
+            MakeTutorialPresenter(initializers.transform);
+
+            var boot = new GameObject("First");
+            boot.SetActive(false);
+            var first = boot.AddComponent<First>();
+            SceneKit.Set(first, "propertiesAsset", new TextAsset(properties));
+            SceneKit.Set(first, "initializers", initializers);
+            boot.SetActive(true);
+            return first;
+        }
+
+        /// <summary>
+        /// The tutorial overlay with a place for every text, pointer and highlight key the
+        /// tutorials name.
+        /// </summary>
+        public static TutorialPresenter MakeTutorialPresenter(Transform parent)
+        {
+            var go = new GameObject("TutorialPresenter");
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            var presenter = go.AddComponent<TutorialPresenter>();
+            Fill(presenter);
+            var canvas = (Canvas)Get(presenter, "canvas");
+            canvas.worldCamera = new GameObject("TutorialCamera").AddComponent<Camera>();
+            canvas.worldCamera.transform.SetParent(go.transform, false);
+            var texts = new List<TutorialPresenter.TextPosition>();
+            foreach (string key in new[] { "center", "battleViewCenter", "onOpponentTableCards", "onPlayerTableCards", "belowInfoCard", "belowDeck", "topOfCoinsTutorial" })
+            {
+                texts.Add(new TutorialPresenter.TextPosition { key = key });
+            }
+            var positions = new List<TutorialPresenter.Position>();
+            foreach (string key in new[] { "cardInfoViewEnergy", "cardInfoViewAttack", "cardInfoViewHealth", "opponentHealthBar", "playerEnergyBar", "uniqueBattlegroundCards", "storeButtonPointer", "cardCollectionButtonPointer", "campaignButtonPointer", "cardPackViewProgresBar", "cardPackSlot0", "cardPackSlot1", "cardPackSlot2", "cardPackSlot3", "previousBattlegroundButton", "battleButtonWorldMap", "storeButtonBadge", "cardCollectionButtonBadge", "campaignButtonBadge" })
+            {
+                positions.Add(new TutorialPresenter.Position { key = key });
+            }
+            SceneKit.Set(presenter, "textPositions", texts.ToArray());
+            SceneKit.Set(presenter, "positions", positions.ToArray());
+            SceneKit.Set(presenter, "highlightRects", new[] { new TutorialPresenter.HighlighRect { key = "deck" } });
+            go.SetActive(true);
+            return presenter;
+        }
+
+        /// <summary>
+        /// Each loading screen's scene holds its loader.
+        /// </summary>
+        public static void LoadingScreens()
+        {
+            SceneManager.SceneContent["CalrofenWelcomeLoadingScreen"] = () => Make<WelcomeTutorialLoader>("Loader");
+            SceneManager.SceneContent["CalrofenSplashLoadingScreen"] = () => Make<CalrofenSplashLoader>("Loader");
+            SceneManager.SceneContent["LoadingScreen"] = () => Make<RegularLoader>("Loader");
+        }
+
+        /// <summary>
+        /// "BattleView" holds the battle (the tutorial controller with the tutorial AI), its entry
+        /// point and its alerts; the last one built is handed to onBuilt.
+        /// </summary>
+        public static void BattleView(Action<BattleScene<BattleControllerTutorial>> onBuilt = null)
+        {
+            SceneManager.SceneContent["BattleView"] = () =>
+            {
+                var scene = new BattleScene<BattleControllerTutorial>();
+                // The scene's AI is the tutorial one.
+                scene.Ai.enabled = false;
+                var ai = scene.Controller.gameObject.AddComponent<AiControllerTutorial>();
+                SceneKit.Set(ai, "battleController", scene.Controller);
+                SceneKit.Set(scene.Controller, "aiController", ai);
+
+                var entry = new GameObject("EntryPoint");
+                entry.SetActive(false);
+                var entryPoint = entry.AddComponent<BattleSceneEntryPoint>();
+                SceneKit.Set(entryPoint, "_tutorialBattleController", scene.Controller);
+                entry.SetActive(true);
+
+                Alerts(typeof(MinimalCardInfoAlert), typeof(GenericAlert), typeof(CardInfoAlert));
+                if (onBuilt != null)
+                {
+                    onBuilt(scene);
+                }
+            };
+        }
+
+        /// <summary>
+        /// "Main" holds the navigation with the card pack view and the given views, the tab bar
+        /// and the alerts the tutorials listen to.
+        /// </summary>
+        public static void MainView(params Type[] viewTypes)
+        {
+            SceneManager.SceneContent["Main"] = () =>
+            {
+                var root = new GameObject("Canvas", typeof(RectTransform));
+                root.SetActive(false);
+                var navigationObject = new GameObject("Navigation", typeof(RectTransform));
+                navigationObject.transform.SetParent(root.transform, false);
+                var views = new List<ViewController>();
+                var types = new List<Type>(viewTypes);
+                types.Add(typeof(CardPackView));
+                foreach (Type type in types)
+                {
+                    var view = (ViewController)Child(navigationObject.GetComponent<RectTransform>(), type.Name).AddComponent(type);
+                    Fill(view);
+                    views.Add(view);
+                }
+                var navigation = navigationObject.AddComponent<NavigationController>();
+                SceneKit.Set(navigation, "viewControllers", views);
+                Fill(navigation);
+                var tabBar = Child(root.GetComponent<RectTransform>(), "TabBar").AddComponent<TabBarController>();
+                SceneKit.Set(tabBar, "navigationController", navigation);
+                SceneKit.Set(tabBar, "tabButtons", new List<TabBarButton>());
+                Fill(tabBar);
+                root.SetActive(true);
+                Alerts(typeof(LevelupAlert), typeof(CardInfoAlert), typeof(GenericAlert));
+            };
+        }
+
+        public static AlertController Alerts(params Type[] alertTypes)
+        {
+            var root = new GameObject("Alerts");
+            root.SetActive(false);
+            var alerts = new List<Alert>();
+            foreach (Type type in alertTypes)
+            {
+                var alertObject = new GameObject(type.Name);
+                alertObject.transform.SetParent(root.transform, false);
+                var alert = (Alert)alertObject.AddComponent(type);
+                Fill(alert);
+                alerts.Add(alert);
+            }
+            var controller = root.AddComponent<AlertController>();
+            Fill(controller);
+            SceneKit.Set(controller, "alerts", alerts);
+            root.SetActive(true);
+            return controller;
+        }
+
+        public static T Make<T>(string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            Fill(component);
+            go.SetActive(true);
+            return component;
+        }
+
+        /// <summary>
+        /// Gives every empty serialized field what the scene's object would hold: a child object
+        /// with a component of the field's type, an empty array, a straight curve.
+        /// </summary>
+        public static void Fill(Component component, int depth = 0)
+        {
+            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.IsInitOnly)
+                    {
+                        continue;
+                    }
+                    object value = field.GetValue(component);
+                    Type type = field.FieldType;
+                    if (type == typeof(AnimationCurve) && value == null)
+                    {
+                        field.SetValue(component, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+                    }
+                    else if (type.IsArray && value == null)
+                    {
+                        field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
+                    }
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && value == null)
+                    {
+                        field.SetValue(component, Activator.CreateInstance(type));
+                    }
+                    else if (type == typeof(GameObject) && (GameObject)value == null)
+                    {
+                        field.SetValue(component, Child(component, field.Name));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && (Component)value == null && depth < 4 && !IsSceneSingleton(type))
+                    {
+                        var child = Child(component, field.Name);
+                        Component part = child.AddComponent(type);
+                        if (!(part is Transform))
+                        {
+                            Fill(part, depth + 1);
+                        }
+                        field.SetValue(component, part);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The scene holds one of these; a field naming one is set by the builder.
+        /// </summary>
+        private static bool IsSceneSingleton(Type type)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                if (t == typeof(AlertController) || (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(MonoBehaviourSingleton<>) || t.GetGenericTypeDefinition() == typeof(IXBERO.UI.UIBehaviourSingleton<>))))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static GameObject Child(Component parent, string name)
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        public static object Get(object target, string field)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return info.GetValue(target);
+                }
+            }
+            throw new ArgumentException(target.GetType().Name + " has no field " + field);
+        }
+    }
+}
