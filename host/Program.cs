@@ -2,10 +2,12 @@
  * The start. Unity would load the boot scene, whose First component holds the bundled balance
  * properties and an inactive initializers object, and then run frames. This program does that on
  * the engine stand-in: it points the stand-in at the bundled resources and a data folder
- * (TCG_DATA_DIR, else the stand-in's folder under the user's home), builds the boot object, runs
+ * (TCG_DATA_DIR, else the stand-in's folder under the user's home), builds the boot object (the
+ * tutorial overlay sits on the initializers object too, as it needs the RootController), runs
  * frames and prints the game's log (the stand-in's Debug output) and the scenes the game loads.
  * The loading screens' scenes are not written either, so their loader objects are made here when
- * the game asks for them, which lets the load go on to the scene First chose. At the end the game
+ * the game asks for them, which lets the load go on to the scene First chose; that scene is empty,
+ * so the game's hooks that look for its views and alerts log errors. At the end the game
  * is sent to the background and quit, as a phone would, so it saves; a second run with the same
  * data folder finds that save.
  */
@@ -16,6 +18,7 @@ using TCG;
 using TCG.Controller;
 using TCG.SceneLoading;
 using TCG.Track;
+using TCG.Tutorial;
 using TCG.Webservice;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -87,6 +90,9 @@ namespace Host
             initializers.AddComponent<FacebookController>();
             initializers.AddComponent<ExceptionReporter>();
             initializers.AddComponent<PlayerDataServerCallHandler>();
+            var tutorialOverlay = new GameObject("TutorialPresenter");
+            tutorialOverlay.transform.SetParent(initializers.transform, false);
+            Fill(tutorialOverlay.AddComponent<TutorialPresenter>(), 0);
 
             var boot = new GameObject("First");
             boot.SetActive(false);
@@ -130,6 +136,10 @@ namespace Host
                     if (field.FieldType == typeof(AnimationCurve) && value == null)
                     {
                         field.SetValue(component, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+                    }
+                    else if (field.FieldType.IsArray && value == null)
+                    {
+                        field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
                     }
                     else if (field.FieldType == typeof(GameObject) && (GameObject)value == null)
                     {

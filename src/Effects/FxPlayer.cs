@@ -31,6 +31,8 @@ namespace TCG.Effects {
 			foreach (GameObject instance in _fxInstances) {
 				Destroy(instance);
 			}
+			_fxInstances.Clear();
+			_fxDurations.Clear();
 		}
 
 		#endregion

@@ -2,6 +2,8 @@
  * Game-wide settings. VersionLockDates maps an app version to the UTC time from which that
  * version is locked. The property is a list of "version@date" entries, e.g.
  * "game.versionLockDates = 1.3.0@2017-06-01T00:00:00Z, 1.3.1@2017-07-01T12:00:00Z".
+ * RequiredVersion and LatestVersion name the lowest version that may still be played and the
+ * newest one; empty means none.
  */
 using System;
 using System.Collections.Generic;

@@ -65,12 +65,8 @@ namespace TCG.UI
         public void OnOpenNowClicked()
         {
             var slot = Promise.OccupiedSlotIndex;
-            var controller = RootController.Instance.CardPackController;
             Hide();
-            if (controller.SpeedUp(slot))
-            {
-                controller.OpenPack(slot);
-            }
+            RootController.Instance.CardPackController.OpenPackWithDiamonds(slot);
         }
 
         public void OnCloseClicked()

@@ -119,6 +119,7 @@ namespace TCG.UI
             // event ever fires.
             OnPlayerCardsChanged();
             UpdateTournamentBadge();
+            UpdateCampaignBadge();
 
             UIBehaviourSingleton<NavigationController>.Instance.ViewShownEvent += OnViewShown;
 

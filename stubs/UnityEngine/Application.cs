@@ -17,45 +17,6 @@ namespace UnityEngine
         Exception = 4
     }
 
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
-    public enum SystemLanguage
-    {
-        Arabic = 1,
-        Chinese = 6,
-        Dutch = 9,
-        English = 10,
-        French = 14,
-        German = 15,
-        Italian = 21,
-        Japanese = 22,
-        Korean = 23,
-        Polish = 27,
-        Portuguese = 28,
-        Russian = 30,
-        Spanish = 34,
-        Swedish = 35,
-        Turkish = 37,
-        Unknown = 42
-    }
-
     public class UnityException : Exception
     {
         public UnityException()
@@ -144,6 +105,21 @@ namespace UnityEngine
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, GameFrames(exception.StackTrace));
         }
 
+        /// <summary>The current stack trace from the caller of Debug on.</summary>
+        private static string CallerFrames()
+        {
+            List<string> kept = new List<string>();
+            foreach (string line in Environment.StackTrace.Split('\n'))
+            {
+                string l = line.TrimStart();
+                if (!l.StartsWith("at System.Environment.", StringComparison.Ordinal) && !l.StartsWith("at UnityEngine.Debug.", StringComparison.Ordinal))
+                {
+                    kept.Add(line.TrimEnd('\r'));
+                }
+            }
+            return string.Join("\n", kept);
+        }
+
         /// <summary>The stack trace without the stand-in's reflection frames (those that call the message).</summary>
         private static string GameFrames(string stackTrace)
         {
@@ -162,57 +138,12 @@ namespace UnityEngine
             return string.Join("\n", kept);
         }
 
-        public static void LogAssertion(object message)
-        {
-            Write(LogType.Assert, message, null);
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed", null);
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message, null);
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
-        public static void Break()
-        {
-        }
-
         private static void Write(LogType type, object message, string stackTrace)
         {
             string text = message == null ? "Null" : message.ToString();
             string prefix = type == LogType.Log ? string.Empty : "[" + type + "] ";
             Console.WriteLine(type == LogType.Exception ? prefix + text + "\n" + stackTrace : prefix + text);
-            Application.RaiseLog(text, stackTrace ?? Environment.StackTrace, type);
+            Application.RaiseLog(text, stackTrace ?? CallerFrames(), type);
         }
     }
 
@@ -221,12 +152,6 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static event LogCallback logMessageReceived;
-
-        public static event LogCallback logMessageReceivedThreaded;
-
-        public static event Action quitting;
-
-        public static event Action<bool> focusChanged;
 
         /// <summary>The last URL given to OpenURL (nothing is opened).</summary>
         public static string LastOpenedURL { get; private set; }
@@ -248,94 +173,12 @@ namespace UnityEngine
             }
         }
 
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string dir = Path.Combine(persistentDataPath, "cache");
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
-        }
-
-        public static string dataPath
-        {
-            get { return AppContext.BaseDirectory; }
-        }
-
-        public static string streamingAssetsPath
-        {
-            get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
-        }
-
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.LinuxPlayer; }
-        }
-
-        public static bool isEditor
-        {
-            get { return false; }
-        }
-
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
-
-        public static bool isMobilePlatform
-        {
-            get { return false; }
-        }
-
-        public static bool isFocused
-        {
-            get { return true; }
-        }
-
-        public static string version
-        {
-            get { return "1.4.5"; }
-        }
-
-        public static string unityVersion
-        {
-            get { return "2018.4.0f1"; }
-        }
-
         public static string identifier
         {
             get { return "com.studio.cardbattle"; }
         }
 
-        public static string productName
-        {
-            get { return "Card Battle"; }
-        }
-
-        public static string companyName
-        {
-            get { return "Studio"; }
-        }
-
-        public static string installerName
-        {
-            get { return string.Empty; }
-        }
-
-        public static SystemLanguage systemLanguage
-        {
-            get { return SystemLanguage.English; }
-        }
-
-        public static NetworkReachability internetReachability
-        {
-            get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
-        }
-
         public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; }
 
         public static void OpenURL(string url)
         {
@@ -345,21 +188,18 @@ namespace UnityEngine
         public static void Quit()
         {
             QuitRequested = true;
-            if (quitting != null)
-            {
-                quitting();
-            }
         }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             // A listener that throws is reported on the console only, so logging never fails or recurses.
-            foreach (LogCallback handler in new[] { logMessageReceived, logMessageReceivedThreaded })
+            LogCallback handlers = logMessageReceived;
+            if (handlers == null)
             {
-                if (handler == null)
-                {
-                    continue;
-                }
+                return;
+            }
+            foreach (LogCallback handler in handlers.GetInvocationList())
+            {
                 try
                 {
                     handler(condition, stackTrace, type);
@@ -374,13 +214,9 @@ namespace UnityEngine
         internal static void ResetState()
         {
             logMessageReceived = null;
-            logMessageReceivedThreaded = null;
-            quitting = null;
-            focusChanged = null;
             LastOpenedURL = null;
             QuitRequested = false;
             targetFrameRate = -1;
-            runInBackground = false;
         }
     }
 

@@ -27,12 +27,6 @@ namespace UnityEngine
             get { return _gameObject != null ? _gameObject.transform : null; }
         }
 
-        public string tag
-        {
-            get { return _gameObject.tag; }
-            set { _gameObject.tag = value; }
-        }
-
         public new string name
         {
             get { return _gameObject != null ? _gameObject.name : base.name; }
@@ -49,11 +43,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag)
-        {
-            return _gameObject.CompareTag(tag);
-        }
-
         public T GetComponent<T>()
         {
             return _gameObject.GetComponent<T>();
@@ -62,26 +51,6 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             return _gameObject.GetComponent(type);
-        }
-
-        public Component GetComponent(string type)
-        {
-            return _gameObject.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return _gameObject.GetComponents<T>();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            _gameObject.GetComponents(results);
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return _gameObject.GetComponents(type);
         }
 
         public T GetComponentInChildren<T>()
@@ -109,11 +78,6 @@ namespace UnityEngine
             return _gameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-        {
-            _gameObject.GetComponentsInChildren(includeInactive, result);
-        }
-
         public T GetComponentInParent<T>()
         {
             return _gameObject.GetComponentInParent<T>();
@@ -122,16 +86,6 @@ namespace UnityEngine
         public Component GetComponentInParent(Type type)
         {
             return _gameObject.GetComponentInParent(type);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return _gameObject.GetComponentsInParent<T>(includeInactive);
-        }
-
-        public void SendMessage(string methodName)
-        {
-            _gameObject.SendMessage(methodName);
         }
 
         internal virtual void OnHierarchyActivated()
@@ -198,14 +152,7 @@ namespace UnityEngine
                 m_Enabled = value;
                 if (gameObject != null && Awoken && gameObject.activeInHierarchy)
                 {
-                    if (value)
-                    {
-                        SetEnabledState(true);
-                    }
-                    else
-                    {
-                        SetEnabledState(false);
-                    }
+                    SetEnabledState(value);
                 }
             }
         }
@@ -265,7 +212,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -279,17 +225,6 @@ namespace UnityEngine
                 return null;
             }
             return Coroutines.Start(this, routine);
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = Messages.Find(GetType(), methodName, 0);
-            if (m == null)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
         }
 
         public void StopCoroutine(IEnumerator routine)
@@ -308,36 +243,6 @@ namespace UnityEngine
         public void StopAllCoroutines()
         {
             Coroutines.StopAll(this);
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            Invokes.Add(this, methodName, time, -1f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            Invokes.Add(this, methodName, time, repeatRate);
-        }
-
-        public void CancelInvoke()
-        {
-            Invokes.Cancel(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            Invokes.Cancel(this, methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Invokes.IsInvoking(this, methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
 
         internal override void OnStoppedRunning()
@@ -382,11 +287,6 @@ namespace UnityEngine
                 Cache[key] = found;
             }
             return found;
-        }
-
-        public static bool Has(object target, string name)
-        {
-            return Find(target.GetType(), name, 0) != null;
         }
 
         public static void Send(object target, string name, params object[] args)

@@ -7,48 +7,24 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
 
     public class Camera : Behaviour
     {
         public float depth { get; set; }
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
 
-        public static Camera main
+        /// <summary>Nothing is drawn.</summary>
+        public void Render()
         {
-            get
-            {
-                foreach (Camera c in Object.FindObjectsOfType<Camera>())
-                {
-                    if (c.isActiveAndEnabled && c.CompareTag("MainCamera"))
-                    {
-                        return c;
-                    }
-                }
-                return null;
-            }
         }
 
-        public int pixelWidth
+        private int pixelWidth
         {
             get { return targetTexture != null ? targetTexture.width : Screen.width; }
         }
 
-        public int pixelHeight
+        private int pixelHeight
         {
             get { return targetTexture != null ? targetTexture.height : Screen.height; }
         }
@@ -75,29 +51,9 @@ namespace UnityEngine
             return transform.TransformPoint(local);
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
-
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
             return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-        }
-
-        public void Render()
-        {
         }
     }
 
@@ -108,34 +64,6 @@ namespace UnityEngine
         private bool _instanced;
 
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-
-        public Bounds bounds
-        {
-            get { return new Bounds(transform.position, Vector3.zero); }
-        }
-
-        public Material sharedMaterial
-        {
-            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
-            set
-            {
-                m_Materials = new[] { value };
-                _instanced = false;
-            }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Materials.Clone(); }
-            set
-            {
-                m_Materials = (Material[])value.Clone();
-                _instanced = false;
-            }
-        }
 
         /// <summary>Like Unity, the first read gives this renderer its own copies of the materials.</summary>
         public Material material
@@ -145,7 +73,11 @@ namespace UnityEngine
                 Instance();
                 return m_Materials.Length > 0 ? m_Materials[0] : null;
             }
-            set { sharedMaterial = value; }
+            set
+            {
+                m_Materials = new[] { value };
+                _instanced = true;
+            }
         }
 
         public Material[] materials
@@ -155,7 +87,11 @@ namespace UnityEngine
                 Instance();
                 return (Material[])m_Materials.Clone();
             }
-            set { sharedMaterials = value; }
+            set
+            {
+                m_Materials = (Material[])value.Clone();
+                _instanced = true;
+            }
         }
 
         private void Instance()
@@ -200,9 +136,6 @@ namespace UnityEngine
             get { return m_Color; }
             set { m_Color = value; }
         }
-
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class TrailRenderer : Renderer
@@ -223,14 +156,6 @@ namespace UnityEngine
         {
             get { return m_EndWidth; }
             set { m_EndWidth = value; }
-        }
-
-        public float widthMultiplier { get; set; } = 1f;
-        public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
-
-        public void Clear()
-        {
         }
     }
 
@@ -253,25 +178,6 @@ namespace UnityEngine
         {
             get { return Time; }
         }
-
-        public float length
-        {
-            get { return 1f; }
-        }
-
-        public bool loop
-        {
-            get { return false; }
-        }
-
-        public bool IsName(string name)
-        {
-            return Animator.StringToHash(name) == Hash;
-        }
-    }
-
-    public class RuntimeAnimatorController : Object
-    {
     }
 
     /// <summary>No state machine: triggers, bools, ints and floats are recorded; the current state is the one last
@@ -286,9 +192,6 @@ namespace UnityEngine
         private float _stateTime;
 
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool applyRootMotion { get; set; }
 
         public static int StringToHash(string name)
         {
@@ -344,10 +247,7 @@ namespace UnityEngine
         }
 
         public void Play(string stateName) { Play(StringToHash(stateName), -1, 0f); }
-        public void Play(string stateName, int layer) { Play(StringToHash(stateName), layer, 0f); }
-        public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
         public void Play(int stateNameHash) { Play(stateNameHash, -1, 0f); }
-        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, 0f); }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
@@ -355,25 +255,9 @@ namespace UnityEngine
             _stateTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration)
-        {
-            Play(stateName);
-        }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return new AnimatorStateInfo { Hash = _state, Time = _stateTime };
-        }
-
-        public bool IsInTransition(int layerIndex)
-        {
-            return false;
-        }
-
-        public void Rebind()
-        {
-            _state = 0;
-            _stateTime = 0f;
         }
 
         public void Update(float deltaTime)
@@ -393,7 +277,6 @@ namespace UnityEngine
         private double _playingUntil = -1;
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
 
         public bool isPlaying
         {
@@ -406,31 +289,15 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Play(string animation)
-        {
-            return Play();
-        }
-
         public void Stop()
         {
             _playingUntil = -1;
-        }
-
-        public bool IsPlaying(string name)
-        {
-            return isPlaying;
         }
     }
 
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1f;
-    }
-
-    public enum ParticleSystemStopBehavior
-    {
-        StopEmittingAndClear = 0,
-        StopEmitting = 1
     }
 
     /// <summary>Play starts it; a non-looping system stops by itself after main.duration.</summary>
@@ -447,7 +314,6 @@ namespace UnityEngine
 
         private double _startedAt = -1;
         private bool _playing;
-        private bool _paused;
 
         public struct MainModule
         {
@@ -469,12 +335,6 @@ namespace UnityEngine
                 get { return _system.m_Duration; }
                 set { _system.m_Duration = value; }
             }
-
-            public bool playOnAwake
-            {
-                get { return _system.m_PlayOnAwake; }
-                set { _system.m_PlayOnAwake = value; }
-            }
         }
 
         public MainModule main
@@ -484,27 +344,12 @@ namespace UnityEngine
 
         public bool isPlaying
         {
-            get { return _playing && !_paused && !Finished; }
+            get { return _playing && !Finished; }
         }
 
         public bool isStopped
         {
             get { return !_playing || Finished; }
-        }
-
-        public bool isPaused
-        {
-            get { return _paused; }
-        }
-
-        public bool isEmitting
-        {
-            get { return isPlaying; }
-        }
-
-        public float time
-        {
-            get { return _playing ? (float)(Time.TimeExact - _startedAt) : 0f; }
         }
 
         private bool Finished
@@ -522,80 +367,24 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Starts this system and those below it (a playing one keeps its start time).</summary>
         public void Play()
         {
-            Play(true);
-        }
-
-        public void Play(bool withChildren)
-        {
-            if (!_playing || Finished)
+            foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true))
             {
-                _startedAt = Time.TimeExact;
-            }
-            _playing = true;
-            _paused = false;
-            if (withChildren)
-            {
-                foreach (ParticleSystem child in ChildSystems())
+                if (!ps._playing || ps.Finished)
                 {
-                    child.Play(false);
+                    ps._startedAt = Time.TimeExact;
                 }
+                ps._playing = true;
             }
         }
 
         public void Stop()
         {
-            Stop(true);
-        }
-
-        public void Stop(bool withChildren)
-        {
-            Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
-        }
-
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
-        {
-            _playing = false;
-            _paused = false;
-            if (withChildren)
-            {
-                foreach (ParticleSystem child in ChildSystems())
-                {
-                    child.Stop(false, stopBehavior);
-                }
-            }
-        }
-
-        public void Pause()
-        {
-            _paused = true;
-        }
-
-        public void Clear()
-        {
-        }
-
-        public void Clear(bool withChildren)
-        {
-        }
-
-        public void Simulate(float t)
-        {
-        }
-
-        public void Emit(int count)
-        {
-        }
-
-        private IEnumerable<ParticleSystem> ChildSystems()
-        {
             foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true))
             {
-                if (ps != this)
-                {
-                    yield return ps;
-                }
+                ps._playing = false;
             }
         }
     }
@@ -616,10 +405,6 @@ namespace UnityEngine
         }
 
         public bool loop { get; set; }
-        public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public UnityEngine.Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         /// <summary>The last clip given to PlayOneShot.</summary>
@@ -636,86 +421,21 @@ namespace UnityEngine
             _playingUntil = Time.TimeExact + (m_Clip != null ? m_Clip.length : 0f);
         }
 
-        public void Play(ulong delay)
-        {
-            Play();
-        }
-
         public void Stop()
         {
             _playing = false;
-        }
-
-        public void Pause()
-        {
-            _playing = false;
-        }
-
-        public void UnPause()
-        {
-            _playing = m_Clip != null;
         }
 
         public void PlayOneShot(AudioClip clip)
         {
             LastOneShot = clip;
         }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            LastOneShot = clip;
-        }
-    }
-
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
-
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
     }
 
     public class Canvas : Behaviour
     {
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public string sortingLayerName { get; set; } = "Default";
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    Canvas c = t.GetComponent<Canvas>();
-                    if (c != null)
-                    {
-                        root = c;
-                    }
-                }
-                return root;
-            }
-        }
-
-        public bool isRootCanvas
-        {
-            get { return rootCanvas == this; }
-        }
-
-        public static void ForceUpdateCanvases()
-        {
-        }
     }
 
     public class CanvasGroup : Component
@@ -728,9 +448,6 @@ namespace UnityEngine
 
         [SerializeField]
         private bool m_BlocksRaycasts = true;
-
-        [SerializeField]
-        private bool m_IgnoreParentGroups;
 
         public float alpha
         {
@@ -749,19 +466,6 @@ namespace UnityEngine
             get { return m_BlocksRaycasts; }
             set { m_BlocksRaycasts = value; }
         }
-
-        public bool ignoreParentGroups
-        {
-            get { return m_IgnoreParentGroups; }
-            set { m_IgnoreParentGroups = value; }
-        }
-    }
-
-    public class CanvasRenderer : Component
-    {
-        public void SetAlpha(float alpha)
-        {
-        }
     }
 
     public class Collider2D : Behaviour
@@ -771,28 +475,6 @@ namespace UnityEngine
         public virtual Bounds bounds
         {
             get { return new Bounds(transform.position, Vector3.zero); }
-        }
-
-        public bool OverlapPoint(Vector2 point)
-        {
-            Bounds b = bounds;
-            return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y;
-        }
-    }
-
-    public class BoxCollider2D : Collider2D
-    {
-        public Vector2 size { get; set; } = Vector2.one;
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Bounds b = new Bounds(transform.TransformPoint(offset), Vector3.zero);
-                b.Encapsulate(transform.TransformPoint(offset - size * 0.5f));
-                b.Encapsulate(transform.TransformPoint(offset + size * 0.5f));
-                return b;
-            }
         }
     }
 
@@ -806,21 +488,6 @@ namespace UnityEngine
         {
             get { return (Vector2[])m_Points.Clone(); }
             set { m_Points = (Vector2[])value.Clone(); }
-        }
-
-        public int pathCount
-        {
-            get { return 1; }
-        }
-
-        public Vector2[] GetPath(int index)
-        {
-            return points;
-        }
-
-        public void SetPath(int index, Vector2[] points)
-        {
-            this.points = points;
         }
 
         public override Bounds bounds
@@ -848,79 +515,16 @@ namespace UnityEngine
         public static void DrawSphere(Vector3 center, float radius)
         {
         }
-
-        public static void DrawWireSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawLine(Vector3 from, Vector3 to)
-        {
-        }
-
-        public static void DrawCube(Vector3 center, Vector3 size)
-        {
-        }
-
-        public static void DrawWireCube(Vector3 center, Vector3 size)
-        {
-        }
-    }
-
-    public enum TextAnchor
-    {
-        UpperLeft = 0,
-        UpperCenter = 1,
-        UpperRight = 2,
-        MiddleLeft = 3,
-        MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8
-    }
-
-    public enum FontStyle
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        BoldAndItalic = 3
-    }
-
-    public class GUIStyleState
-    {
-        public Color textColor { get; set; }
-        public Texture2D background { get; set; }
     }
 
     public class GUIStyle
     {
-        public GUIStyle()
-        {
-            normal = new GUIStyleState();
-        }
-
-        public GUIStyle(GUIStyle other)
-        {
-            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-            fontSize = other.fontSize;
-            alignment = other.alignment;
-            fontStyle = other.fontStyle;
-        }
-
-        public GUIStyleState normal { get; set; }
-        public int fontSize { get; set; }
-        public TextAnchor alignment { get; set; }
-        public FontStyle fontStyle { get; set; }
-        public Font font { get; set; }
     }
 
     /// <summary>Immediate-mode GUI: nothing is drawn; calls are accepted.</summary>
     public class GUI
     {
-        public static Color color { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
 
         public static void BeginGroup(Rect position)
         {
@@ -934,17 +538,8 @@ namespace UnityEngine
         {
         }
 
-        public static void Label(Rect position, string text)
-        {
-        }
-
         public static void Label(Rect position, string text, GUIStyle style)
         {
-        }
-
-        public static bool Button(Rect position, string text)
-        {
-            return false;
         }
     }
 
@@ -989,64 +584,20 @@ namespace UnityEngine
         {
         }
     }
-
-    public static class RectTransformUtility
-    {
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            Vector3 world = cam != null ? cam.ScreenToWorldPoint(screenPoint) : (Vector3)screenPoint;
-            localPoint = rect.InverseTransformPoint(world);
-            return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 local;
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local);
-            return rect.rect.Contains(local);
-        }
-    }
 }
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixer : UnityEngine.Object
-    {
-        public bool SetFloat(string name, float value)
-        {
-            return true;
-        }
-    }
 
     public class AudioMixerGroup : UnityEngine.Object
     {
-        public AudioMixer audioMixer { get; set; }
     }
 }
 
 namespace UnityEngine.Assertions
 {
+    /// <summary>Imported by the game but not called; the namespace is declared here.</summary>
     public static class Assert
     {
-        public static void IsTrue(bool condition)
-        {
-            IsTrue(condition, null);
-        }
-
-        public static void IsTrue(bool condition, string message)
-        {
-            if (!condition)
-            {
-                Debug.LogAssertion("Assertion failed. " + (message ?? string.Empty));
-            }
-        }
-
-        public static void IsNotNull(object value, string message = null)
-        {
-            if (value == null || (value is UnityEngine.Object && (UnityEngine.Object)value == null))
-            {
-                Debug.LogAssertion("Assertion failed. Value was Null. " + (message ?? string.Empty));
-            }
-        }
     }
 }

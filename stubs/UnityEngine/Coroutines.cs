@@ -1,8 +1,7 @@
-// Plain stand-in for Unity's Time, coroutines (Coroutine, yield instructions) and Invoke, written for this port.
+// Plain stand-in for Unity's Time and coroutines (Coroutine, yield instructions), written for this port.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -14,7 +13,6 @@ namespace UnityEngine
         private static float _unscaledDeltaTime;
         private static float _timeScale = 1f;
         private static int _frameCount;
-        private static double _levelLoadTime;
 
         internal static double TimeExact { get { return _time; } }
         internal static double UnscaledTimeExact { get { return _unscaledTime; } }
@@ -23,12 +21,6 @@ namespace UnityEngine
         public static float deltaTime { get { return _deltaTime; } }
         public static float unscaledTime { get { return (float)_unscaledTime; } }
         public static float unscaledDeltaTime { get { return _unscaledDeltaTime; } }
-        public static float realtimeSinceStartup { get { return (float)_unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(_time - _levelLoadTime); } }
-        public static float smoothDeltaTime { get { return _deltaTime; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return (float)_time; } }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get { return _frameCount; } }
 
         public static float timeScale
@@ -53,11 +45,6 @@ namespace UnityEngine
             _time += _deltaTime;
         }
 
-        internal static void MarkLevelLoad()
-        {
-            _levelLoadTime = _time;
-        }
-
         internal static void Reset()
         {
             _time = 0;
@@ -66,8 +53,6 @@ namespace UnityEngine
             _unscaledDeltaTime = 0f;
             _timeScale = 1f;
             _frameCount = 0;
-            _levelLoadTime = 0;
-            fixedDeltaTime = 0.02f;
         }
     }
 
@@ -83,6 +68,7 @@ namespace UnityEngine
         internal bool Done;
         internal object Waiting;
         internal double ResumeAt;
+        internal int YieldFrame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator root)
         {
@@ -103,10 +89,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
 
@@ -242,6 +224,11 @@ namespace UnityEngine
                 {
                     continue;
                 }
+                if (!endOfFrame && c.YieldFrame >= Time.frameCount && !(c.Waiting is Coroutine))
+                {
+                    // What yielded during this frame resumes in a later one.
+                    continue;
+                }
                 if (IsReady(c))
                 {
                     Advance(c);
@@ -281,6 +268,7 @@ namespace UnityEngine
         private static void Advance(Coroutine c)
         {
             c.Waiting = null;
+            c.YieldFrame = Time.frameCount;
             while (!c.Done && c.Stack.Count > 0)
             {
                 IEnumerator top = c.Stack.Peek();
@@ -345,72 +333,6 @@ namespace UnityEngine
             if (!c.Done)
             {
                 Finish(c);
-            }
-        }
-    }
-
-    /// <summary>Invoke/InvokeRepeating timers on scaled time.</summary>
-    internal static class Invokes
-    {
-        private sealed class Entry
-        {
-            public MonoBehaviour Target;
-            public string Method;
-            public double Due;
-            public float Repeat;
-        }
-
-        private static readonly List<Entry> Entries = new List<Entry>();
-
-        public static void Add(MonoBehaviour target, string method, float time, float repeat)
-        {
-            Entries.Add(new Entry { Target = target, Method = method, Due = Time.TimeExact + time, Repeat = repeat });
-        }
-
-        public static void Cancel(MonoBehaviour target, string method)
-        {
-            Entries.RemoveAll(e => ReferenceEquals(e.Target, target) && (method == null || e.Method == method));
-        }
-
-        public static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return Entries.Exists(e => ReferenceEquals(e.Target, target) && e.Method == method);
-        }
-
-        public static void Clear()
-        {
-            Entries.Clear();
-        }
-
-        public static void Run()
-        {
-            double now = Time.TimeExact;
-            foreach (Entry e in Entries.ToArray())
-            {
-                if (e.Target == null)
-                {
-                    Entries.Remove(e);
-                    continue;
-                }
-                if (e.Due > now + 1e-5)
-                {
-                    continue;
-                }
-                if (e.Repeat > 0f)
-                {
-                    e.Due += e.Repeat;
-                }
-                else
-                {
-                    Entries.Remove(e);
-                }
-                MethodInfo m = Messages.Find(e.Target.GetType(), e.Method, 0);
-                if (m == null)
-                {
-                    Debug.LogError("Trying to Invoke method: " + e.Target.GetType().Name + "." + e.Method + " couldn't be called.");
-                    continue;
-                }
-                Messages.Send(e.Target, e.Method);
             }
         }
     }

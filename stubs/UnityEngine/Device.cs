@@ -12,7 +12,6 @@ namespace UnityEngine
         public static int height { get; set; }
         public static float dpi { get; set; }
         public static int sleepTimeout { get; set; }
-        public static ScreenOrientation orientation { get; set; }
 
         static Screen()
         {
@@ -25,17 +24,7 @@ namespace UnityEngine
             height = 1920;
             dpi = 420f;
             sleepTimeout = SleepTimeout.SystemSetting;
-            orientation = ScreenOrientation.Portrait;
         }
-    }
-
-    public enum ScreenOrientation
-    {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
     }
 
     public sealed class SleepTimeout
@@ -60,7 +49,6 @@ namespace UnityEngine
         public static string graphicsDeviceVendor { get; set; } = "None";
         public static string deviceUniqueIdentifier { get; set; } = "00000000000000000000000000000000";
         public static string operatingSystem { get; set; } = Environment.OSVersion.ToString();
-        public static int systemMemorySize { get; set; } = 4096;
     }
 
     public enum TouchPhase
@@ -74,32 +62,20 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public class Gyroscope
     {
         public Vector3 rotationRate { get; set; }
-        public Vector3 gravity { get; set; }
-        public Quaternion attitude { get; set; } = Quaternion.identity;
-        public bool enabled { get; set; }
     }
 
+    /// <summary>No device input: empty touches, zero acceleration and rotation rate unless a test sets them.</summary>
     public static class Input
     {
         private static Gyroscope _gyro = new Gyroscope();
 
-        /// <summary>The touches this frame; empty unless a test sets them.</summary>
         public static Touch[] touches { get; set; } = new Touch[0];
-
-        public static int touchCount
-        {
-            get { return touches.Length; }
-        }
 
         public static Vector3 acceleration { get; set; }
 
@@ -108,33 +84,10 @@ namespace UnityEngine
             get { return _gyro; }
         }
 
-        public static Vector3 mousePosition { get; set; }
-
-        public static Touch GetTouch(int index)
-        {
-            return touches[index];
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return false;
-        }
-
-        public static bool GetMouseButtonDown(int button)
-        {
-            return false;
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return false;
-        }
-
         internal static void ResetState()
         {
             touches = new Touch[0];
             acceleration = Vector3.zero;
-            mousePosition = Vector3.zero;
             _gyro = new Gyroscope();
         }
     }
@@ -180,11 +133,6 @@ namespace UnityEngine
                 Console.WriteLine("[android.util.Log." + methodName + "] " + string.Join(": ", Array.ConvertAll(args, a => Convert.ToString(a))));
                 return default(T);
             }
-            throw new UnityException("AndroidJavaObject: there is no Java VM");
-        }
-
-        public T Get<T>(string fieldName)
-        {
             throw new UnityException("AndroidJavaObject: there is no Java VM");
         }
 

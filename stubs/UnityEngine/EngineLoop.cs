@@ -14,14 +14,13 @@ namespace UnityEngine
         private static readonly List<IFrameOperation> Operations = new List<IFrameOperation>();
 
         /// <summary>Runs one frame: time advances, pending operations (scene loads, WWW) complete, Start, Update,
-        /// invokes, coroutines, LateUpdate, end-of-frame coroutines, then the frame's Destroy calls take effect.</summary>
+        /// coroutines, LateUpdate, end-of-frame coroutines, then the frame's Destroy calls take effect.</summary>
         public static void Step(float deltaTime = 1f / 30f)
         {
             Time.Advance(deltaTime);
             RunOperations();
             RunStarts();
             SendToRunning("Update");
-            Invokes.Run();
             Coroutines.RunFrame(false);
             SendToRunning("LateUpdate");
             Coroutines.RunFrame(true);
@@ -89,16 +88,20 @@ namespace UnityEngine
         /// pending operations, Time, log listeners and the loaded PlayerPrefs.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in GameObjects.ToArray())
+            // Objects made by OnDestroy handlers are destroyed in the next round.
+            for (int round = 0; round < 5 && (GameObjects.Count > 0 || LooseObjects.Count > 0); round++)
             {
-                if (!go.IsDestroyed && go.transform.parent == null)
+                foreach (GameObject go in GameObjects.ToArray())
                 {
-                    go.OnDestroyNow();
+                    if (!go.IsDestroyed && go.transform.parent == null)
+                    {
+                        DestroyNow(go);
+                    }
                 }
-            }
-            foreach (Object o in LooseObjects.ToArray())
-            {
-                o.OnDestroyNow();
+                foreach (Object o in LooseObjects.ToArray())
+                {
+                    DestroyNow(o);
+                }
             }
             GameObjects.Clear();
             LooseObjects.Clear();
@@ -106,7 +109,6 @@ namespace UnityEngine
             PendingDestroys.Clear();
             Operations.Clear();
             Coroutines.Clear();
-            Invokes.Clear();
             Time.Reset();
             PlayerPrefs.Unload();
             Application.ResetState();

@@ -20,11 +20,6 @@ namespace UnityEngine.Events
             Listeners.Clear();
         }
 
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
-
         protected void AddDelegate(Delegate d)
         {
             if (d != null)

@@ -40,7 +40,6 @@ namespace UnityEngine
         {
             this.name = name;
             _activeSelf = active;
-            tag = "Untagged";
             _transform = rect ? new RectTransform() : new Transform();
             _transform.AttachTo(this);
             ComponentList.Add(_transform);
@@ -56,17 +55,6 @@ namespace UnityEngine
         public GameObject gameObject
         {
             get { return this; }
-        }
-
-        public string tag { get; set; }
-
-        public int layer { get; set; }
-
-        public bool isStatic { get; set; }
-
-        public UnityEngine.SceneManagement.Scene scene
-        {
-            get { return OwnerScene; }
         }
 
         public bool activeSelf
@@ -85,11 +73,6 @@ namespace UnityEngine
                 Transform p = _transform.parent;
                 return p == null || p.gameObject.activeInHierarchy;
             }
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
         }
 
         public void SetActive(bool value)
@@ -247,50 +230,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in ComponentList)
-            {
-                if (!c.IsDestroyed && (c.GetType().Name == type || c.GetType().FullName == type))
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            List<T> result = new List<T>();
-            GetComponents(result);
-            return result.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            foreach (Component c in ComponentList)
-            {
-                if (!c.IsDestroyed && c is T)
-                {
-                    results.Add((T)(object)c);
-                }
-            }
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> result = new List<Component>();
-            foreach (Component c in ComponentList)
-            {
-                if (!c.IsDestroyed && type.IsInstanceOfType(c))
-                {
-                    result.Add(c);
-                }
-            }
-            return result.ToArray();
-        }
-
         public T GetComponentInChildren<T>()
         {
             return GetComponentInChildren<T>(false);
@@ -335,12 +274,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-        {
-            result.Clear();
-            CollectInChildren(result, includeInactive);
-        }
-
         private void CollectInChildren<T>(List<T> result, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy)
@@ -382,51 +315,11 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> result = new List<T>();
-            for (Transform t = _transform; t != null; t = t.parent)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy)
-                {
-                    continue;
-                }
-                foreach (Component c in t.gameObject.ComponentList)
-                {
-                    if (!c.IsDestroyed && c is T)
-                    {
-                        result.Add((T)(object)c);
-                    }
-                }
-            }
-            return result.ToArray();
-        }
-
-        public void SendMessage(string methodName)
-        {
-            foreach (Component c in ComponentList.ToArray())
-            {
-                Messages.Send(c, methodName);
-            }
-        }
-
         public static GameObject Find(string name)
         {
             foreach (GameObject go in EngineLoop.AllGameObjects())
             {
                 if (go.activeInHierarchy && go.name == name)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in EngineLoop.AllGameObjects())
-            {
-                if (go.activeInHierarchy && go.tag == tag)
                 {
                     return go;
                 }

@@ -8,18 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
 
     public class Object
     {
@@ -38,13 +26,6 @@ namespace UnityEngine
         {
             get { return _name ?? string.Empty; }
             set { _name = value; }
-        }
-
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID()
-        {
-            return _instanceId;
         }
 
         public override string ToString()
@@ -97,52 +78,12 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
-            return ObjectCloner.Clone(original, null, false, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return ObjectCloner.Clone(original, null, false, new Pose(position, rotation));
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, new Pose(position, rotation));
+            return ObjectCloner.Clone(original);
         }
 
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Instantiate((Object)original);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, parent);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Instantiate((Object)original, parent, worldPositionStays);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Instantiate((Object)original, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, position, rotation, parent);
         }
 
         // ---- Destroy ----
@@ -178,6 +119,7 @@ namespace UnityEngine
         internal virtual void OnDestroyNow()
         {
             IsDestroyed = true;
+            EngineLoop.UnregisterLoose(this);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -259,18 +201,6 @@ namespace UnityEngine
         }
     }
 
-    internal struct Pose
-    {
-        public Vector3 position;
-        public Quaternion rotation;
-
-        public Pose(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-    }
-
     public class ScriptableObject : Object
     {
         internal bool Awoken;
@@ -313,7 +243,7 @@ namespace UnityEngine
     /// <summary>Copies objects the way Instantiate does: serialized fields only, references inside the copy re-pointed.</summary>
     internal static class ObjectCloner
     {
-        public static Object Clone(Object original, Transform parent, bool worldSpace, Pose? pose)
+        public static Object Clone(Object original)
         {
             if (Object.IsNull(original))
             {
@@ -353,16 +283,6 @@ namespace UnityEngine
                 }
             }
             rootCopy.name = sourceGo.name + "(Clone)";
-            Transform t = rootCopy.transform;
-            if (parent != null)
-            {
-                t.SetParent(parent, worldSpace);
-            }
-            if (pose.HasValue)
-            {
-                t.position = pose.Value.position;
-                t.rotation = pose.Value.rotation;
-            }
             rootCopy.ActivateInitial();
             if (sourceComponent != null)
             {
@@ -374,8 +294,6 @@ namespace UnityEngine
         private static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
             GameObject copy = new GameObject(source.name, source.transform is RectTransform, source.activeSelf);
-            copy.tag = source.tag;
-            copy.layer = source.layer;
             map[source] = copy;
             map[source.transform] = copy.transform;
             source.transform.CopyLocalTo(copy.transform);
@@ -459,9 +377,14 @@ namespace UnityEngine
             return null;
         }
 
+        private static bool IsMarkedSerializable(Type type)
+        {
+            return type.IsDefined(typeof(SerializableAttribute), false);
+        }
+
         private static bool IsSerializableClass(Type type)
         {
-            return type.IsClass && !type.IsAbstract && !type.IsGenericTypeDefinition && type.IsSerializable
+            return type.IsClass && !type.IsAbstract && !type.IsGenericTypeDefinition && IsMarkedSerializable(type)
                 && !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type)
                 && type.Assembly != typeof(object).Assembly;
         }
@@ -469,13 +392,13 @@ namespace UnityEngine
         private static bool IsSerializableElement(Type type)
         {
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
-                || (type.IsValueType && type.IsSerializable && type.Assembly != typeof(object).Assembly)
+                || (type.IsValueType && IsMarkedSerializable(type) && type.Assembly != typeof(object).Assembly)
                 || IsSerializableClass(type);
         }
 
         private static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
             {
                 return false;
             }
@@ -539,7 +462,7 @@ namespace UnityEngine
                 result = list;
                 return true;
             }
-            if (type.IsSerializable && type.IsClass && type.Assembly != typeof(object).Assembly)
+            if (IsMarkedSerializable(type) && type.IsClass && type.Assembly != typeof(object).Assembly)
             {
                 object copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 for (Type t = type; t != null && t != typeof(object); t = t.BaseType)

@@ -38,11 +38,6 @@ namespace UnityEngine
             get { return _text; }
         }
 
-        public byte[] bytes
-        {
-            get { return _bytes; }
-        }
-
         public override string ToString()
         {
             return _text;
@@ -53,21 +48,6 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
-    }
-
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat = 0,
-        Clamp = 1
     }
 
     public enum TextureFormat
@@ -80,40 +60,14 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private Color[] _pixels;
-
         public Texture2D(int width, int height)
         {
             this.width = width;
             this.height = height;
-            _pixels = new Color[Math.Max(0, width * height)];
         }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height)
         {
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height)
-            {
-                _pixels[y * width + x] = color;
-            }
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])_pixels.Clone();
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            _pixels = (Color[])colors.Clone();
         }
 
         public void ReadPixels(Rect source, int destX, int destY)
@@ -124,10 +78,61 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>A blank PNG-like byte block; nothing is drawn here.</summary>
+        /// <summary>A valid PNG of the texture's size, all transparent black (nothing is drawn here).</summary>
         public byte[] EncodeToPNG()
         {
-            return new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+            int w = Math.Max(1, width);
+            int h = Math.Max(1, height);
+            byte[] raw = new byte[h * (w * 4 + 1)];
+            byte[] compressed;
+            using (MemoryStream ms = new MemoryStream())
+            {
+                using (System.IO.Compression.ZLibStream z = new System.IO.Compression.ZLibStream(ms, System.IO.Compression.CompressionLevel.Optimal))
+                {
+                    z.Write(raw, 0, raw.Length);
+                }
+                compressed = ms.ToArray();
+            }
+            using (MemoryStream png = new MemoryStream())
+            {
+                png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
+                byte[] header = new byte[13];
+                WriteInt(header, 0, w);
+                WriteInt(header, 4, h);
+                header[8] = 8;
+                header[9] = 6;
+                WriteChunk(png, "IHDR", header);
+                WriteChunk(png, "IDAT", compressed);
+                WriteChunk(png, "IEND", new byte[0]);
+                return png.ToArray();
+            }
+        }
+
+        private static void WriteInt(byte[] buffer, int offset, int value)
+        {
+            buffer[offset] = (byte)(value >> 24);
+            buffer[offset + 1] = (byte)(value >> 16);
+            buffer[offset + 2] = (byte)(value >> 8);
+            buffer[offset + 3] = (byte)value;
+        }
+
+        private static void WriteChunk(Stream stream, string type, byte[] data)
+        {
+            byte[] chunk = new byte[data.Length + 12];
+            WriteInt(chunk, 0, data.Length);
+            Encoding.ASCII.GetBytes(type, 0, 4, chunk, 4);
+            Array.Copy(data, 0, chunk, 8, data.Length);
+            uint crc = 0xFFFFFFFF;
+            for (int i = 4; i < data.Length + 8; i++)
+            {
+                crc ^= chunk[i];
+                for (int k = 0; k < 8; k++)
+                {
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+                }
+            }
+            WriteInt(chunk, data.Length + 8, (int)~crc);
+            stream.Write(chunk, 0, chunk.Length);
         }
     }
 
@@ -141,11 +146,6 @@ namespace UnityEngine
 
         public static RenderTexture active { get; set; }
 
-        public bool Create()
-        {
-            return true;
-        }
-
         public void Release()
         {
         }
@@ -155,35 +155,14 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-
-        public Bounds bounds
-        {
-            get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); }
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            return Create(texture, rect, pivot, 100f);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-        {
-            Sprite s = new Sprite();
-            s.texture = texture;
-            s.rect = rect;
-            s.pivot = pivot;
-            s.pixelsPerUnit = pixelsPerUnit;
-            return s;
-        }
 
         internal static Sprite Placeholder(string name)
         {
             Texture2D tex = new Texture2D(4, 4);
             tex.name = name;
-            Sprite s = Create(tex, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
+            Sprite s = new Sprite();
+            s.texture = tex;
+            s.rect = new Rect(0f, 0f, 4f, 4f);
             s.name = name;
             return s;
         }
@@ -192,18 +171,12 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; internal set; }
-        public int samples { get; internal set; }
-        public int channels { get; internal set; }
-        public int frequency { get; internal set; }
 
         internal static AudioClip Placeholder(string name)
         {
             AudioClip c = new AudioClip();
             c.name = name;
             c.length = 1f;
-            c.channels = 1;
-            c.frequency = 44100;
-            c.samples = 44100;
             return c;
         }
     }
@@ -216,11 +189,6 @@ namespace UnityEngine
             s.name = name;
             return s;
         }
-
-        public static int PropertyToID(string name)
-        {
-            return Animator.StringToHash(name);
-        }
     }
 
     public class Material : Object
@@ -230,13 +198,11 @@ namespace UnityEngine
 
         public Material(Shader shader)
         {
-            this.shader = shader;
             color = Color.white;
         }
 
         public Material(Material source)
         {
-            shader = source.shader;
             color = source.color;
             mainTexture = source.mainTexture;
             name = source.name;
@@ -250,49 +216,18 @@ namespace UnityEngine
             }
         }
 
-        public Shader shader { get; set; }
         public Color color { get; set; }
         public Texture mainTexture { get; set; }
-        public int renderQueue { get; set; }
-
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(_keywords).ToArray(); }
-        }
 
         public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return _keywords.Contains(keyword); }
 
         public void SetFloat(string name, float value) { _properties[name] = value; }
         public void SetFloat(int nameID, float value) { _properties["#" + nameID] = value; }
-        public void SetInt(string name, int value) { _properties[name] = value; }
-        public void SetColor(string name, Color value) { _properties[name] = value; }
         public void SetVector(string name, Vector4 value) { _properties[name] = value; }
         public void SetVector(int nameID, Vector4 value) { _properties["#" + nameID] = value; }
         public void SetTexture(string name, Texture value) { _properties[name] = value; }
         public void SetTexture(int nameID, Texture value) { _properties["#" + nameID] = value; }
-
-        public float GetFloat(string name) { return Get<float>(name); }
-        public int GetInt(string name) { return Get<int>(name); }
-        public Color GetColor(string name) { return Get<Color>(name); }
-        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
-        public Texture GetTexture(string name) { return Get<Texture>(name); }
-        public bool HasProperty(string name) { return _properties.ContainsKey(name); }
-
-        private T Get<T>(string name)
-        {
-            object v;
-            return _properties.TryGetValue(name, out v) && v is T ? (T)v : default(T);
-        }
-    }
-
-    public class Font : Object
-    {
-    }
-
-    public class Mesh : Object
-    {
     }
 
     public static class Resources

@@ -84,29 +84,9 @@ namespace UnityEngine.SceneManagement
             get { return SceneManager.NameOf(_handle); }
         }
 
-        public string path
-        {
-            get { return "Assets/Scenes/" + name + ".unity"; }
-        }
-
         public bool isLoaded
         {
             get { return SceneManager.IsLoaded(_handle); }
-        }
-
-        public bool IsValid()
-        {
-            return _handle != 0 && SceneManager.NameOf(_handle) != null;
-        }
-
-        public int buildIndex
-        {
-            get { return -1; }
-        }
-
-        public int rootCount
-        {
-            get { return GetRootGameObjects().Length; }
         }
 
         public GameObject[] GetRootGameObjects()
@@ -176,11 +156,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount
         {
             get { return Loaded.Count; }
-        }
-
-        public static int sceneCountInBuildSettings
-        {
-            get { return 0; }
         }
 
         internal static Scene DontDestroyScene
@@ -313,10 +288,6 @@ namespace UnityEngine.SceneManagement
                 {
                     _creationOverride = previous;
                 }
-            }
-            if (mode == LoadSceneMode.Single)
-            {
-                Time.MarkLevelLoad();
             }
             if (sceneLoaded != null)
             {

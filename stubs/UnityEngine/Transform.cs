@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private readonly List<Transform> _children = new List<Transform>();
         private Transform _parent;
@@ -22,19 +22,6 @@ namespace UnityEngine
         {
             get { return _parent; }
             set { SetParent(value, true); }
-        }
-
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t._parent != null)
-                {
-                    t = t._parent;
-                }
-                return t;
-            }
         }
 
         public int childCount
@@ -54,11 +41,6 @@ namespace UnityEngine
         internal Transform[] ChildrenSnapshot()
         {
             return _children.ToArray();
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return ChildrenSnapshot().GetEnumerator();
         }
 
         public Transform Find(string n)
@@ -85,7 +67,7 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform parent)
+        internal bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t._parent)
             {
@@ -183,17 +165,9 @@ namespace UnityEngine
             siblings.Insert(index, this);
         }
 
-        public int GetSiblingIndex()
+        internal int GetSiblingIndex()
         {
             return _parent != null ? _parent._children.IndexOf(this) : 0;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in ChildrenSnapshot())
-            {
-                c.SetParent(null, true);
-            }
         }
 
         internal void CopyLocalTo(Transform other)
@@ -249,41 +223,15 @@ namespace UnityEngine
             set { localRotation = _parent != null ? Quaternion.Inverse(_parent.rotation) * value : value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 lossyScale
         {
             get { return _parent != null ? Vector3.Scale(_parent.lossyScale, _localScale) : _localScale; }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
         }
 
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 inParent = _localPosition + _localRotation * Vector3.Scale(_localScale, p);
             return _parent != null ? _parent.TransformPoint(inParent) : inParent;
-        }
-
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -305,41 +253,6 @@ namespace UnityEngine
             Vector3 r = Quaternion.Inverse(_localRotation) * inParent;
             return new Vector3(Div(r.x, _localScale.x), Div(r.y, _localScale.y), Div(r.z, _localScale.z));
         }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position = position + rotation * translation;
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            localRotation = _localRotation * Quaternion.Euler(eulers);
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle));
-        }
-
-        public void Rotate(Vector3 axis, float angle)
-        {
-            localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            rotation = Quaternion.LookRotation(worldPosition - position);
-        }
     }
 
     public class RectTransform : Transform
@@ -348,14 +261,6 @@ namespace UnityEngine
         {
             Horizontal = 0,
             Vertical = 1
-        }
-
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3
         }
 
         private Vector2 _anchorMin = new Vector2(0.5f, 0.5f);
@@ -461,43 +366,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get
-            {
-                Vector2 ap = anchoredPosition;
-                return new Vector3(ap.x, ap.y, localPosition.z);
-            }
-            set
-            {
-                anchoredPosition = new Vector2(value.x, value.y);
-                Vector3 lp = localPosition;
-                localPosition = new Vector3(lp.x, lp.y, value.z);
-            }
-        }
-
-        public Vector2 offsetMin
-        {
-            get { return anchoredPosition - Vector2.Scale(_sizeDelta, _pivot); }
-            set
-            {
-                Vector2 offset = value - offsetMin;
-                _sizeDelta -= offset;
-                anchoredPosition += Vector2.Scale(offset, Vector2.one - _pivot);
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get { return anchoredPosition + Vector2.Scale(_sizeDelta, Vector2.one - _pivot); }
-            set
-            {
-                Vector2 offset = value - offsetMax;
-                _sizeDelta += offset;
-                anchoredPosition += Vector2.Scale(offset, _pivot);
-            }
-        }
-
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             int i = (int)axis;
@@ -506,49 +374,6 @@ namespace UnityEngine
             Vector2 sd = _sizeDelta;
             sd[i] = size - parentSize * (_anchorMax[i] - _anchorMin[i]);
             _sizeDelta = sd;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            Vector2 min = _anchorMin;
-            Vector2 max = _anchorMax;
-            min[axis] = anchor;
-            max[axis] = anchor;
-            Vector2 ap = anchoredPosition;
-            _anchorMin = min;
-            _anchorMax = max;
-            anchoredPosition = ap;
-            Vector2 sd = _sizeDelta;
-            sd[axis] = size;
-            _sizeDelta = sd;
-            ap = anchoredPosition;
-            ap[axis] = end ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
-            anchoredPosition = ap;
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++)
-            {
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-            }
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
         }
     }
 }

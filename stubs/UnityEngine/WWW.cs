@@ -40,28 +40,6 @@ namespace UnityEngine
             }
             return value;
         }
-
-        public byte[] data
-        {
-            get
-            {
-                StringBuilder sb = new StringBuilder();
-                foreach (KeyValuePair<string, string> f in _fields)
-                {
-                    if (sb.Length > 0)
-                    {
-                        sb.Append('&');
-                    }
-                    sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
-                }
-                return Encoding.UTF8.GetBytes(sb.ToString());
-            }
-        }
-
-        public Dictionary<string, string> headers
-        {
-            get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
-        }
     }
 
     public class WWW : CustomYieldInstruction, IDisposable, IFrameOperation
@@ -89,11 +67,6 @@ namespace UnityEngine
 
         public bool isDone { get; private set; }
 
-        public float progress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
-
         public string error { get; private set; }
 
         public string text
@@ -106,24 +79,9 @@ namespace UnityEngine
             get { return Encoding.UTF8.GetBytes(text); }
         }
 
-        public Dictionary<string, string> responseHeaders
-        {
-            get { return new Dictionary<string, string>(); }
-        }
-
         public override bool keepWaiting
         {
             get { return !isDone; }
-        }
-
-        public static string EscapeURL(string s)
-        {
-            return Uri.EscapeDataString(s);
-        }
-
-        public static string UnEscapeURL(string s)
-        {
-            return Uri.UnescapeDataString(s);
         }
 
         public void Dispose()

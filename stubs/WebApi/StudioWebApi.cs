@@ -19,6 +19,8 @@ namespace StudioWebApi
             public string UserKey;
             public long UserId;
             public readonly Dictionary<string, string> Properties = new Dictionary<string, string>();
+            /// <summary>Other fields answered as they are (e.g. the tournament opponents).</summary>
+            public readonly Dictionary<string, string> Fields = new Dictionary<string, string>();
             public readonly List<string> Undelivered = new List<string>();
         }
 
@@ -111,6 +113,10 @@ namespace StudioWebApi
             var reply = new Dictionary<string, string>();
             reply["userKey"] = user.UserKey;
             reply["userId"] = user.UserId.ToString(CultureInfo.InvariantCulture);
+            foreach (var field in user.Fields)
+            {
+                reply[field.Key] = field.Value;
+            }
             foreach (var property in user.Properties)
             {
                 reply["property." + property.Key] = property.Value;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace TCG.Tests
@@ -13,9 +14,27 @@ namespace TCG.Tests
         protected GameTest()
         {
             EngineLoop.Reset();
+            ResetSceneLoader();
             DataDir = Path.Combine(Path.GetTempPath(), "tcg-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
             Environment.SetEnvironmentVariable("TCG_DATA_DIR", DataDir);
+            // The game's storage keeps loaded saves in static memory until a new session.
+            IXBERO.Storage.Storage.NewSession();
+        }
+
+        /// <summary>
+        /// The game's Loader keeps its request and listeners in statics that outlive the engine reset: a
+        /// load left unfinished by one test would drop every later test's loads.
+        /// </summary>
+        private static void ResetSceneLoader()
+        {
+            foreach (var field in typeof(TCG.SceneLoading.Loader).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                if (field.Name == "_isLoading" || typeof(Delegate).IsAssignableFrom(field.FieldType))
+                {
+                    field.SetValue(null, field.FieldType == typeof(bool) ? (object)false : null);
+                }
+            }
         }
 
         /// <summary>The data folder of this test (Application.persistentDataPath).</summary>

@@ -187,12 +187,11 @@ namespace IXBERO.Localization
                 TextAsset asset = Resources.Load<TextAsset>(TextsFolder + culture.Name);
                 if (asset == null)
                 {
-                    Debug.LogWarning("[Localization] No texts for culture " + culture.Name);
+                    // Not kept, so the texts are looked for again on the next lookup.
+                    return texts;
                 }
-                else
-                {
-                    Parse(asset.text, texts);
-                }
+
+                Parse(asset.text, texts);
                 _textsByCulture[culture.Name] = texts;
             }
             return texts;

@@ -55,7 +55,7 @@ namespace TCG.Tests.Battle
             var background = Child(presenterObject.transform, "Background").AddComponent<Image>();
             background.material = new Material(Shader.Find("UI/Default"));
             var backgrounds = ScriptableObject.CreateInstance<SpriteArray>();
-            backgrounds.sprites = new[] { Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero) };
+            backgrounds.sprites = new[] { Resources.Load<Sprite>("Backgrounds/Territory1") };
             var timer = Child(presenterObject.transform, "StartTimer").AddComponent<BattleStartTimerPresenter>();
             Set(timer, "moveOut", AnimationCurve.Linear(0f, 1f, 1f, 1f));
             Set(timer, "moveIn", AnimationCurve.Linear(0f, 1f, 1f, 1f));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TCG.Controller;
 using TCG.Properties;
 using UnityEngine;
 using Xunit;
@@ -17,25 +18,40 @@ namespace TCG.Tests.Foundation
         }
 
         [Fact]
-        public void LaterLayerOverridesBundledValueFiresChangesAndSurvivesSaving()
+        public void LaterLayerOverridesBundledValueFiresChangesAndSurvivesARestart()
         {
-            var properties = CreateProperties();
+            var bundled = Resources.Load<TextAsset>("BalanceProperties").text;
             var changes = new List<string>();
-            properties.PropertyChangedEvent += (key, change) => changes.Add(key + " " + change);
-            Assert.Equal(120f, properties.GetProperty(DurationKey, 0f));
+            RootController.Create(bundled);
+            try
+            {
+                var properties = RootController.Instance.PropertiesManager;
+                properties.PropertyChangedEvent += (key, change) => changes.Add(key + " " + change);
+                Assert.Equal(120f, new BattleProperties().BattleDurationInSeconds);
 
-            properties.GetOverriddenProperties("quanotro").ReplaceProperties(new Dictionary<string, string> { { DurationKey, "60" } });
-            properties.GetOverriddenProperties("gamesparks").SetProperties(new Dictionary<string, string> { { DurationKey, "90.5" } });
-            Assert.Equal(60f, properties.GetProperty(DurationKey, 0f));
-            Assert.Equal(new[] { DurationKey + " Added", DurationKey + " Added" }, changes);
+                properties.GetOverriddenProperties("quanotro").ReplaceProperties(new Dictionary<string, string> { { DurationKey, "60" } });
+                properties.GetOverriddenProperties("gamesparks").SetProperties(new Dictionary<string, string> { { DurationKey, "90.5" } });
 
-            var saved = Storage(properties.Serialize());
-            var restored = CreateProperties();
-            restored.Deserialize(saved);
-            Assert.Equal(60f, restored.GetProperty(DurationKey, 0f));
+                Assert.Equal(60f, new BattleProperties().BattleDurationInSeconds);
+                Assert.Equal(new[] { DurationKey + " Added", DurationKey + " Added" }, changes);
+                RootController.Instance.SaveAll();
+            }
+            finally
+            {
+                RootController.Delete();
+            }
 
-            restored.GetOverriddenProperties("quanotro").RemoveProperties(new[] { DurationKey });
-            Assert.Equal(90.5f, restored.GetProperty(DurationKey, 0f));
+            RootController.Create(bundled);
+            try
+            {
+                Assert.Equal(60f, new BattleProperties().BattleDurationInSeconds);
+                RootController.Instance.PropertiesManager.GetOverriddenProperties("quanotro").RemoveProperties(new[] { DurationKey });
+                Assert.Equal(90.5f, new BattleProperties().BattleDurationInSeconds);
+            }
+            finally
+            {
+                RootController.Delete();
+            }
         }
 
         [Fact]
@@ -71,11 +87,6 @@ namespace TCG.Tests.Foundation
             Assert.Equal(CardProperties.CardRarity.Legendary, properties.GetProperty("Dragon.rarity", CardProperties.CardRarity.Common));
             Assert.Equal(250L, properties.GetProperty("player.startAmountCoins", 0L));
             Assert.Equal("x", properties.GetOptionalProperty("no.such", "x"));
-        }
-
-        private static Dictionary<string, object> Storage(Dictionary<string, object> saved)
-        {
-            return IXBERO.Storage.Storage.StringToDict(IXBERO.Storage.Storage.DictToString(saved));
         }
     }
 }

@@ -20,9 +20,48 @@ namespace TCG.Tests.Screens
     /// </summary>
     internal static class ScreenKit
     {
+        /// <summary>
+        /// Points the resources at a copy of the shipped ones plus blank card art (a "Head" and a
+        /// "Full" sprite per card), which the game ships but this checkout does not. Call before
+        /// StartSession; the folder goes with the test's data folder.
+        /// </summary>
+        public static void WithCardArt(string dataDir)
+        {
+            var shipped = Path.Combine(AppContext.BaseDirectory, "Resources");
+            var copy = Path.Combine(dataDir, "Resources");
+            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(copy, file.Substring(shipped.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            Environment.SetEnvironmentVariable("TCG_RESOURCES_DIR", copy);
+            foreach (var line in File.ReadAllLines(Path.Combine(copy, "BalanceProperties.txt")))
+            {
+                var parts = line.Split('=');
+                if (parts.Length == 2 && parts[0].Trim().EndsWith(".spriteIdentifier"))
+                {
+                    var folder = Path.Combine(copy, "CardTextures", parts[1].Trim());
+                    Directory.CreateDirectory(folder);
+                    File.WriteAllBytes(Path.Combine(folder, "Head.png"), new byte[0]);
+                    File.WriteAllBytes(Path.Combine(folder, "Full.png"), new byte[0]);
+                }
+            }
+        }
+
+        public static void EndSession()
+        {
+            EngineLoop.Reset();
+            if (RootController.Instance != null)
+            {
+                RootController.Delete();
+            }
+            Environment.SetEnvironmentVariable("TCG_RESOURCES_DIR", null);
+        }
+
         public static RootController StartSession()
         {
-            RootController.Create(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "BalanceProperties.txt")));
+            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
             return RootController.Instance;
         }
 
@@ -61,6 +100,196 @@ namespace TCG.Tests.Screens
         }
 
         /// <summary>
+        /// Adds T on a new child and fills its empty serialized fields, as the scene's prefab
+        /// would: GameObjects, engine, TMPro and the game's presenter components on children of
+        /// their own (a scroll view with content and viewport), assets and serializable settings.
+        /// Views, controllers, directors and alerts are left to the test.
+        /// </summary>
+        public static T Build<T>(GameObject parent, string name) where T : Component
+        {
+            return Wire(Add<T>(parent, name));
+        }
+
+        public static T Wire<T>(T component) where T : Component
+        {
+            return Wire(component, 0);
+        }
+
+        private static T Wire<T>(T component, int depth) where T : Component
+        {
+            var go = component.gameObject;
+            // The game's own classes, up to the engine's base classes.
+            for (var type = component.GetType(); type != null && !(type.Namespace ?? string.Empty).StartsWith("UnityEngine"); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+                    {
+                        continue;
+                    }
+                    var current = field.GetValue(component);
+                    if (current != null && !(current is UnityEngine.Object && (UnityEngine.Object)current == null))
+                    {
+                        continue;
+                    }
+                    var value = MakeValue(go, field.Name, field.FieldType, depth);
+                    if (value != null)
+                    {
+                        field.SetValue(component, value);
+                    }
+                }
+            }
+            return component;
+        }
+
+        private static object MakeValue(GameObject go, string name, Type type, int depth)
+        {
+            // The game's own parts of a presenter come along; views, controllers and directors
+            // are the test's to make and connect.
+            if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsGenericType && (type.Namespace ?? "TCG").StartsWith("TCG")
+                && !typeof(ViewController).IsAssignableFrom(type) && !typeof(Alert).IsAssignableFrom(type)
+                && !type.Name.EndsWith("Controller") && !type.Name.EndsWith("Director") && depth < 3)
+            {
+                return Wire(Child(go, name).AddComponent(type), depth + 1);
+            }
+            if (type == typeof(GameObject))
+            {
+                return Child(go, name);
+            }
+            if (type == typeof(Transform) || type == typeof(RectTransform))
+            {
+                return Child(go, name).GetComponent<RectTransform>();
+            }
+            if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Namespace != null
+                && (type.Namespace.StartsWith("UnityEngine") || type.Namespace.StartsWith("TMPro")))
+            {
+                var component = Child(go, name).AddComponent(type);
+                var renderer = component as Renderer;
+                if (renderer != null)
+                {
+                    // A card mesh has its frame and its artwork material.
+                    renderer.materials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
+                }
+                var scroll = component as ScrollRect;
+                if (scroll != null)
+                {
+                    scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
+                    scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
+                }
+                return component;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                return ScriptableObject.CreateInstance(type);
+            }
+            if (type == typeof(Material))
+            {
+                return new Material(Shader.Find("UI/Default"));
+            }
+            if (type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetCustomAttribute<SerializableAttribute>() != null
+                && type.GetConstructor(Type.EmptyTypes) != null && !type.IsGenericType)
+            {
+                return Activator.CreateInstance(type);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A player's tap on the button: nothing happens while it is inactive or not interactable.
+        /// </summary>
+        public static void Click(Button button)
+        {
+            button.OnPointerClick(null);
+        }
+
+        /// <summary>
+        /// Reads a serialized field, private ones of base classes included.
+        /// </summary>
+        public static T Get<T>(object target, string field)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return (T)info.GetValue(target);
+                }
+            }
+            throw new ArgumentException("No field " + field + " on " + target.GetType().Name);
+        }
+
+        /// <summary>
+        /// A button on the object of a serialized GameObject or Button field, wired to the handler
+        /// as the scene's button would be.
+        /// </summary>
+        public static Button Bind(object target, string field, UnityAction onClick)
+        {
+            var value = Get<object>(target, field);
+            var button = value as Button ?? ((GameObject)value).GetComponent<Button>() ?? ((GameObject)value).AddComponent<Button>();
+            button.onClick.AddListener(onClick);
+            return button;
+        }
+
+        /// <summary>
+        /// The navigation controller of the main scene with the given views under it.
+        /// </summary>
+        public static NavigationController Navigation(GameObject navigation, params ViewController[] views)
+        {
+            return navigation.AddComponent<NavigationController>()
+                .Set("background", Add<Image>(navigation, "Background"))
+                .Set("canvasGroup", navigation.AddComponent<CanvasGroup>())
+                .Set("viewControllers", new List<ViewController>(views));
+        }
+
+        /// <summary>
+        /// A scroll view (content in a viewport) with the game's scroll helper on it.
+        /// </summary>
+        public static ScrollToPosition ScrollView(GameObject parent, string name)
+        {
+            var scroll = (ScrollRect)MakeValue(parent, name, typeof(ScrollRect), 0);
+            return scroll.gameObject.AddComponent<ScrollToPosition>();
+        }
+
+        /// <summary>
+        /// The main scene's tab bar, with its four tab buttons.
+        /// </summary>
+        public static TabBarController TabBar(GameObject parent, NavigationController navigation)
+        {
+            var bar = Add<TabBarController>(parent, "TabBar").Set("navigationController", navigation);
+            var buttons = new List<TabBarButton>();
+            var types = new[] { ViewController.ViewType.Tournament, ViewController.ViewType.CardCollection, ViewController.ViewType.Shop, ViewController.ViewType.Campaign };
+            var tabs = new[] { "tournamentButton", "cardsButton", "storeButton", "campaignButton" };
+            for (int i = 0; i < tabs.Length; i++)
+            {
+                var tab = tabs[i];
+                var button = Build<TabBarButton>(bar.gameObject, tab).Set("type", types[i]);
+                bar.Set(tab, button);
+                buttons.Add(button);
+            }
+            return Wire(bar.Set("tabButtons", buttons));
+        }
+
+        /// <summary>
+        /// The pack opening view with its card and summary tile prefabs; the summary's continue
+        /// button leaves it.
+        /// </summary>
+        public static CardPackView PackView(GameObject views, GameObject prefabs, out Button continueButton)
+        {
+            var cardPrefab = Build<PackCardPresenter>(prefabs, "PackCard");
+            cardPrefab.Set("traitIcons", Build<TCG.Battle.TraitIconController>(cardPrefab.gameObject, "Traits"));
+            var tilePrefab = Build<PackCardSummaryPresenter>(prefabs, "SummaryTile");
+            var view = Build<CardPackView>(views, "CardPack").Set("cardPrefab", cardPrefab);
+            var summary = Get<PackSummaryPresenter>(view, "summary").Set("cardSummaryCardPrefab", tilePrefab.gameObject);
+            continueButton = Bind(summary, "continueButton", view.OnContinueClicked);
+            return view;
+        }
+
+        public static TCG.Audio.AudioPlayer Audio(GameObject parent)
+        {
+            return Build<TCG.Audio.AudioPlayer>(parent, "Audio");
+        }
+
+        /// <summary>
         /// Sets a serialized field, private ones of base classes included.
         /// </summary>
         public static T Set<T>(this T target, string field, object value) where T : class
@@ -80,7 +309,7 @@ namespace TCG.Tests.Screens
         public static T Alert<T>(GameObject alerts) where T : Alert
         {
             var go = Child(alerts, typeof(T).Name);
-            return go.AddComponent<T>().Set("canvas", go.AddComponent<Canvas>()).Set("canvasGroup", go.AddComponent<CanvasGroup>());
+            return Wire(go.AddComponent<T>().Set("canvas", go.AddComponent<Canvas>()).Set("canvasGroup", go.AddComponent<CanvasGroup>()));
         }
 
         /// <summary>
@@ -125,13 +354,19 @@ namespace TCG.Tests.Screens
             SceneManager.SceneContent["LoadingScreen"] = () =>
             {
                 var loader = Inactive("Loader");
-                var bar = Add<ProgressBar>(loader, "ProgressBar").Set("fill", Child(loader, "Fill").GetComponent<RectTransform>());
+                var bar = Add<ProgressBar>(loader, "ProgressBar").Set("fill", Child(loader, "Fill").GetComponent<RectTransform>()).Set("padding", new ProgressBar.Padding());
                 loader.AddComponent<RegularLoader>()
                     .Set("uiGroup", loader.AddComponent<CanvasGroup>())
                     .Set("progressbar", bar);
                 loader.SetActive(true);
             };
-            SceneManager.SceneContent[scene] = () => record.EntryPoint = new GameObject("EntryPoint").AddComponent<RecordingEntryPoint>();
+            SceneManager.SceneContent[scene] = () =>
+            {
+                // The tutorials look for the card info alert in every scene but the main one.
+                var alerts = Inactive("Alerts");
+                Alerts(alerts, Alert<CardInfoAlert>(alerts));
+                record.EntryPoint = new GameObject("EntryPoint").AddComponent<RecordingEntryPoint>();
+            };
             return record;
         }
 
@@ -154,6 +389,50 @@ namespace TCG.Tests.Screens
             {
                 Received = data;
                 Loaded = true;
+            }
+        }
+    }
+}
+
+namespace TCG.Tests.Screens
+{
+    using System.Collections.Generic;
+    using UnityEngine;
+
+    /// <summary>
+    /// A screen test: the session and the engine go at the end.
+    /// </summary>
+    public abstract class ScreenTest : GameTest
+    {
+        private readonly List<string> _exceptions = new List<string>();
+
+        protected ScreenTest()
+        {
+            global::GameSparks.Server.GameSparksServer.Reset();
+            Application.logMessageReceived += OnLog;
+        }
+
+        public override void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            ScreenKit.EndSession();
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// The engine logs what its messages (Awake, Update, coroutines) throw; a screen test
+        /// fails on any of it.
+        /// </summary>
+        protected void AssertNoExceptionLogged()
+        {
+            Xunit.Assert.Empty(_exceptions);
+        }
+
+        private void OnLog(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception)
+            {
+                _exceptions.Add(message + "\n" + stackTrace);
             }
         }
     }

@@ -29,6 +29,17 @@ namespace TCG.Tests.Services
             FB.ResetForTests();
         }
 
+        public override void Dispose()
+        {
+            if (RootController.Instance != null)
+            {
+                RootController.Delete();
+            }
+            GameSparksServer.Reset();
+            WWW.Handler = null;
+            base.Dispose();
+        }
+
         protected static string BundledProperties
         {
             get { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "BalanceProperties.txt")); }

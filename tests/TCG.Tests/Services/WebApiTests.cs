@@ -47,5 +47,32 @@ namespace TCG.Tests.Services
             Assert.Equal("error", WebApiServer.ErrorReports[0]["log"]);
             Assert.Contains("something broke", WebApiServer.ErrorReports[0]["stacktrace"]);
         }
+
+        [Fact]
+        public void TournamentOpponents_ComeFromTheDownloadedUserProps()
+        {
+            var root = StartSession();
+            var web = AddWebClient();
+            Await<Dictionary<string, string>>(cb => web.DownloadUserProps((result, props) => cb(props)));
+            var user = WebApiServer.FindUser(web.UserKey);
+            user.Fields["totalOpponents"] = "2";
+            user.Fields["opponent[0].name"] = "Zed";
+            user.Fields["opponent[0].xp_level"] = "4";
+            user.Fields["opponent[0].battle_deck"] = "Squire:2,Archer:1";
+            user.Fields["opponent[1].name"] = "Broken";
+            user.Fields["opponent[1].battle_deck"] = "";
+
+            bool? fetched = null;
+            root.MultiplayerController.RetrievePlayersFromServer(ok => fetched = ok);
+            Assert.True(EngineLoop.RunUntil(() => fetched.HasValue, 10f));
+            Assert.True(fetched.Value);
+
+            var opponent = root.MultiplayerController.BattleRandomPlayer();
+            Assert.Equal("Zed", opponent.Name);
+            Assert.Equal(4, opponent.Level);
+            Assert.Equal(new[] { "Squire", "Archer" }, opponent.Deck.ConvertAll(card => card.Name));
+            Assert.Equal(2, opponent.Deck[0].Level);
+            Assert.Null(root.MultiplayerController.BattleRandomPlayer());
+        }
     }
 }

@@ -12,7 +12,9 @@ using TCG.Tutorial;
 using TCG.UI;
 using TCG.Webservice;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace TCG.Tests.Tutorial
 {
@@ -97,31 +99,47 @@ namespace TCG.Tests.Tutorial
         }
 
         /// <summary>
-        /// "BattleView" holds the battle (the tutorial controller with the tutorial AI), its entry
-        /// point and its alerts; the last one built is handed to onBuilt.
+        /// "BattleView" holds a battle (a tutorial one plays with the tutorial AI), its entry
+        /// point and its alerts; each one built is handed to onBuilt.
         /// </summary>
-        public static void BattleView(Action<BattleScene<BattleControllerTutorial>> onBuilt = null)
+        public static void BattleView<T>(Action<BattleScene<T>> onBuilt) where T : BattleControllerBase
         {
             SceneManager.SceneContent["BattleView"] = () =>
             {
-                var scene = new BattleScene<BattleControllerTutorial>();
-                // The scene's AI is the tutorial one.
-                scene.Ai.enabled = false;
-                var ai = scene.Controller.gameObject.AddComponent<AiControllerTutorial>();
-                SceneKit.Set(ai, "battleController", scene.Controller);
-                SceneKit.Set(scene.Controller, "aiController", ai);
+                var scene = new BattleScene<T>();
+                // A battle controller's object is off until the entry point selects it.
+                scene.Controller.gameObject.SetActive(false);
+                // The cards show their trait icons.
+                var cards = new List<MonoBehaviour>();
+                Array.ForEach(scene.PlayerSlots, slot => cards.Add(slot.Card));
+                Array.ForEach(scene.OpponentSlots, slot => cards.Add(slot.Card));
+                Array.ForEach(scene.HandSlots, slot => cards.Add(slot.Card));
+                foreach (MonoBehaviour card in cards)
+                {
+                    var icons = Child(card, "TraitIcons").AddComponent<TraitIconController>();
+                    Fill(icons);
+                    SceneKit.Set(card, "traitIcons", icons);
+                }
 
                 var entry = new GameObject("EntryPoint");
                 entry.SetActive(false);
                 var entryPoint = entry.AddComponent<BattleSceneEntryPoint>();
-                SceneKit.Set(entryPoint, "_tutorialBattleController", scene.Controller);
+                if (scene.Controller is BattleControllerTutorial)
+                {
+                    scene.Ai.enabled = false;
+                    var ai = scene.Controller.gameObject.AddComponent<AiControllerTutorial>();
+                    SceneKit.Set(ai, "battleController", scene.Controller);
+                    SceneKit.Set(scene.Controller, "aiController", ai);
+                    SceneKit.Set(entryPoint, "_tutorialBattleController", scene.Controller);
+                }
+                else
+                {
+                    SceneKit.Set(entryPoint, "_regularBattleController", scene.Controller);
+                }
                 entry.SetActive(true);
 
                 Alerts(typeof(MinimalCardInfoAlert), typeof(GenericAlert), typeof(CardInfoAlert));
-                if (onBuilt != null)
-                {
-                    onBuilt(scene);
-                }
+                onBuilt(scene);
             };
         }
 
@@ -129,10 +147,11 @@ namespace TCG.Tests.Tutorial
         /// "Main" holds the navigation with the card pack view and the given views, the tab bar
         /// and the alerts the tutorials listen to.
         /// </summary>
-        public static void MainView(params Type[] viewTypes)
+        public static void MainView(Action<ISceneData> received, params Type[] viewTypes)
         {
             SceneManager.SceneContent["Main"] = () =>
             {
+                Record(received);
                 var root = new GameObject("Canvas", typeof(RectTransform));
                 root.SetActive(false);
                 var navigationObject = new GameObject("Navigation", typeof(RectTransform));
@@ -143,6 +162,10 @@ namespace TCG.Tests.Tutorial
                 foreach (Type type in types)
                 {
                     var view = (ViewController)Child(navigationObject.GetComponent<RectTransform>(), type.Name).AddComponent(type);
+                    if (view is CampaignViewController)
+                    {
+                        SceneKit.Set(view, "cardPackController", CardPackSlots(view));
+                    }
                     Fill(view);
                     views.Add(view);
                 }
@@ -154,8 +177,43 @@ namespace TCG.Tests.Tutorial
                 SceneKit.Set(tabBar, "tabButtons", new List<TabBarButton>());
                 Fill(tabBar);
                 root.SetActive(true);
-                Alerts(typeof(LevelupAlert), typeof(CardInfoAlert), typeof(GenericAlert));
+                Alerts(typeof(LevelupAlert), typeof(CardInfoAlert), typeof(GenericAlert), typeof(OpenPackAlert));
             };
+        }
+
+        /// <summary>
+        /// The campaign view's four card pack slots.
+        /// </summary>
+        private static CardPackController CardPackSlots(Component view)
+        {
+            var controller = Child(view, "CardPacks").AddComponent<CardPackController>();
+            var slots = new CardPackSlotPresenter[4];
+            for (int i = 0; i < slots.Length; i++)
+            {
+                slots[i] = Child(controller, "Slot" + i).AddComponent<CardPackSlotPresenter>();
+                SceneKit.Set(slots[i], "cardPackController", controller);
+                Fill(slots[i]);
+            }
+            SceneKit.Set(controller, "slots", slots);
+            return controller;
+        }
+
+        /// <summary>
+        /// Stands for a scene's entry point: hands on the data the loader passes it.
+        /// </summary>
+        public class Recorder : SceneEntryPoint
+        {
+            public Action<ISceneData> Received;
+
+            public override void OnSceneLoaded(ISceneData data)
+            {
+                Received(data);
+            }
+        }
+
+        public static void Record(Action<ISceneData> received)
+        {
+            Make<Recorder>("EntryPoint").Received = received;
         }
 
         public static AlertController Alerts(params Type[] alertTypes)
@@ -192,9 +250,9 @@ namespace TCG.Tests.Tutorial
         /// Gives every empty serialized field what the scene's object would hold: a child object
         /// with a component of the field's type, an empty array, a straight curve.
         /// </summary>
-        public static void Fill(Component component, int depth = 0)
+        public static void Fill(Object component, int depth = 0)
         {
-            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
             {
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -216,15 +274,25 @@ namespace TCG.Tests.Tutorial
                     {
                         field.SetValue(component, Activator.CreateInstance(type));
                     }
-                    else if (type == typeof(GameObject) && (GameObject)value == null)
+                    else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && (ScriptableObject)value == null)
                     {
-                        field.SetValue(component, Child(component, field.Name));
+                        var asset = ScriptableObject.CreateInstance(type);
+                        Fill(asset, depth + 1);
+                        field.SetValue(component, asset);
                     }
-                    else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && (Component)value == null && depth < 4 && !IsSceneSingleton(type))
+                    else if (component is Component && type == typeof(GameObject) && (GameObject)value == null)
                     {
-                        var child = Child(component, field.Name);
-                        Component part = child.AddComponent(type);
-                        if (!(part is Transform))
+                        field.SetValue(component, Child((Component)component, field.Name));
+                    }
+                    else if (component is Component && typeof(Component).IsAssignableFrom(type) && Concrete(type) != null && (Component)value == null && depth < 4 && !IsSceneSingleton(type))
+                    {
+                        var child = Child((Component)component, field.Name);
+                        Component part = child.AddComponent(Concrete(type));
+                        if (part is Renderer)
+                        {
+                            ((Renderer)part).material = new Material(Shader.Find("Standard"));
+                        }
+                        else if (!(part is Transform))
                         {
                             Fill(part, depth + 1);
                         }
@@ -232,6 +300,18 @@ namespace TCG.Tests.Tutorial
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The type itself, or for an abstract one (a Renderer) the first kind there is of it.
+        /// </summary>
+        private static Type Concrete(Type type)
+        {
+            if (!type.IsAbstract)
+            {
+                return type;
+            }
+            return Array.Find(type.Assembly.GetTypes(), t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition);
         }
 
         /// <summary>
@@ -267,6 +347,128 @@ namespace TCG.Tests.Tutorial
                 }
             }
             throw new ArgumentException(target.GetType().Name + " has no field " + field);
+        }
+    }
+
+    /// <summary>
+    /// A test that starts the game from the boot scene, with the scenes it goes through built as
+    /// they load, and that plays the tutorials as a player would: tapping the screen when a
+    /// tutorial asks for a tap and dragging a hand card where it shows the drag.
+    /// </summary>
+    public abstract class TutorialTest : GameTest
+    {
+        protected readonly List<string> LoadedScenes = new List<string>();
+
+        /// <summary>
+        /// The battle of the last "BattleView" loaded.
+        /// </summary>
+        protected BattleScene<BattleControllerTutorial> Battle { get; private set; }
+
+        protected TutorialController Tutorials
+        {
+            get { return RootController.Instance.TutorialController; }
+        }
+
+        /// <summary>
+        /// Runs First with the given properties until the loader has brought in the scene it chose.
+        /// </summary>
+        protected void Start(string properties)
+        {
+            TutorialScenes.LoadingScreens();
+            TutorialScenes.BattleView<BattleControllerTutorial>(scene => Battle = scene);
+            BuildScenes();
+            SceneManager.sceneLoaded += (scene, mode) => LoadedScenes.Add(scene.name);
+            WaitForLoad(() => TutorialScenes.Boot(properties));
+        }
+
+        /// <summary>
+        /// Registers what the test's other scenes hold.
+        /// </summary>
+        protected virtual void BuildScenes()
+        {
+            TutorialScenes.MainView(data => MainData = data, typeof(CampaignViewController));
+        }
+
+        /// <summary>
+        /// The data the last "Main" loaded was given.
+        /// </summary>
+        protected ISceneData MainData { get; private set; }
+
+        /// <summary>
+        /// Starts a scene load and runs frames until the loader has finished it.
+        /// </summary>
+        protected static void WaitForLoad(Action startLoad)
+        {
+            bool loaded = false;
+            Loader.SceneLoadedEventHandler onLoaded = scene => loaded = true;
+            Loader.SceneLoadedEvent += onLoaded;
+            try
+            {
+                startLoad();
+                Assert.True(EngineLoop.RunUntil(() => loaded, 30f));
+                // The loading screen's scene goes away in the next frame.
+                EngineLoop.Step();
+            }
+            finally
+            {
+                Loader.SceneLoadedEvent -= onLoaded;
+            }
+        }
+
+        /// <summary>
+        /// Plays until the condition holds: a tap when the tutorial's click overlay is up, the
+        /// first hand card dragged to the slot its drag hint shows.
+        /// </summary>
+        protected bool PlayUntil(Func<bool> condition, float maxSeconds = 300f)
+        {
+            return EngineLoop.RunUntil(() =>
+            {
+                if (condition())
+                {
+                    return true;
+                }
+                var presenter = TutorialPresenter.Instance;
+                if (ClickOverlayUp)
+                {
+                    presenter.OnScreenClicked();
+                }
+                else if (((GameObject)TutorialScenes.Get(presenter, "dragAnimationToSlot1")).activeSelf)
+                {
+                    DragFirstHandCard(1);
+                }
+                else if (((GameObject)TutorialScenes.Get(presenter, "dragAnimationToSlot2")).activeSelf)
+                {
+                    DragFirstHandCard(2);
+                }
+                return false;
+            }, maxSeconds);
+        }
+
+        protected static bool ClickOverlayUp
+        {
+            get { return ((GameObject)TutorialScenes.Get(TutorialPresenter.Instance, "clickOverlay")).activeSelf; }
+        }
+
+        private void DragFirstHandCard(int tableIndex)
+        {
+            for (int i = 0; i < Battle.Controller.Player.Hand.Length; i++)
+            {
+                if (Battle.Controller.Player.Hand[i] != null && Battle.Controller.Player.CanPlayCard(Battle.Controller.Player.Hand[i], true))
+                {
+                    Battle.DragHandCardToSlot(i, tableIndex);
+                    return;
+                }
+            }
+        }
+
+        public override void Dispose()
+        {
+            EngineLoop.Reset();
+            if (RootController.Instance != null)
+            {
+                RootController.Delete();
+            }
+            base.Dispose();
         }
     }
 }

@@ -1,0 +1,103 @@
+using TCG.Battle;
+using TCG.Model;
+using TCG.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace TCG.Tests.Screens
+{
+    public class CardInfoTests : ScreenTest
+    {
+        private readonly Player _player;
+        private readonly NavigationController _navigation;
+        private readonly CardInfoViewController _info;
+        private readonly CardUpgradeView _upgradeView;
+        private readonly BuyMoreCoinsAlert _buyMoreCoins;
+        private readonly Button _upgradeButton;
+        private readonly Button _redUpgradeButton;
+        private readonly Button _confirmButton;
+
+        public CardInfoTests()
+        {
+            ScreenKit.WithCardArt(DataDir);
+            _player = ScreenKit.StartSession().Player;
+
+            var main = ScreenKit.Inactive("Main");
+            ScreenKit.Audio(main);
+            var prefabs = ScreenKit.Child(main, "Prefabs");
+            prefabs.SetActive(false);
+            var atLevel = ScreenKit.Build<CardAtLevelPresenter>(prefabs, "CardAtLevel");
+            atLevel.Set("icons", ScreenKit.Build<TraitIconController>(atLevel.gameObject, "Traits"));
+
+            var views = ScreenKit.Child(main, "Views");
+            _info = ScreenKit.Build<CardInfoViewController>(views, "CardInfo").Set("cardAtLevelPrefab", atLevel);
+            var upgradeCard = ScreenKit.Build<UpgradeCardPresenter>(views, "UpgradeCard")
+                .Set("traitIcons", ScreenKit.Build<TraitIconController>(views, "UpgradeTraits"));
+            _upgradeView = ScreenKit.Build<CardUpgradeView>(views, "CardUpgrade").Set("upgradeCard", upgradeCard);
+            _navigation = ScreenKit.Navigation(views, _info, _upgradeView);
+            _upgradeButton = ScreenKit.Bind(_info, "upgradeButton", _info.OnUpgradeClicked);
+            _redUpgradeButton = ScreenKit.Bind(_info, "redUpgradeButton", _info.OnUpgradeClicked);
+            _confirmButton = ScreenKit.Button(_upgradeView.gameObject, "Confirm", _upgradeView.OnConfirmClicked);
+
+            var alerts = ScreenKit.Inactive("Alerts");
+            _buyMoreCoins = ScreenKit.Alert<BuyMoreCoinsAlert>(alerts);
+            ScreenKit.Alerts(alerts, _buyMoreCoins);
+            main.SetActive(true);
+            EngineLoop.Step();
+        }
+
+        private void ShowInfo(PlayerCard card)
+        {
+            ((CardInfoViewController)_navigation.Show(ViewController.ViewType.CardInfo)).Init(card);
+            EngineLoop.Run(1f);
+        }
+
+        [Fact]
+        public void UpgradingSpendsTheCoinsAndRaisesTheLevel_WithoutTheCoinsTheBuyMoreCoinsAlertShows()
+        {
+            // Enough copies for the next level and the coins for it.
+            var card = _player.FoundCardCollection[0];
+            card.AddProgress(card.RequiredProgressForNextLevel - card.Progress);
+            int cost = card.UpgradeCostCoins;
+            _player.AddCoins(cost);
+            long coins = _player.Coins;
+            ShowInfo(card);
+
+            ScreenKit.Click(_upgradeButton);
+            Assert.Same(_upgradeView, _navigation.CurrentView);
+            Assert.Equal(card, _upgradeView.Card);
+            ScreenKit.Click(_confirmButton);
+            Assert.Same(_info, _navigation.CurrentView);
+            Assert.Equal(2, card.Level);
+            Assert.Equal(coins - cost, _player.Coins);
+
+            // Without the coins for the next upgrade only the red button is there, and it asks
+            // the player to buy coins.
+            card.AddProgress(card.RequiredProgressForNextLevel - card.Progress);
+            _player.SpendCoins(_player.Coins);
+            EngineLoop.Run(1f);
+            Assert.False(_upgradeButton.interactable);
+            ScreenKit.Click(_upgradeButton);
+            ScreenKit.Click(_redUpgradeButton);
+            Assert.True(EngineLoop.RunUntil(() => _buyMoreCoins.isActiveAndEnabled, 5f));
+            Assert.Equal(card.UpgradeCostCoins, _buyMoreCoins.RequiredCoins);
+            Assert.Equal(2, card.Level);
+            Assert.Same(_info, _navigation.CurrentView);
+            AssertNoExceptionLogged();
+        }
+
+        [Fact]
+        public void ARowScrolledPastItsEndShowsTheMaximumLevel()
+        {
+            var card = _player.FoundCardCollection[0];
+            ShowInfo(card);
+
+            // The scroll view reports an overscroll past the last card.
+            _info.OnScrollChanged(new Vector2(1.2f, 0f));
+            Assert.Equal(card.MaxLevel, _info.ShowingLevel);
+            Assert.True(_info.CurrentPresenter.gameObject.activeSelf);
+            AssertNoExceptionLogged();
+        }
+    }
+}

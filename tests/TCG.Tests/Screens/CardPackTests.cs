@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.Linq;
+using IXBERO.AlertSystem;
+using TCG.CardPacks;
+using TCG.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace TCG.Tests.Screens
+{
+    public class CardPackTests : ScreenTest
+    {
+        [Fact]
+        public void OpeningAPackFromASlotShowsItsCardsOneByOneThenTheSummary_ThePlayerOwnsThem()
+        {
+            ScreenKit.WithCardArt(DataDir);
+            var root = ScreenKit.StartSession();
+            var player = root.Player;
+            root.CardPackController.AddCardPackPromise(CardPackType.Bronze, 1, 0);
+            player.AddDiamonds(root.CardPackController.GetPromise(0).UpSpeedCostDiamonds);
+
+            var main = ScreenKit.Inactive("Main");
+            ScreenKit.Audio(main);
+            var prefabs = ScreenKit.Child(main, "Prefabs");
+            prefabs.SetActive(false);
+
+            var views = ScreenKit.Child(main, "Views");
+            var campaign = ScreenKit.Build<CampaignViewController>(views, "Campaign");
+            var packs = ScreenKit.Add<CardPackController>(campaign.gameObject, "Slots");
+            var slots = new CardPackSlotPresenter[4];
+            for (int i = 0; i < slots.Length; i++)
+            {
+                slots[i] = ScreenKit.Build<CardPackSlotPresenter>(packs.gameObject, "Slot" + i).Set("cardPackController", packs);
+            }
+            packs.Set("slots", slots);
+            campaign.Set("cardPackController", packs);
+            Button continueButton;
+            var packView = ScreenKit.PackView(views, prefabs, out continueButton);
+            var summary = ScreenKit.Get<PackSummaryPresenter>(packView, "summary");
+            var navigation = ScreenKit.Navigation(views, campaign, packView);
+            ScreenKit.TabBar(main, navigation);
+
+            var alerts = ScreenKit.Inactive("Alerts");
+            var openPack = ScreenKit.Alert<OpenPackAlert>(alerts);
+            var openNow = ScreenKit.Bind(openPack, "openNowButton", openPack.OnOpenNowClicked);
+            ScreenKit.Alerts(alerts, openPack, ScreenKit.Alert<GenericAlert>(alerts), ScreenKit.Alert<EnduranceUnlockedAlert>(alerts));
+            main.SetActive(true);
+            EngineLoop.Step();
+            navigation.Show(ViewController.ViewType.Campaign);
+            EngineLoop.Run(1f);
+
+            // The locked pack in the first slot is opened at once for diamonds.
+            var shown = new List<CardPackEffect>();
+            packView.EffectShownEvent += shown.Add;
+            slots[0].OnSlotClicked();
+            Assert.True(EngineLoop.RunUntil(() => openPack.isActiveAndEnabled, 5f));
+            ScreenKit.Click(openNow);
+            Assert.True(EngineLoop.RunUntil(() => navigation.CurrentView == packView, 5f));
+            var pack = packView.Pack;
+            Assert.Equal(CardPackType.Bronze, pack.Properties.PackType);
+            Assert.Null(root.CardPackController.GetPromise(0));
+
+            // Each tap reveals the next reward, and the tap after the last shows the summary.
+            for (int i = 0; i < pack.Effects.Length; i++)
+            {
+                packView.OnScreenClicked();
+                Assert.Equal(i + 1, shown.Count);
+                Assert.Same(pack.Effects[i], shown[i]);
+                Assert.False(packView.IsShowingSummary);
+                EngineLoop.Run(1f);
+            }
+            packView.OnScreenClicked();
+            Assert.True(packView.IsShowingSummary);
+            Assert.Equal(pack.Effects.Length, ScreenKit.Get<Transform>(summary, "cardSummaryParent").childCount);
+
+            // The continue button unlocks after a moment and leaves for the campaign.
+            ScreenKit.Click(continueButton);
+            Assert.True(packView.IsShowingSummary);
+            EngineLoop.Run(2f);
+            ScreenKit.Click(continueButton);
+            Assert.True(EngineLoop.RunUntil(() => navigation.CurrentView == campaign, 5f));
+            foreach (var card in pack.Effects.OfType<CardEffect>())
+            {
+                Assert.NotNull(player.GetCardByName(card.Name));
+            }
+            AssertNoExceptionLogged();
+        }
+    }
+}

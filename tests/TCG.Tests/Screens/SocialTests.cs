@@ -1,0 +1,114 @@
+using System;
+using System.Linq;
+using GameSparks;
+using TCG.Controller;
+using TCG.GameSparks;
+using TCG.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace TCG.Tests.Screens
+{
+    public class SocialTests : ScreenTest
+    {
+        private static T Await<T>(Action<Action<T>> call) where T : class
+        {
+            T result = null;
+            call(r => result = r);
+            Assert.True(EngineLoop.RunUntil(() => result != null, 10f), "no answer");
+            return result;
+        }
+
+        private static void SignUpAndWin(RootController root, string name)
+        {
+            var auth = root.GameSparksControllerForever.Authenticator;
+            if (auth.IsLoggedIn)
+            {
+                auth.Logout();
+                EngineLoop.Step();
+            }
+            Assert.True(Await<Result>(cb => auth.Register(name, name, "pw", cb)).Success);
+            root.GameSparksControllerGame.SendCampaignBattleWonEvent(1, 1, root.Player.ActiveBattleDeck);
+            EngineLoop.Run(1f);
+        }
+
+        private static LeaderboardView Board(GameObject parent, bool friendsOnly)
+        {
+            var prefabs = ScreenKit.Child(parent, "Prefabs");
+            prefabs.SetActive(false);
+            var row = ScreenKit.Build<LeaderboardEntryPresenter>(prefabs, "Row");
+            row.Set("deckCards", new[] { ScreenKit.Build<UIBareCardPresenter>(row.gameObject, "Card") });
+            return ScreenKit.Build<LeaderboardView>(parent, friendsOnly ? "Friends" : "Global")
+                .Set("entryPresenterPrefab", row.gameObject).Set("friendsOnly", friendsOnly);
+        }
+
+        private static LeaderboardEntryPresenter[] Rows(LeaderboardView board)
+        {
+            var content = ScreenKit.Get<Transform>(board, "content");
+            return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<LeaderboardEntryPresenter>())
+                .Where(row => row.gameObject.activeSelf).ToArray();
+        }
+
+        [Fact]
+        public void TheLeaderboardListsTheServersEntriesWithThePlayersRow_AFriendIsAddedByInviteCode()
+        {
+            var root = ScreenKit.StartSession();
+            var friends = root.GameSparksControllerForever.FriendsController;
+            SignUpAndWin(root, "bob");
+            var code = Await<FriendsController.InviteCodeResult>(friends.GetInviteCode).InviteCode;
+            SignUpAndWin(root, "ann");
+
+            var main = ScreenKit.Inactive("Main");
+            var global = Board(main, false);
+            var friendsBoard = Board(main, true);
+            var alerts = ScreenKit.Inactive("Alerts");
+            var addFriend = ScreenKit.Alert<ALDEFENAddFriendAlert>(alerts);
+            var addButton = ScreenKit.Bind(addFriend, "addButton", addFriend.OnAddClicked);
+            ScreenKit.Alerts(alerts, addFriend);
+            main.SetActive(true);
+            global.ShowContent(true);
+            friendsBoard.ShowContent(true);
+
+            Assert.True(EngineLoop.RunUntil(() => Rows(global).Length == 2 && Rows(friendsBoard).Length == 1, 10f));
+            var rows = Rows(global);
+            Assert.Equal(new[] { "ann", "bob" }, rows.Select(r => r.PlayerName).OrderBy(n => n));
+            Assert.True(rows.Single(r => r.PlayerName == "ann").Selected);
+            Assert.False(rows.Single(r => r.PlayerName == "bob").Selected);
+            Assert.All(rows, r => Assert.Equal(1, r.PrimaryScore));
+            Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.Rank).OrderBy(r => r));
+
+            // Ann types Bob's invite code; the friends board then lists him too.
+            IXBERO.AlertSystem.AlertController.Instance.Show<ALDEFENAddFriendAlert>();
+            Assert.True(EngineLoop.RunUntil(() => addFriend.isActiveAndEnabled, 5f));
+            ScreenKit.Get<TMP_InputField>(addFriend, "codeInput").text = code;
+            ScreenKit.Click(addButton);
+            Assert.True(EngineLoop.RunUntil(() => !addFriend.isActiveAndEnabled, 10f));
+            Assert.True(addFriend.SuccessfullyAdded);
+            friendsBoard.NotifyLeaderboardChanged();
+            Assert.True(EngineLoop.RunUntil(() => Rows(friendsBoard).Length == 2, 10f));
+            AssertNoExceptionLogged();
+        }
+
+        [Fact]
+        public void ALeaderboardLeftWhileGameSparksIsAwayFetchesWhenShownAgain()
+        {
+            var root = ScreenKit.StartSession();
+            SignUpAndWin(root, "ann");
+            global::GameSparks.Server.GameSparksServer.Available = false;
+            var main = ScreenKit.Inactive("Main");
+            var board = Board(main, false);
+            main.SetActive(true);
+            board.ShowContent(true);
+            EngineLoop.Run(1f);
+
+            // The player leaves the screen while the board still waits for the connection.
+            main.SetActive(false);
+            global::GameSparks.Server.GameSparksServer.Available = true;
+            main.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => Rows(board).Length == 1, 10f));
+            AssertNoExceptionLogged();
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using TCG.Controller;
+using TCG.Model;
+using TCG.Properties;
+using TCG.SceneLoading;
+using TCG.Tests.Battle;
+using TCG.Tutorial;
+using UnityEngine;
+using Xunit;
+
+namespace TCG.Tests.Tutorial
+{
+    public class AbilitiesTutorialTests : TutorialTest
+    {
+        [Fact]
+        public void AnUnseenTraitPausesTheBattleIsExplainedAndRemembered()
+        {
+            UnityEngine.Random.InitState(4);
+            Start(TutorialScenes.Properties);
+            for (int i = 0; i < 3; i++)
+            {
+                Tutorials.StartNextBattleTutorial();
+                Tutorials.EndCurrentTutorial();
+            }
+
+            // The first campaign battle: the first official battle tutorial hands over to the
+            // abilities tutorial when the battle starts.
+            BattleScene<BattleControllerCheckpoint> battle = null;
+            TutorialScenes.BattleView<BattleControllerCheckpoint>(scene => battle = scene);
+            var checkpoint = RootController.Instance.CampaignController.Territories[0].CurrentCheckpointData;
+            var data = new BattleSceneData(BattlePlayer.CreatePlayerBattlePlayer(RootController.Instance.Player), BattlePlayer.CreateOpponentForCheckpoint(checkpoint), checkpoint);
+            WaitForLoad(() => RegularLoader.LoadScene("BattleView", data));
+            Assert.IsType<FirstOfficialBattleTutorial>(Tutorials.CurrentTutorial);
+            var abilities = Tutorials.AbilitiesTutorial;
+
+            Assert.True(PlayUntil(() => Tutorials.CurrentTutorial == abilities));
+            Assert.True(battle.Controller.IsPaused);
+            var cards = new List<PlayerCard>(battle.Controller.Player.Hand);
+            Array.ForEach(battle.Controller.Opponent.Table, card => cards.Add(card == null ? null : card.OriginalCard));
+
+            Assert.True(PlayUntil(() => Tutorials.CurrentTutorial == null));
+            Assert.False(battle.Controller.IsPaused);
+            var shown = new List<CardProperties.Trait>();
+            foreach (CardProperties.Trait trait in Enum.GetValues(typeof(CardProperties.Trait)))
+            {
+                if (abilities.HasShownTrait(trait))
+                {
+                    shown.Add(trait);
+                    Assert.Contains(cards, card => card != null && card.HasTrait(trait));
+                }
+            }
+            Assert.NotEmpty(shown);
+
+            // A later session still knows the explained traits.
+            RootController.Instance.SaveAll();
+            EngineLoop.Reset();
+            RootController.Delete();
+            RootController.Create(TutorialScenes.Properties);
+            Assert.All(shown, trait => Assert.True(Tutorials.AbilitiesTutorial.HasShownTrait(trait)));
+        }
+    }
+}

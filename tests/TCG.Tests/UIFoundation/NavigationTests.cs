@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using IXBERO.AlertSystem.Animation;
+using IXBERO.UI;
+using TCG.Controller;
+using TCG.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace TCG.Tests.UIFoundation
+{
+    public class NavigationTests : GameTest
+    {
+        public class TestView : ViewController
+        {
+            public ViewType type;
+            public readonly List<ViewStatus> Statuses = new List<ViewStatus>();
+
+            public override ViewType Type
+            {
+                get { return type; }
+            }
+
+            protected override void Awake()
+            {
+                base.Awake();
+                OnShowingEvent += v => Statuses.Add(ViewStatus.Showing);
+                OnShownEvent += v => Statuses.Add(ViewStatus.Shown);
+                OnHidingEvent += v => Statuses.Add(ViewStatus.Hiding);
+                OnHiddenEvent += v => Statuses.Add(ViewStatus.Hidden);
+            }
+        }
+
+        public NavigationTests()
+        {
+            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
+        }
+
+        public override void Dispose()
+        {
+            // The tab bar unsubscribes through the RootController when it is destroyed.
+            EngineLoop.Reset();
+            RootController.Delete();
+            base.Dispose();
+        }
+
+        private static TestView MakeTab(GameObject parent, ViewController.ViewType type)
+        {
+            var view = SceneKit.Child(parent, type.ToString()).AddComponent<TestView>();
+            view.type = type;
+            return view.Set("isPagerTab", true);
+        }
+
+        private static TabBarButton MakeButton(GameObject parent, ViewController.ViewType type)
+        {
+            var go = SceneKit.Child(parent, type + "Button");
+            return go.AddComponent<TabBarButton>()
+                .Set("type", type)
+                .Set("button", go.AddComponent<Button>())
+                .Set("activeGraphics", SceneKit.Child(go, "Active"))
+                .Set("inactiveGraphics", SceneKit.Child(go, "Inactive"))
+                .Set("badgeRoot", SceneKit.Child(go, "Badge"))
+                .Set("badgeText", SceneKit.Child(go, "BadgeText").AddComponent<TextMeshProUGUI>())
+                .Set("exclamationBadgeRoot", SceneKit.Child(go, "Exclamation"));
+        }
+
+        [Fact]
+        public void ShowingAViewGoesShowingThenShownHidesThePreviousOneAndMarksItsTab()
+        {
+            var root = SceneKit.Inactive("Canvas");
+            var navigationObject = SceneKit.Child(root, "Navigation");
+            var campaign = MakeTab(navigationObject, ViewController.ViewType.Campaign);
+            var shop = MakeTab(navigationObject, ViewController.ViewType.Shop);
+            var info = SceneKit.Child(navigationObject, "CardInfo").AddComponent<TestView>();
+            info.type = ViewController.ViewType.CardInfo;
+            var transition = info.gameObject.AddComponent<UIAnimation>().Set("duration", 0.3f);
+            transition.enabled = false;
+            info.Set("openTransition", transition);
+            var navigation = navigationObject.AddComponent<NavigationController>()
+                .Set("background", SceneKit.Child(navigationObject, "Background").AddComponent<Image>())
+                .Set("canvasGroup", navigationObject.AddComponent<CanvasGroup>())
+                .Set("viewControllers", new List<ViewController> { campaign, shop, info });
+
+            var barObject = SceneKit.Child(root, "TabBar");
+            var campaignButton = MakeButton(barObject, ViewController.ViewType.Campaign);
+            var shopButton = MakeButton(barObject, ViewController.ViewType.Shop);
+            var cardsButton = MakeButton(barObject, ViewController.ViewType.CardCollection);
+            var tournamentButton = MakeButton(barObject, ViewController.ViewType.Tournament);
+            barObject.AddComponent<TabBarController>()
+                .Set("navigationController", navigation)
+                .Set("tabButtons", new List<TabBarButton> { campaignButton, shopButton, cardsButton, tournamentButton })
+                .Set("campaignButton", campaignButton)
+                .Set("storeButton", shopButton)
+                .Set("cardsButton", cardsButton)
+                .Set("tournamentButton", tournamentButton)
+                .Set("canvasGroup", barObject.AddComponent<CanvasGroup>())
+                .Set("animator", barObject.AddComponent<Animator>());
+            root.SetActive(true);
+            EngineLoop.Step();
+
+            // A view with an open transition is Shown once the transition has played.
+            navigation.Show(ViewController.ViewType.CardInfo);
+            Assert.Equal(ViewStatus.Showing, info.ViewStatus);
+            Assert.True(EngineLoop.RunUntil(() => info.ViewStatus == ViewStatus.Shown, 2f));
+
+            navigation.Show(ViewController.ViewType.Campaign);
+            Assert.Equal(new[] { ViewStatus.Showing, ViewStatus.Shown }, campaign.Statuses);
+            Assert.Equal(new[] { ViewStatus.Showing, ViewStatus.Shown, ViewStatus.Hiding, ViewStatus.Hidden }, info.Statuses);
+            Assert.False(info.gameObject.activeSelf);
+            Assert.True(IsMarked(campaignButton));
+
+            // Between two tabs the pager scrolls, and the bar marks the tab that ends up shown.
+            navigation.Show(ViewController.ViewType.Shop);
+            Assert.True(EngineLoop.RunUntil(() => shop.ViewStatus == ViewStatus.Shown, 5f));
+            Assert.Equal(new[] { ViewStatus.Showing, ViewStatus.Shown, ViewStatus.Hiding, ViewStatus.Hidden }, campaign.Statuses);
+            Assert.Same(shop, navigation.CurrentView);
+            Assert.True(IsMarked(shopButton));
+            Assert.False(IsMarked(campaignButton));
+        }
+
+        private static bool IsMarked(TabBarButton button)
+        {
+            return button.transform.Find("Active").gameObject.activeSelf && !button.transform.Find("Inactive").gameObject.activeSelf;
+        }
+    }
+}
