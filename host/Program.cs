@@ -67,6 +67,7 @@ namespace Host
             }
 
             Console.WriteLine("[host] the game chose the scene: " + chosenScene);
+            Console.WriteLine("[host] (scenes hold nothing here: errors logged on entering it come from the game's hooks looking for that scene's views and alerts)");
             Console.WriteLine("[host] player level " + RootController.Instance.Player.Level + ", coins " + RootController.Instance.Player.Coins);
 
             EngineLoop.SendApplicationPause(true);

@@ -78,7 +78,7 @@ namespace TCG.CardPacks
 			}
 		}
 
-		public void MakeAvailable()
+		internal void MakeAvailable()
 		{
 			_unlockEnd = DateTime.UtcNow;
 		}

@@ -73,22 +73,11 @@ namespace TCG.CardPacks
 
 		public bool IsUnlockingSomeSlot { get { return CurrentlyUnlockingSlot != null; } }
 
-		public int VictoryPackProgress { get; private set; }
-
-		public int VictoriesNeededForPack { get { return _freePackProperties.VictoriesNeeded; } }
-
-		public bool VictoriesPackAvailable { get { return VictoryPackProgress >= VictoriesNeededForPack; } }
+		public bool VictoriesPackAvailable { get { return VictoryPackProgress >= _freePackProperties.VictoriesNeeded; } }
 
 		public bool FreePackAvailable { get { return DateTime.UtcNow >= _nextFreePack; } }
 
-		public TimeSpan TimeUntilFreePack
-		{
-			get
-			{
-				var left = _nextFreePack - DateTime.UtcNow;
-				return left > TimeSpan.Zero ? left : TimeSpan.Zero;
-			}
-		}
+		private int VictoryPackProgress { get; set; }
 
 		/// <summary>
 		/// Null for an empty slot.
@@ -145,7 +134,7 @@ namespace TCG.CardPacks
 		/// Pays the promise's speed-up cost in diamonds and makes it available at once. Refused
 		/// when the player lacks the diamonds.
 		/// </summary>
-		public bool SpeedUp(int slot)
+		private bool SpeedUp(int slot)
 		{
 			var promise = _slots[slot];
 			if (promise == null || !promise.CanUpspeed)

@@ -24,11 +24,8 @@ namespace TCG.EndOfBattle
 
 		private CardEffect _cardToShowOnHidden;
 
-		public CardEffect Card { get; private set; }
-
 		public void SetData(CardEffect card)
 		{
-			Card = card;
 			var properties = card.Properties;
 			cardImage.sprite = RootController.Instance.CardSpriteLoadingController.GetCardFullSprite(properties.SpriteIdentifier);
 			TextLocalizer.SetOriginalText(nameText, CalrofenLocalizations.GetCardName(properties), true, true);

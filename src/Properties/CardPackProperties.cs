@@ -3,6 +3,8 @@
  * promise takes to unlock, what speeding it up costs, the card copies it holds (with the rare,
  * epic and legendary copies among them), its coin and diamond ranges, its weight when a pack kind
  * is drawn at random, its price in the shop, and, for scripted packs, the fixed cards it gives.
+ * A block names only what its pack has; a key left out counts as none (speeding up as 6
+ * diamonds an hour).
  */
 using System;
 using System.Collections.Generic;
@@ -34,76 +36,76 @@ namespace TCG.Properties
 
 		public CardPackType PackType { get; private set; }
 
-		[BalanceProperty(OpeningTimeSecondsKey)]
+		[BalanceProperty(OpeningTimeSecondsKey, RequiredKey = false)]
 		public TimeSpan OpeningTime
 		{
-			get { return TimeSpan.FromSeconds(GetProperty(OpeningTimeSecondsKey, 0)); }
+			get { return TimeSpan.FromSeconds(GetOptionalProperty(OpeningTimeSecondsKey, 0)); }
 		}
 
-		[BalanceProperty(SpeedUpDiamondsPerHourKey)]
+		[BalanceProperty(SpeedUpDiamondsPerHourKey, RequiredKey = false)]
 		public float SpeedUpDiamondsPerHour
 		{
-			get { return GetProperty(SpeedUpDiamondsPerHourKey, 6f); }
+			get { return GetOptionalProperty(SpeedUpDiamondsPerHourKey, 6f); }
 		}
 
-		[BalanceProperty(CardsKey)]
+		[BalanceProperty(CardsKey, RequiredKey = false)]
 		public virtual int CardCount
 		{
-			get { return GetProperty(CardsKey, 0); }
+			get { return GetOptionalProperty(CardsKey, 0); }
 		}
 
-		[BalanceProperty(RareCardsKey)]
+		[BalanceProperty(RareCardsKey, RequiredKey = false)]
 		public int RareCards
 		{
-			get { return GetProperty(RareCardsKey, 0); }
+			get { return GetOptionalProperty(RareCardsKey, 0); }
 		}
 
-		[BalanceProperty(EpicCardsKey)]
+		[BalanceProperty(EpicCardsKey, RequiredKey = false)]
 		public int EpicCards
 		{
-			get { return GetProperty(EpicCardsKey, 0); }
+			get { return GetOptionalProperty(EpicCardsKey, 0); }
 		}
 
-		[BalanceProperty(LegendaryCardsKey)]
+		[BalanceProperty(LegendaryCardsKey, RequiredKey = false)]
 		public int LegendaryCards
 		{
-			get { return GetProperty(LegendaryCardsKey, 0); }
+			get { return GetOptionalProperty(LegendaryCardsKey, 0); }
 		}
 
-		[BalanceProperty(MinCoinsKey)]
+		[BalanceProperty(MinCoinsKey, RequiredKey = false)]
 		public virtual int MinCoins
 		{
-			get { return GetProperty(MinCoinsKey, 0); }
+			get { return GetOptionalProperty(MinCoinsKey, 0); }
 		}
 
-		[BalanceProperty(MaxCoinsKey)]
+		[BalanceProperty(MaxCoinsKey, RequiredKey = false)]
 		public virtual int MaxCoins
 		{
-			get { return GetProperty(MaxCoinsKey, 0); }
+			get { return GetOptionalProperty(MaxCoinsKey, 0); }
 		}
 
-		[BalanceProperty(MinDiamondsKey)]
+		[BalanceProperty(MinDiamondsKey, RequiredKey = false)]
 		public int MinDiamonds
 		{
-			get { return GetProperty(MinDiamondsKey, 0); }
+			get { return GetOptionalProperty(MinDiamondsKey, 0); }
 		}
 
-		[BalanceProperty(MaxDiamondsKey)]
+		[BalanceProperty(MaxDiamondsKey, RequiredKey = false)]
 		public int MaxDiamonds
 		{
-			get { return GetProperty(MaxDiamondsKey, 0); }
+			get { return GetOptionalProperty(MaxDiamondsKey, 0); }
 		}
 
-		[BalanceProperty(WeightKey)]
+		[BalanceProperty(WeightKey, RequiredKey = false)]
 		public float Weight
 		{
-			get { return GetProperty(WeightKey, 0f); }
+			get { return GetOptionalProperty(WeightKey, 0f); }
 		}
 
-		[BalanceProperty(DiamondCostKey)]
+		[BalanceProperty(DiamondCostKey, RequiredKey = false)]
 		public int DiamondCost
 		{
-			get { return GetProperty(DiamondCostKey, 0); }
+			get { return GetOptionalProperty(DiamondCostKey, 0); }
 		}
 
 		/// <summary>

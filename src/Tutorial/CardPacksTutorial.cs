@@ -374,11 +374,9 @@ namespace TCG.Tutorial
         void GoToNextStepWhenCardPackStartsUnlocking()
         {
             var unlockingPromise = _cardPackController.CurrentlyUnlockingSlot;
-            // A slot that is already unlocking, other than the tutorial's own, advances at once.
-            // If nothing is unlocking, or the tutorial's slot itself is unlocking, the flag waits
-            // for CardPackStartedUnlockingEvent.
-            if (unlockingPromise != null && 
-                unlockingPromise.OccupiedSlotIndex != _usedCardPackSlot)
+            // A slot that is already unlocking, the tutorial's own included, advances at once. If
+            // nothing is unlocking, the flag waits for CardPackStartedUnlockingEvent.
+            if (unlockingPromise != null)
             {
                 GoToNextStep();
             }

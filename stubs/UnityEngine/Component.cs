@@ -212,7 +212,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)

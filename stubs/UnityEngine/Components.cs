@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-
     public class Camera : Behaviour
     {
         public float depth { get; set; }
@@ -588,7 +587,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-
     public class AudioMixerGroup : UnityEngine.Object
     {
     }

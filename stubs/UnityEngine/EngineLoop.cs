@@ -55,13 +55,9 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to every running MonoBehaviour (and saves PlayerPrefs when pausing).</summary>
+        /// <summary>Sends OnApplicationPause(paused) to every running MonoBehaviour.</summary>
         public static void SendApplicationPause(bool paused)
         {
-            if (paused)
-            {
-                PlayerPrefs.Save();
-            }
             foreach (Behaviour b in Behaviours.ToArray())
             {
                 if (b.isActiveAndEnabled)
@@ -71,7 +67,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sends OnApplicationQuit to every running MonoBehaviour and saves PlayerPrefs.</summary>
+        /// <summary>Sends OnApplicationQuit to every running MonoBehaviour.</summary>
         public static void SendApplicationQuit()
         {
             foreach (Behaviour b in Behaviours.ToArray())
@@ -81,7 +77,6 @@ namespace UnityEngine
                     Messages.Send(b, "OnApplicationQuit");
                 }
             }
-            PlayerPrefs.Save();
         }
 
         /// <summary>Destroys every object (OnDisable/OnDestroy are sent), clears scenes, timers, coroutines,

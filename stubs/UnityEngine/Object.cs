@@ -8,7 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-
     public class Object
     {
         private static int _nextId = 1;

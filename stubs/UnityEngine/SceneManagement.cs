@@ -54,7 +54,6 @@ namespace UnityEngine
             return true;
         }
     }
-
 }
 
 namespace UnityEngine.SceneManagement

@@ -18,7 +18,7 @@ namespace TCG.Battle.Card
 
 		public BattleCardPresenter Card { get; private set; }
 
-		public bool IsLocked { get; private set; }
+		private bool _isLocked;
 
 		void Awake()
 		{
@@ -29,7 +29,7 @@ namespace TCG.Battle.Card
 
 		public void SetLocked(bool locked)
 		{
-			IsLocked = locked;
+			_isLocked = locked;
 			if (lockedIndicator != null)
 			{
 				lockedIndicator.SetActive(locked);
@@ -46,7 +46,7 @@ namespace TCG.Battle.Card
 
 		public void OnDrop(PointerEventData eventData)
 		{
-			if (IsLocked || eventData.pointerDrag == null)
+			if (_isLocked || eventData.pointerDrag == null)
 			{
 				return;
 			}

@@ -46,8 +46,6 @@ namespace TCG.Battle.Card
 
 		public Vector3 DefaultPosition { get; private set; }
 
-		public bool IsDragging { get { return _isDragging; } }
-
 		void Awake()
 		{
 			DefaultPosition = transform.localPosition;

@@ -15,11 +15,8 @@ namespace TCG.Battle.Card
 		[SerializeField] private RawImage frontImage;
 		[SerializeField] private Animator animator;
 
-		public PlayerCard Card { get; private set; }
-
 		public void SetData(PlayerCard card, Texture frontTexture)
 		{
-			Card = card;
 			frontImage.texture = frontTexture;
 		}
 

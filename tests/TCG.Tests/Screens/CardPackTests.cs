@@ -3,7 +3,9 @@ using System.Linq;
 using IXBERO.AlertSystem;
 using TCG.CardPacks;
 using TCG.UI;
+using TCG.SceneLoading;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -84,6 +86,62 @@ namespace TCG.Tests.Screens
             {
                 Assert.NotNull(player.GetCardByName(card.Name));
             }
+            AssertNoExceptionLogged();
+        }
+
+        [Fact]
+        public void AfterAWonBattleTheMainSceneOpensThePackAtOnceAndThenShowsTheTargetView()
+        {
+            ScreenKit.WithCardArt(DataDir);
+            var root = ScreenKit.StartSession();
+            CardPackView packView = null;
+            Button continueButton = null;
+            NavigationController navigation = null;
+            ScreenKit.RecordLoadOf("Main");
+            SceneManager.SceneContent["Main"] = () =>
+            {
+                var main = ScreenKit.Inactive("Main");
+                ScreenKit.Audio(main);
+                var prefabs = ScreenKit.Child(main, "Prefabs");
+                prefabs.SetActive(false);
+                var views = ScreenKit.Child(main, "Views");
+                var campaign = ScreenKit.Build<CampaignViewController>(views, "Campaign");
+                var packs = ScreenKit.Add<CardPackController>(campaign.gameObject, "Slots");
+                var slots = new CardPackSlotPresenter[4];
+                for (int i = 0; i < slots.Length; i++)
+                {
+                    slots[i] = ScreenKit.Build<CardPackSlotPresenter>(packs.gameObject, "Slot" + i).Set("cardPackController", packs);
+                }
+                campaign.Set("cardPackController", packs.Set("slots", slots));
+                packView = ScreenKit.PackView(views, prefabs, out continueButton);
+                navigation = ScreenKit.Navigation(views, campaign, packView);
+                ScreenKit.TabBar(main, navigation);
+                var feed = ScreenKit.Build<FeedView>(main, "Feed");
+                ScreenKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", prefabs));
+                main.AddComponent<MainSceneEntryPoint>().Set("cardPackController", packs).Set("friendsFeed", feed).Set("defaultView", ViewController.ViewType.Campaign);
+                main.SetActive(true);
+                var alerts = ScreenKit.Inactive("Alerts");
+                ScreenKit.Alerts(alerts, ScreenKit.Alert<LevelupAlert>(alerts), ScreenKit.Alert<CardInfoAlert>(alerts), ScreenKit.Alert<GenericAlert>(alerts),
+                    ScreenKit.Alert<OpenPackAlert>(alerts), ScreenKit.Alert<EnduranceUnlockedAlert>(alerts), ScreenKit.Alert<LeaderboardTransitionGiftAlert>(alerts));
+            };
+
+            // A pack with a card new to the player (a duplicate with coins would start the coins
+            // tutorial).
+            var newCard = TCG.Properties.CardProperties.AllCardNames.First(n => root.Player.GetCardByName(n) == null);
+            var won = CardPackRootController.CreateSingleCardCardPack(newCard, 2, 0, TCG.Model.CardFoundSource.Campaign);
+            won.Apply();
+            var result = new TCG.Battle.BattleResult { Result = TCG.Battle.BattleResult.ResultType.PlayerWon, InstantiatedReward = won };
+            RegularLoader.LoadScene("Main", new EndOfBattleSceneData { BattleResult = result, ImmediatelyOpenPack = true, TargetView = ViewController.ViewType.Campaign });
+
+            Assert.True(EngineLoop.RunUntil(() => packView != null && packView.Pack == won, 10f));
+            Assert.Same(packView, navigation.CurrentView);
+            for (int i = 0; i <= won.Effects.Length; i++)
+            {
+                packView.OnScreenClicked();
+            }
+            EngineLoop.Run(2f);
+            ScreenKit.Click(continueButton);
+            Assert.True(EngineLoop.RunUntil(() => navigation.CurrentView != null && navigation.CurrentView.Type == ViewController.ViewType.Campaign, 5f));
             AssertNoExceptionLogged();
         }
     }

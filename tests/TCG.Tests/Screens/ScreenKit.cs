@@ -62,6 +62,8 @@ namespace TCG.Tests.Screens
         public static RootController StartSession()
         {
             RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
+            // Always there in the game, from the boot scene on.
+            new GameObject("Tracking").AddComponent<TCG.Track.Tracking>();
             return RootController.Instance;
         }
 
@@ -82,11 +84,6 @@ namespace TCG.Tests.Screens
         public static T Add<T>(GameObject parent, string name) where T : Component
         {
             return Child(parent, name).AddComponent<T>();
-        }
-
-        public static TextMeshProUGUI Text(GameObject parent, string name)
-        {
-            return Add<TextMeshProUGUI>(parent, name);
         }
 
         public static Button Button(GameObject parent, string name, UnityAction onClick = null)
@@ -284,6 +281,15 @@ namespace TCG.Tests.Screens
             return view;
         }
 
+        /// <summary>
+        /// A recycling list in its scroll view, filled with copies of the row prefab.
+        /// </summary>
+        public static T RecyclingList<T>(GameObject parent, string name, GameObject rowPrefab) where T : RecyclingListBase
+        {
+            var scroll = (ScrollRect)MakeValue(parent, name, typeof(ScrollRect), 0);
+            return Wire(scroll.gameObject.AddComponent<T>().Set("itemPrefab", rowPrefab));
+        }
+
         public static TCG.Audio.AudioPlayer Audio(GameObject parent)
         {
             return Build<TCG.Audio.AudioPlayer>(parent, "Audio");
@@ -326,24 +332,6 @@ namespace TCG.Tests.Screens
             return controller;
         }
 
-        public static CardFrameImages FrameImages()
-        {
-            return ScriptableObject.CreateInstance<CardFrameImages>();
-        }
-
-        public static CardPackImages PackImages()
-        {
-            return ScriptableObject.CreateInstance<CardPackImages>();
-        }
-
-        public static UIBareCardPresenter BareCard(GameObject parent, string name)
-        {
-            var card = Add<UIBareCardPresenter>(parent, name);
-            return card.Set("cardRarityImages", FrameImages())
-                .Set("frame", Add<Image>(card.gameObject, "Frame"))
-                .Set("frontImage", Add<Image>(card.gameObject, "Front"));
-        }
-
         /// <summary>
         /// Makes the loading scene and an entry point for the target scene that records the data
         /// it gets, as RegularLoader hands it over.
@@ -383,12 +371,10 @@ namespace TCG.Tests.Screens
         public class RecordingEntryPoint : SceneEntryPoint
         {
             public ISceneData Received;
-            public bool Loaded;
 
             public override void OnSceneLoaded(ISceneData data)
             {
                 Received = data;
-                Loaded = true;
             }
         }
     }
@@ -425,7 +411,7 @@ namespace TCG.Tests.Screens
         /// </summary>
         protected void AssertNoExceptionLogged()
         {
-            Xunit.Assert.Empty(_exceptions);
+            Xunit.Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions));
         }
 
         private void OnLog(string message, string stackTrace, LogType type)

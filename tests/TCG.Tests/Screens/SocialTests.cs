@@ -110,5 +110,51 @@ namespace TCG.Tests.Screens
             Assert.True(EngineLoop.RunUntil(() => Rows(board).Length == 1, 10f));
             AssertNoExceptionLogged();
         }
+
+        [Fact]
+        public void TheFriendsScreenListsTheFriendsFeed_TheInviteButtonSharesTheCodeAsAnImage()
+        {
+            var root = ScreenKit.StartSession();
+            var gs = root.GameSparksControllerForever;
+            SignUpAndWin(root, "bob");
+            var code = Await<FriendsController.InviteCodeResult>(gs.FriendsController.GetInviteCode).InviteCode;
+            var requested = false;
+            gs.FeedController.NotifyCardRequested(root.Player.FoundCardCollection[0].Name, () => requested = true);
+            Assert.True(EngineLoop.RunUntil(() => requested, 10f));
+            SignUpAndWin(root, "ann");
+            Assert.True(Await<FriendsController.AddFriendResult>(cb => gs.FriendsController.AddFriend(code, cb)).Success);
+
+            var main = ScreenKit.Inactive("Main");
+            var prefabs = ScreenKit.Child(main, "Prefabs");
+            prefabs.SetActive(false);
+            var feedRow = ScreenKit.Add<TextMeshProUGUI>(prefabs, "FeedRow").gameObject;
+            var friends = ScreenKit.Add<FriendsView>(main, "Friends");
+            var feed = ScreenKit.Build<FeedView>(friends.gameObject, "Feed");
+            ScreenKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", feedRow));
+            var list = Board(friends.gameObject, true);
+            var tabs = ScreenKit.Build<TCG.UI.TabSystem.TabView>(friends.gameObject, "Tabs")
+                .Set("orderedTabButtonViews", new System.Collections.Generic.List<TCG.UI.TabSystem.TabButtonView>
+                {
+                    ScreenKit.Build<TCG.UI.TabSystem.TabButtonView>(friends.gameObject, "FeedTab"), ScreenKit.Build<TCG.UI.TabSystem.TabButtonView>(friends.gameObject, "ListTab")
+                })
+                .Set("orderedTabContentViews", new System.Collections.Generic.List<TCG.UI.TabSystem.TabContentView> { feed, list });
+            ScreenKit.Wire(friends.Set("feed", feed).Set("list", list).Set("toggleButtons", tabs));
+            var alerts = ScreenKit.Inactive("Alerts");
+            ScreenKit.Alerts(alerts, ScreenKit.Alert<BusyWaitingAlert>(alerts), ScreenKit.Alert<IXBERO.AlertSystem.GenericAlert>(alerts));
+            main.SetActive(true);
+            friends.ShowContent(true);
+
+            // Bob's card request is in Ann's feed.
+            var rows = ScreenKit.Get<RectTransform>(ScreenKit.Get<VerticalRecyclingList>(ScreenKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter"), "list"), "contentParent");
+            Assert.True(EngineLoop.RunUntil(() => rows.childCount > 0 && rows.GetChild(0).GetComponent<TextMeshProUGUI>().text.StartsWith("Asks for"), 10f));
+
+            // The invite code goes out as an image file.
+            friends.OnInviteButtonClicked();
+            var image = System.IO.Path.Combine(DataDir, "invitecode-share-image.png");
+            Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(image), 10f));
+            Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, System.IO.File.ReadAllBytes(image).Take(4));
+            Assert.True(EngineLoop.RunUntil(() => !IXBERO.AlertSystem.AlertController.Instance.IsAlertShowing(), 10f));
+            AssertNoExceptionLogged();
+        }
     }
 }

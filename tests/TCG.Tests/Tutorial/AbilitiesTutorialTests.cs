@@ -18,11 +18,7 @@ namespace TCG.Tests.Tutorial
         {
             UnityEngine.Random.InitState(4);
             Start(TutorialScenes.Properties);
-            for (int i = 0; i < 3; i++)
-            {
-                Tutorials.StartNextBattleTutorial();
-                Tutorials.EndCurrentTutorial();
-            }
+            FinishBattleTutorials();
 
             // The first campaign battle: the first official battle tutorial hands over to the
             // abilities tutorial when the battle starts.

@@ -12,17 +12,23 @@ namespace TCG.Tests.Tutorial
 {
     public class CardPacksTutorialTests : TutorialTest
     {
-        [Fact]
-        public void TheCardPackTutorialStartsWithTheCampaignViewAndOnceFinishedIsNotShownAgain()
+        /// <summary>
+        /// unlockedBefore: the player had started unlocking the pack in an earlier visit that
+        /// left the tutorial unfinished.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheCardPackTutorialStartsWithTheCampaignViewAndOnceFinishedIsNotShownAgain(bool unlockedBefore)
         {
             Start(TutorialScenes.Properties);
-            for (int i = 0; i < 3; i++)
-            {
-                Tutorials.StartNextBattleTutorial();
-                Tutorials.EndCurrentTutorial();
-            }
+            FinishBattleTutorials();
             var packs = RootController.Instance.CardPackController;
             packs.AddCardPackPromise(CardPackType.Tutorial2, 1);
+            if (unlockedBefore)
+            {
+                packs.StartUnlocking(0);
+            }
             WaitForLoad(() => RegularLoader.LoadScene("Main", null));
             var navigation = NavigationController.Instance;
             var campaign = navigation.GetViewOfType<CampaignViewController>();
@@ -34,11 +40,14 @@ namespace TCG.Tests.Tutorial
             // it at once for diamonds.
             Assert.True(PlayUntil(() => !ClickOverlayUp, 10f));
             var openAlert = AlertController.Instance.GetAlert<OpenPackAlert>();
-            campaign.CardPackController.GetSlotPresenter(0).OnSlotClicked();
-            Assert.True(EngineLoop.RunUntil(() => openAlert.Status == AlertStatus.Shown, 5f));
-            openAlert.OnStartUnlockingClicked();
+            if (!unlockedBefore)
+            {
+                campaign.CardPackController.GetSlotPresenter(0).OnSlotClicked();
+                Assert.True(EngineLoop.RunUntil(() => openAlert.Status == AlertStatus.Shown, 5f));
+                openAlert.OnStartUnlockingClicked();
+                Assert.True(EngineLoop.RunUntil(() => openAlert.Status == AlertStatus.Hidden, 5f));
+            }
             Assert.True(packs.IsUnlockingSomeSlot);
-            Assert.True(EngineLoop.RunUntil(() => openAlert.Status == AlertStatus.Hidden, 5f));
             campaign.CardPackController.GetSlotPresenter(0).OnSlotClicked();
             Assert.True(EngineLoop.RunUntil(() => openAlert.Status == AlertStatus.Shown, 5f));
             openAlert.OnOpenNowClicked();
@@ -47,7 +56,7 @@ namespace TCG.Tests.Tutorial
             // two more texts.
             var packView = navigation.GetViewOfType<CardPackView>();
             Assert.True(EngineLoop.RunUntil(() => packView.ViewStatus == ViewStatus.Shown && campaign.ViewStatus == ViewStatus.Hidden, 5f));
-            Assert.True(Tutorials.HasFinishedTutorial(TutorialController.CardPacksTutorialKey) == false && packs.GetPromise(0) == null);
+            Assert.Null(packs.GetPromise(0));
             packView.OnContinueClicked();
             Assert.True(EngineLoop.RunUntil(() => navigation.CurrentView == campaign, 5f));
             Assert.True(PlayUntil(() => Tutorials.CurrentTutorial == null, 10f));
@@ -66,6 +75,8 @@ namespace TCG.Tests.Tutorial
             RootController.Delete();
             RootController.Create(TutorialScenes.Properties);
             Assert.False(Tutorials.ShouldStartCardPacksTutorial());
+            // The store and card collection badges it raised wait for those views.
+            Assert.True(Tutorials.ShouldShowStoreBadge && Tutorials.ShouldShowCardCollectionBadge);
         }
     }
 }

@@ -35,11 +35,7 @@ namespace TCG.Tests.Tutorial
             Assert.Same(Battle.Controller, Tutorials.BattleController);
 
             // With the three battle tutorials ended finished and saved, the next start goes to Main.
-            Tutorials.EndCurrentTutorial();
-            Tutorials.StartNextBattleTutorial();
-            Tutorials.EndCurrentTutorial();
-            Tutorials.StartNextBattleTutorial();
-            Tutorials.EndCurrentTutorial();
+            FinishBattleTutorials();
             RootController.Instance.SaveAll();
             Restart(TutorialScenes.Properties);
             Assert.Equal(new[] { "CalrofenSplashLoadingScreen", "Main" }, LoadedScenes);

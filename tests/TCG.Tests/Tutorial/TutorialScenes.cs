@@ -359,6 +359,15 @@ namespace TCG.Tests.Tutorial
     {
         protected readonly List<string> LoadedScenes = new List<string>();
 
+        protected TutorialTest()
+        {
+            // First creates the RootController; one left by an earlier test would be kept.
+            if (RootController.Instance != null)
+            {
+                RootController.Delete();
+            }
+        }
+
         /// <summary>
         /// The battle of the last "BattleView" loaded.
         /// </summary>
@@ -379,6 +388,18 @@ namespace TCG.Tests.Tutorial
             BuildScenes();
             SceneManager.sceneLoaded += (scene, mode) => LoadedScenes.Add(scene.name);
             WaitForLoad(() => TutorialScenes.Boot(properties));
+        }
+
+        /// <summary>
+        /// Ends the running battle tutorial and the ones after it as finished.
+        /// </summary>
+        protected void FinishBattleTutorials()
+        {
+            while (Tutorials.ShouldStartBattleTutorial())
+            {
+                Tutorials.StartNextBattleTutorial();
+                Tutorials.EndCurrentTutorial();
+            }
         }
 
         /// <summary>
