@@ -71,6 +71,7 @@ namespace Host
             Console.WriteLine("[host] player level " + RootController.Instance.Player.Level + ", coins " + RootController.Instance.Player.Coins);
 
             EngineLoop.SendApplicationPause(true);
+            Console.WriteLine("[host] minutes played over all starts with this data folder: " + RootController.Instance.GameStats.MinutesPlayed.ToString("0.000"));
             EngineLoop.SendApplicationQuit();
             return 0;
         }

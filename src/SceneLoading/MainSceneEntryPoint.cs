@@ -93,12 +93,12 @@ namespace TCG.SceneLoading {
 					if(entry.Consumed) continue;
 
 					var original = products.Find(x => x.Identifier == entry.ProductId);
-					// An unknown product is marked consumed, and the return leaves the whole
-					// callback, so the remaining entries are not processed in this pass.
+					// An unknown product is marked consumed and skipped; the remaining entries are
+					// still processed.
 					if(original == null){
 						Debug.LogErrorFormat("The PurchaseDatabase has an unrecognized product stored: {0}", entry.ProductId);
 						IAPPurchaseDatabase.MarkPurchaseAsConsumed(entry.OrderId);
-						return;
+						continue;
 					}
 					
 					Debug.LogWarningFormat("Giving StoreProduct '{0}' after an unconsumed order was found in the IAPPurchaseDatabase: {1}", entry.ProductId, entry.OrderId);

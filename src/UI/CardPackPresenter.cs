@@ -17,11 +17,8 @@ namespace TCG.UI
             get { return cardPackImage; }
         }
 
-        public CardPackType PackType { get; private set; }
-
         public void SetData(CardPackType type)
         {
-            PackType = type;
             cardPackImage.sprite = cardPackImages.GetSmallSprite(type);
         }
     }

@@ -62,7 +62,15 @@ namespace TCG.UI
             TextLocalizer.SetOriginalText(outroCoinsLabel, Localization.Integer(coins));
             TextLocalizer.SetOriginalText(outroDiamondsLabel, Localization.Integer(diamonds));
             animator.SetTrigger(OutroTriggerHash);
-            StartCoroutine(CallAfterOutro(onDone));
+            if (isActiveAndEnabled)
+            {
+                StartCoroutine(CallAfterOutro(onDone));
+            }
+            else if (onDone != null)
+            {
+                // Nothing can play while the slot is hidden, so the outro counts as done.
+                onDone();
+            }
         }
 
         private IEnumerator CallAfterOutro(Action onDone)

@@ -42,22 +42,9 @@ namespace TCG.UI
 
         public CardPack Pack { get; private set; }
 
-        /// <summary>
-        /// The rewards revealed so far.
-        /// </summary>
-        public int ShownEffectCount
-        {
-            get { return _shownEffects; }
-        }
-
         public bool IsShowingSummary
         {
             get { return summary.gameObject.activeSelf; }
-        }
-
-        public PackCardPresenter CurrentCard
-        {
-            get { return _currentCard; }
         }
 
         public void SetActionAfterExit(Action action)

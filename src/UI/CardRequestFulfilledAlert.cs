@@ -17,11 +17,8 @@ namespace TCG.UI
         [SerializeField] private UIBareCardPresenter card;
         [SerializeField] private TextMeshProUGUI messageLabel;
 
-        public TCGFeedController.CardRequestEntry Entry { get; private set; }
-
         public void SetData(TCGFeedController.CardRequestEntry entry)
         {
-            Entry = entry;
             var playerCard = RootController.Instance.Player.GetCardByName(entry.CardName);
             if (playerCard != null)
             {

@@ -18,11 +18,8 @@ namespace TCG.UI
         [SerializeField] private GameObject completedCheckmark;
         [SerializeField] private GameObject currentHighlight;
 
-        public int TierIndex { get; private set; }
-
         public void SetData(int tierIndex, CardPackType[] rewards, bool completed, bool current)
         {
-            TierIndex = tierIndex;
             TextLocalizer.SetOriginalText(tierNumberLabel, Localization.Integer(tierIndex + 1));
             completedCheckmark.SetActive(completed);
             currentHighlight.SetActive(current);

@@ -1,8 +1,9 @@
 /*
  * The endurance mode screen: the ladder of tiers with their rewards, the time left in the run and
- * the button that starts the battle for the next tier with the run's deck. A finished run, or a
- * deck with used cards, disables the battle button; the reset button ends the run for its diamond
- * cost. The back button returns to the main scene.
+ * the button that starts the battle for the next tier with the run's deck, which is the player's
+ * active deck until the run starts. A finished run, or a deck with used cards, disables the
+ * battle button; the reset button ends the run for its diamond cost. The back button returns to
+ * the main scene.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -87,6 +88,13 @@ namespace TCG.UI
         private void UpdateContent()
         {
             var endurance = Endurance;
+            if (!endurance.HasStarted)
+            {
+                // Until the run's first battle, the run's deck is the player's active deck.
+                endurance.EnduranceBattleDeck.Clear();
+                endurance.EnduranceBattleDeck.AddRange(RootController.Instance.Player.ActiveBattleDeck);
+            }
+
             int tierCount = endurance.TierCount;
             for (int i = 0; i < tierCount; i++)
             {

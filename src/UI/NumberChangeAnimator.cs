@@ -1,7 +1,7 @@
 /*
  * Shows a number on a label and counts it from one value to another. SetNumberChange with a
- * duration starts counting at once (0 shows the end value immediately); without one it shows the
- * start value and waits for Animate, which a caller can yield.
+ * duration starts counting at once (0, or a hidden label, shows the end value immediately);
+ * without one it shows the start value and waits for Animate, which a caller can yield.
  */
 using System;
 using System.Collections;
@@ -19,16 +19,6 @@ namespace TCG.UI
         private float _to;
         private IEnumerator _routine;
 
-        public float From
-        {
-            get { return _from; }
-        }
-
-        public float To
-        {
-            get { return _to; }
-        }
-
         public void SetNumberChange(float from, float to)
         {
             Stop();
@@ -40,7 +30,7 @@ namespace TCG.UI
         public void SetNumberChange(float from, float to, float duration)
         {
             SetNumberChange(from, to);
-            if (duration <= 0f)
+            if (duration <= 0f || !isActiveAndEnabled)
             {
                 ShowValue(to);
             }

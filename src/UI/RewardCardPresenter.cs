@@ -17,11 +17,8 @@ namespace TCG.UI
         [SerializeField] private Image frontImage;
         [SerializeField] private TextMeshProUGUI nameLabel;
 
-        public CardProperties Card { get; private set; }
-
         public void SetCard(CardProperties card)
         {
-            Card = card;
             frontImage.sprite = RootController.Instance.CardSpriteLoadingController.GetCardHeadSprite(card.SpriteIdentifier);
             frame.sprite = cardRarityImages.GetFrameImage2D(card.Rarity);
             if (nameLabel != null)

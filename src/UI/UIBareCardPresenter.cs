@@ -14,11 +14,8 @@ namespace TCG.UI
         [SerializeField] private Image frame;
         [SerializeField] private Image frontImage;
 
-        public PlayerCard Card { get; private set; }
-
         public void SetCard(PlayerCard card)
         {
-            Card = card;
             frontImage.sprite = RootController.Instance.CardSpriteLoadingController.GetCardHeadSprite(card.Properties.SpriteIdentifier);
             frame.sprite = cardRarityImages.GetFrameImage2D(card.Rarity);
         }

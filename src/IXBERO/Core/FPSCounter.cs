@@ -16,11 +16,6 @@ namespace IXBERO.Core
         private int _framesInWindow;
         private float _fps;
 
-        public float FramesPerSecond
-        {
-            get { return _fps; }
-        }
-
         protected virtual void Update()
         {
             _framesInWindow++;

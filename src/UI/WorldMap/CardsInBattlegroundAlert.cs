@@ -17,11 +17,8 @@ namespace TCG.UI.WorldMap
         [SerializeField] private Transform cardParent;
         [SerializeField] private RewardCardPresenter cardPrefab;
 
-        public int Battleground { get; private set; }
-
         public void SetData(int battlegroundNumber)
         {
-            Battleground = battlegroundNumber;
             TextLocalizer.SetOriginalText(titleLabel, CalrofenLocalizations.GetBattlegroundName(battlegroundNumber));
 
             cardParent.DestroyChildren();

@@ -16,11 +16,8 @@ namespace TCG.UI.WorldMap
         [SerializeField] private RewardCardPresenter cardPrefab;
         [SerializeField] private CanvasGroup canvasGroup;
 
-        public int TerritoryIndex { get; private set; }
-
         public void SetTerritory(int territoryIndex, float transitionDuration)
         {
-            TerritoryIndex = territoryIndex;
             StopAllCoroutines();
 
             if (transitionDuration <= 0f || !isActiveAndEnabled)

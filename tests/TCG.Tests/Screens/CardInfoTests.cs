@@ -20,7 +20,6 @@ namespace TCG.Tests.Screens
 
         public CardInfoTests()
         {
-            ScreenKit.WithCardArt(DataDir);
             _player = ScreenKit.StartSession().Player;
 
             var main = ScreenKit.Inactive("Main");

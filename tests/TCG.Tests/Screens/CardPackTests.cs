@@ -16,7 +16,6 @@ namespace TCG.Tests.Screens
         [Fact]
         public void OpeningAPackFromASlotShowsItsCardsOneByOneThenTheSummary_ThePlayerOwnsThem()
         {
-            ScreenKit.WithCardArt(DataDir);
             var root = ScreenKit.StartSession();
             var player = root.Player;
             root.CardPackController.AddCardPackPromise(CardPackType.Bronze, 1, 0);
@@ -92,7 +91,6 @@ namespace TCG.Tests.Screens
         [Fact]
         public void AfterAWonBattleTheMainSceneOpensThePackAtOnceAndThenShowsTheTargetView()
         {
-            ScreenKit.WithCardArt(DataDir);
             var root = ScreenKit.StartSession();
             CardPackView packView = null;
             Button continueButton = null;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using IXBERO.AlertSystem;
 using TCG.Controller;
@@ -20,35 +19,6 @@ namespace TCG.Tests.Screens
     /// </summary>
     internal static class ScreenKit
     {
-        /// <summary>
-        /// Points the resources at a copy of the shipped ones plus blank card art (a "Head" and a
-        /// "Full" sprite per card), which the game ships but this checkout does not. Call before
-        /// StartSession; the folder goes with the test's data folder.
-        /// </summary>
-        public static void WithCardArt(string dataDir)
-        {
-            var shipped = Path.Combine(AppContext.BaseDirectory, "Resources");
-            var copy = Path.Combine(dataDir, "Resources");
-            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(copy, file.Substring(shipped.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            Environment.SetEnvironmentVariable("TCG_RESOURCES_DIR", copy);
-            foreach (var line in File.ReadAllLines(Path.Combine(copy, "BalanceProperties.txt")))
-            {
-                var parts = line.Split('=');
-                if (parts.Length == 2 && parts[0].Trim().EndsWith(".spriteIdentifier"))
-                {
-                    var folder = Path.Combine(copy, "CardTextures", parts[1].Trim());
-                    Directory.CreateDirectory(folder);
-                    File.WriteAllBytes(Path.Combine(folder, "Head.png"), new byte[0]);
-                    File.WriteAllBytes(Path.Combine(folder, "Full.png"), new byte[0]);
-                }
-            }
-        }
-
         public static void EndSession()
         {
             EngineLoop.Reset();
@@ -56,7 +26,6 @@ namespace TCG.Tests.Screens
             {
                 RootController.Delete();
             }
-            Environment.SetEnvironmentVariable("TCG_RESOURCES_DIR", null);
         }
 
         public static RootController StartSession()

@@ -15,7 +15,6 @@ namespace TCG.Tests.Screens
         [Fact]
         public void TheRewardsAlertClaimsThePendingRewardsIntoCoinsDiamondsPacksAndCards()
         {
-            ScreenKit.WithCardArt(DataDir);
             var root = ScreenKit.StartSession();
             var player = root.Player;
             var rewards = root.GameSparksControllerGame.TournamentController.RewardsController;

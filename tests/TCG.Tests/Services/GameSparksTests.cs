@@ -1,14 +1,18 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameSparks;
-using GameSparks.Core;
 using GameSparks.Server;
+using IXBERO.AlertSystem;
 using TCG.Controller;
 using TCG.GameSparks;
-using TCG.Model;
+using TCG.SceneLoading;
+using TCG.Tests.Screens;
+using TCG.UI;
+using TCG.UI.Social;
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace TCG.Tests.Services
@@ -46,25 +50,31 @@ namespace TCG.Tests.Services
             EndSession();
 
             // The second device: its own data folder, no local knowledge of the first one's saves.
-            string secondDevice = Path.Combine(Path.GetTempPath(), "tcg-device-" + Guid.NewGuid().ToString("N"));
+            string secondDevice = Path.Combine(DataDir, "second-device");
             Environment.SetEnvironmentVariable("TCG_DATA_DIR", secondDevice);
             EngineLoop.Reset();
             root = StartSession();
             Assert.NotEqual(coinsOnFirstDevice, root.Player.Coins);
             Assert.True(Login("ann", "secret").Success);
 
-            var cloud = root.GameSparksControllerGame.CloudSaveController;
-            GameSparksCloudSaveController.ConflictType? conflict = null;
-            cloud.FetchCloudSaveMetaData((meta, type) => conflict = type);
-            Assert.True(EngineLoop.RunUntil(() => conflict.HasValue, 10f));
-            Assert.Equal(GameSparksCloudSaveController.ConflictType.Conflict, conflict.Value);
+            // The game asks the player; "yes" pulls the remote save and restarts the game with it.
+            var alerts = ScreenKit.Inactive("Alerts");
+            var question = ScreenKit.Alert<GenericAlert>(alerts);
+            ScreenKit.Alerts(alerts, question);
+            ScreenKit.RecordLoadOf("Restart");
+            SceneManager.SceneContent["Restart"] = () => new GameObject("Restart").AddComponent<RestartSceneEntryPoint>();
+            SceneManager.SceneContent["Boot"] = () =>
+            {
+                var boot = ScreenKit.Inactive("Boot");
+                boot.AddComponent<First>().Set("propertiesAsset", new TextAsset(BundledProperties)).Set("initializers", ScreenKit.Child(boot, "Initializers"));
+                boot.SetActive(true);
+            };
+            root.GameSparksControllerGame.CloudSaveController.SynchronizeCloudSave();
+            Assert.True(EngineLoop.RunUntil(() => question.Status == AlertStatus.Shown, 10f));
+            Assert.StartsWith("A saved game from", ScreenKit.Get<TextMeshProUGUI>(question, "messageText").text);
 
-            // The player's "yes": the remote save replaces the local one on restart.
-            cloud.OverwriteLocalWithRemote();
-            Assert.True(EngineLoop.RunUntil(() => TCGGameSparksCloudSaveController.HasCloudStorageOverride, 10f));
-            var pulled = TCGGameSparksCloudSaveController.ConsumeCloudStorageOverride();
-            RootController.Delete();
-            RootController.Create(BundledProperties, pulled);
+            question.OnFirstButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => RootController.Instance != null && RootController.Instance != root, 10f));
             Assert.Equal(coinsOnFirstDevice, RootController.Instance.Player.Coins);
         }
 
@@ -101,15 +111,22 @@ namespace TCG.Tests.Services
                 gs.FeedController.NotifyCardDonated(friendsRequest.EntryId, friendsRequest.CardName);
             }
 
+            // Ann's feed view claims the donations into her card and tells her.
             Login("ann", "a");
-            Assert.True(Await<Result>(cb => gs.FeedController.UpdateFriendsFeedCaches(DateTime.UtcNow, 25, cb)).Success);
-            var unclaimed = gs.FeedController.GetUnclaimedRequests();
-            Assert.Equal(new List<string> { request.EntryId }, unclaimed);
             var card = root.Player.GetCardByName(request.CardName);
             int progress = card.Progress;
-            Assert.True(Await<Result>(cb => gs.FeedController.NotifyCardRequestsClaimed(unclaimed, cb)).Success);
-            card.AddProgress(((TCGFeedController.CardRequestEntry)gs.FeedController.RequestCache.Single()).AmountDonated);
+            var friends = ScreenKit.Inactive("Friends");
+            var row = ScreenKit.Add<TextMeshProUGUI>(friends, "Row").gameObject;
+            var feed = ScreenKit.Build<FeedView>(friends, "Feed");
+            ScreenKit.Get<FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", row));
+            var alerts = ScreenKit.Inactive("Alerts");
+            var fulfilled = ScreenKit.Alert<CardRequestFulfilledAlert>(alerts);
+            ScreenKit.Alerts(alerts, fulfilled);
+            friends.SetActive(true);
+
+            Assert.True(EngineLoop.RunUntil(() => fulfilled.Status == AlertStatus.Shown, 10f));
             Assert.Equal(progress + request.AmountNeeded, card.Progress);
+            Assert.Empty(gs.FeedController.GetUnclaimedRequests());
         }
 
         [Fact]

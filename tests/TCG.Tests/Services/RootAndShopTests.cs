@@ -1,8 +1,12 @@
+using System.Collections.Generic;
 using System.Linq;
 using Billing;
 using TCG.Controller;
 using TCG.IAP;
+using TCG.Tests.Screens;
+using TCG.UI;
 using TCG.UI.Shop;
+using UnityEngine;
 using Xunit;
 
 namespace TCG.Tests.Services
@@ -76,28 +80,53 @@ namespace TCG.Tests.Services
             long before = root.Player.Diamonds;
 
             root.ShopController.TryPurchaseShopItem(diamonds);
-            UnityEngine.EngineLoop.Run(1f);
+            EngineLoop.Run(1f);
 
             Assert.Equal(before, root.Player.Diamonds);
             Assert.Empty(IAPPurchaseDatabase.GetAllEntries());
         }
 
         [Fact]
-        public void VideoAd_GivesTheFreePackOnlyWhenAVideoWasWatched()
+        public void Shop_MainSceneGrantsAnUnconsumedStorePurchase_PastAnUnknownProduct()
         {
             var root = StartSession();
-            var ads = root.VideoAdController;
-            bool? watched = null;
+            root.ShopController.Init();
+            var diamonds = root.ShopController.DiamondItems.First();
+            IAPPurchaseDatabase.AddPurchase("diamonds.withdrawn", "order.old");
+            BillingStore.PayNextPurchase();
+            // Paid, but with no web client to validate it the order stays unconsumed.
+            root.ShopController.TryPurchaseShopItem(diamonds);
+            long before = root.Player.Diamonds;
 
-            Assert.False(ads.CanPlayVideo);
-            ads.PlayVideo(complete => watched = complete);
-            Assert.False(watched);
+            new GameObject("Main").AddComponent<SceneLoading.MainSceneEntryPoint>();
+            EngineLoop.Step();
+
+            Assert.Equal(before + (long)diamonds.Product.DiamondsAmount, root.Player.Diamonds);
+            Assert.All(IAPPurchaseDatabase.GetAllEntries(), entry => Assert.True(entry.Consumed));
+        }
+
+        [Fact]
+        public void VideoAd_TheCampaignGivesTheFreePackOnlyForAWatchedVideo()
+        {
+            var root = StartSession();
+            var opened = new List<CardPacks.CardPack>();
+            root.CardPackController.CardPackOpenedEvent += (slot, pack) => opened.Add(pack);
+            var main = ScreenKit.Inactive("Main");
+            var campaign = ScreenKit.Build<CampaignViewController>(main, "Campaign");
+            var videoButton = ScreenKit.Get<GameObject>(ScreenKit.Get<VideoButtonPresenter>(campaign, "videoButton"), "root");
+            main.SetActive(true);
+            EngineLoop.Step();
+
+            Assert.False(videoButton.activeSelf);
+            campaign.OnVideoButtonClick();
+            Assert.Empty(opened);
 
             AdNetwork.RewardedVideo.LoadVideo();
-            Assert.True(ads.CanPlayVideo);
-            ads.PlayVideo(complete => watched = complete);
-            Assert.True(watched);
-            Assert.False(ads.CanPlayVideo);
+            EngineLoop.Run(1f);
+            Assert.True(videoButton.activeSelf);
+            campaign.OnVideoButtonClick();
+            Assert.Equal(Model.CardFoundSource.VideoCardPack, opened.Single().FoundIn);
+            Assert.Equal(CardPacks.CardPackType.Bronze, opened[0].Properties.PackType);
         }
     }
 }
