@@ -36,6 +36,9 @@ namespace Host
                 Environment.SetEnvironmentVariable("TCG_RESOURCES_DIR", Path.Combine(AppContext.BaseDirectory, "Resources"));
             }
 
+            // The studio web API answers in-process, as the game's server stand-ins do.
+            StudioWebApi.WebApiServer.Install();
+
             string dataFolder = Application.persistentDataPath;
             bool hadSave = Directory.Exists(dataFolder) && Directory.GetFileSystemEntries(dataFolder).Length > 0;
             Console.WriteLine("[host] data folder: " + dataFolder + (hadSave ? " (holds an earlier save)" : " (empty: a new player)"));

@@ -22,8 +22,6 @@ namespace TCG.UI
         [SerializeField] private UIBareCardPresenter cardPrefab;
         [SerializeField] private Button requestButton;
 
-        private readonly List<UIBareCardPresenter> _cards = new List<UIBareCardPresenter>();
-
         public PlayerCard SelectedCard { get; private set; }
 
         public void SetData(IList<PlayerCard> requestableCards)
@@ -34,14 +32,12 @@ namespace TCG.UI
             requestButton.interactable = false;
 
             cardParent.DestroyChildren();
-            _cards.Clear();
             foreach (var card in requestableCards)
             {
                 var instance = Instantiate(cardPrefab.gameObject);
                 instance.transform.SetParent(cardParent, false);
                 var presenter = instance.GetComponent<UIBareCardPresenter>();
                 presenter.SetCard(card);
-                _cards.Add(presenter);
 
                 var button = instance.GetComponent<Button>();
                 if (button != null)

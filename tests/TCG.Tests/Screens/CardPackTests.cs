@@ -27,15 +27,8 @@ namespace TCG.Tests.Screens
             prefabs.SetActive(false);
 
             var views = ScreenKit.Child(main, "Views");
-            var campaign = ScreenKit.Build<CampaignViewController>(views, "Campaign");
-            var packs = ScreenKit.Add<CardPackController>(campaign.gameObject, "Slots");
-            var slots = new CardPackSlotPresenter[4];
-            for (int i = 0; i < slots.Length; i++)
-            {
-                slots[i] = ScreenKit.Build<CardPackSlotPresenter>(packs.gameObject, "Slot" + i).Set("cardPackController", packs);
-            }
-            packs.Set("slots", slots);
-            campaign.Set("cardPackController", packs);
+            CardPackSlotPresenter[] slots;
+            var campaign = ScreenKit.Campaign(views, out slots);
             Button continueButton;
             var packView = ScreenKit.PackView(views, prefabs, out continueButton);
             var summary = ScreenKit.Get<PackSummaryPresenter>(packView, "summary");
@@ -103,20 +96,14 @@ namespace TCG.Tests.Screens
                 var prefabs = ScreenKit.Child(main, "Prefabs");
                 prefabs.SetActive(false);
                 var views = ScreenKit.Child(main, "Views");
-                var campaign = ScreenKit.Build<CampaignViewController>(views, "Campaign");
-                var packs = ScreenKit.Add<CardPackController>(campaign.gameObject, "Slots");
-                var slots = new CardPackSlotPresenter[4];
-                for (int i = 0; i < slots.Length; i++)
-                {
-                    slots[i] = ScreenKit.Build<CardPackSlotPresenter>(packs.gameObject, "Slot" + i).Set("cardPackController", packs);
-                }
-                campaign.Set("cardPackController", packs.Set("slots", slots));
+                CardPackSlotPresenter[] slots;
+                var campaign = ScreenKit.Campaign(views, out slots);
                 packView = ScreenKit.PackView(views, prefabs, out continueButton);
                 navigation = ScreenKit.Navigation(views, campaign, packView);
                 ScreenKit.TabBar(main, navigation);
                 var feed = ScreenKit.Build<FeedView>(main, "Feed");
-                ScreenKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", prefabs));
-                main.AddComponent<MainSceneEntryPoint>().Set("cardPackController", packs).Set("friendsFeed", feed).Set("defaultView", ViewController.ViewType.Campaign);
+                ScreenKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", ScreenKit.Add<TMPro.TextMeshProUGUI>(prefabs, "FeedRow").gameObject));
+                main.AddComponent<MainSceneEntryPoint>().Set("cardPackController", ScreenKit.Get<CardPackController>(campaign, "cardPackController")).Set("friendsFeed", feed).Set("defaultView", ViewController.ViewType.Campaign);
                 main.SetActive(true);
                 var alerts = ScreenKit.Inactive("Alerts");
                 ScreenKit.Alerts(alerts, ScreenKit.Alert<LevelupAlert>(alerts), ScreenKit.Alert<CardInfoAlert>(alerts), ScreenKit.Alert<GenericAlert>(alerts),

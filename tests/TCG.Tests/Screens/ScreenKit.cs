@@ -236,6 +236,22 @@ namespace TCG.Tests.Screens
         }
 
         /// <summary>
+        /// The campaign view with its four card pack slots.
+        /// </summary>
+        public static CampaignViewController Campaign(GameObject views, out CardPackSlotPresenter[] slots)
+        {
+            var campaign = Build<CampaignViewController>(views, "Campaign");
+            var packs = Add<CardPackController>(campaign.gameObject, "Slots");
+            slots = new CardPackSlotPresenter[4];
+            for (int i = 0; i < slots.Length; i++)
+            {
+                slots[i] = Build<CardPackSlotPresenter>(packs.gameObject, "Slot" + i).Set("cardPackController", packs);
+            }
+            packs.Set("slots", slots);
+            return campaign.Set("cardPackController", packs);
+        }
+
+        /// <summary>
         /// The pack opening view with its card and summary tile prefabs; the summary's continue
         /// button leaves it.
         /// </summary>
