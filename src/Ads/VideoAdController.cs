@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using AdNetwork;
 using StorageHelpers;
 using TCG.Controller;
+using TCG.Utilities;
 using UnityEngine;
 
 namespace TCG.Ads
@@ -33,10 +34,7 @@ namespace TCG.Ads
             if (!CanPlayVideo)
             {
                 Debug.LogWarning("No video ad is available.");
-                if (onFinished != null)
-                {
-                    onFinished(false);
-                }
+                onFinished.Fire(false);
                 return;
             }
 
@@ -46,10 +44,7 @@ namespace TCG.Ads
                 {
                     VideosWatched++;
                 }
-                if (onFinished != null)
-                {
-                    onFinished(completed);
-                }
+                onFinished.Fire(completed);
             });
         }
 

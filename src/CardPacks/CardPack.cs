@@ -4,7 +4,6 @@
  * coins and diamonds within their ranges. Apply credits them to the player. The statics pick a
  * pack kind at random by weight and save or restore a drawn pack.
  */
-using System;
 using System.Collections.Generic;
 using StorageHelpers;
 using TCG.Controller;
@@ -200,7 +199,7 @@ namespace TCG.CardPacks
 			return pack;
 		}
 
-		private static int HighestUnlockedBattleground()
+		internal static int HighestUnlockedBattleground()
 		{
 			if (RootController.Instance == null || RootController.Instance.CampaignController == null)
 			{

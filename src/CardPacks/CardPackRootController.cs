@@ -174,7 +174,7 @@ namespace TCG.CardPacks
 			}
 
 			_slots[slot] = null;
-			var pack = new CardPack(promise.Type, promise.AssociatedBattlegroundNumber, true, HighestUnlockedBattleground(), CardFoundSource.Campaign);
+			var pack = new CardPack(promise.Type, promise.AssociatedBattlegroundNumber, true, CardPack.HighestUnlockedBattleground(), CardFoundSource.Campaign);
 			pack.Apply();
 			CardPackOpenedEvent.Fire(slot, pack);
 			return pack;
@@ -182,7 +182,7 @@ namespace TCG.CardPacks
 
 		public CardPack OpenPackImmediately(CardPackType type, CardFoundSource source)
 		{
-			int highest = HighestUnlockedBattleground();
+			int highest = CardPack.HighestUnlockedBattleground();
 			return OpenPackImmediately(new CardPack(type, CardPack.DetermineFromBattleground(type, highest), true, highest, source));
 		}
 
@@ -198,7 +198,7 @@ namespace TCG.CardPacks
 		/// </summary>
 		public CardPack BuyPack(CardPackType type)
 		{
-			int highest = HighestUnlockedBattleground();
+			int highest = CardPack.HighestUnlockedBattleground();
 			var pack = new CardPack(type, CardPack.DetermineFromBattleground(type, highest), true, highest, CardFoundSource.Campaign);
 			pack.Apply();
 			CardPackBoughtEvent.Fire(pack);
@@ -278,11 +278,6 @@ namespace TCG.CardPacks
 			CardPackBoughtEvent = null;
 			FreePackAvailableChangedEvent = null;
 			VictoryPackAvailableChangedEvent = null;
-		}
-
-		private static int HighestUnlockedBattleground()
-		{
-			return RootController.Instance.CampaignController.GetHighestUnlockedTerritory().Number;
 		}
 	}
 }

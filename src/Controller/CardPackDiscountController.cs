@@ -6,8 +6,6 @@
 using System;
 using System.Collections.Generic;
 using StorageHelpers;
-using TCG.CardPacks;
-using TCG.Utilities;
 
 namespace TCG.Controller
 {
@@ -17,11 +15,8 @@ namespace TCG.Controller
         private const string OneTimeDiscountKey = "OneTimeDiscount";
         private const float DiscountFactor = 0.5f;
 
-        public event Action DiscountsChangedEvent;
-
         private DateTime _timedDiscountEnd;
         private bool _oneTimeDiscount;
-        private ShopController _shop;
 
         public CardPackDiscountController(Dictionary<string, object> storage)
         {
@@ -34,29 +29,21 @@ namespace TCG.Controller
             get { return _oneTimeDiscount || DateTime.UtcNow < _timedDiscountEnd; }
         }
 
-        public TimeSpan TimedDiscountRemaining
-        {
-            get { return DateTime.UtcNow < _timedDiscountEnd ? _timedDiscountEnd - DateTime.UtcNow : TimeSpan.Zero; }
-        }
-
         public void Init(ShopController shop)
         {
-            _shop = shop;
         }
 
         public void EnableTimedDiscounts(int durationInHours)
         {
             _timedDiscountEnd = DateTime.UtcNow.AddHours(durationInHours);
-            DiscountsChangedEvent.Fire();
         }
 
         public void EnableOneTimeDiscounts()
         {
             _oneTimeDiscount = true;
-            DiscountsChangedEvent.Fire();
         }
 
-        public long GetDiscountedCost(CardPackType type, long cost)
+        public long GetDiscountedCost(long cost)
         {
             return DiscountsAreAvailable ? (long)Math.Ceiling(cost * DiscountFactor) : cost;
         }
@@ -64,13 +51,9 @@ namespace TCG.Controller
         /// <summary>
         /// A bought pack uses up the one-time discount.
         /// </summary>
-        public void OnPackBought(CardPackType type)
+        public void OnPackBought()
         {
-            if (_oneTimeDiscount)
-            {
-                _oneTimeDiscount = false;
-                DiscountsChangedEvent.Fire();
-            }
+            _oneTimeDiscount = false;
         }
 
         public Dictionary<string, object> Serialize()
@@ -83,7 +66,6 @@ namespace TCG.Controller
 
         public void Delete()
         {
-            _shop = null;
         }
     }
 }

@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using StorageHelpers;
+using TCG.Utilities;
 using UnityEngine;
 
 namespace TCG.Controller
@@ -37,7 +38,7 @@ namespace TCG.Controller
             {
                 _musicOn = value;
                 PlayerPrefs.SetInt(MusicOnKey, value ? 1 : 0);
-                FirePreferenceChanged(MusicOnKey);
+                PreferenceChangedEvent.Fire(MusicOnKey);
             }
         }
 
@@ -48,7 +49,7 @@ namespace TCG.Controller
             {
                 _soundOn = value;
                 PlayerPrefs.SetInt(SoundOnKey, value ? 1 : 0);
-                FirePreferenceChanged(SoundOnKey);
+                PreferenceChangedEvent.Fire(SoundOnKey);
             }
         }
 
@@ -58,7 +59,7 @@ namespace TCG.Controller
             set
             {
                 _notificationsOn = value;
-                FirePreferenceChanged(NotificationsOnKey);
+                PreferenceChangedEvent.Fire(NotificationsOnKey);
             }
         }
 
@@ -74,7 +75,7 @@ namespace TCG.Controller
         public void SetLastSelectedTab(string tabViewKey, int index)
         {
             _lastSelectedTabs[tabViewKey] = index;
-            FirePreferenceChanged(LastSelectedTabsKey);
+            PreferenceChangedEvent.Fire(LastSelectedTabsKey);
         }
 
         public void Delete()
@@ -97,14 +98,6 @@ namespace TCG.Controller
             _soundOn = DictionaryField.Get(storage, PlayerPrefs.GetInt(SoundOnKey, 1) == 1, SoundOnKey);
             _notificationsOn = DictionaryField.Get(storage, true, NotificationsOnKey);
             _lastSelectedTabs = new Dictionary<string, long>(SubDictionary.Get(storage, new Dictionary<string, long>(), LastSelectedTabsKey));
-        }
-
-        private void FirePreferenceChanged(string key)
-        {
-            if (PreferenceChangedEvent != null)
-            {
-                PreferenceChangedEvent(key);
-            }
         }
     }
 }

@@ -64,7 +64,7 @@ namespace TCG.Controller
                         var item = new CardPackShopItem(type, cost);
                         if (RootController.Instance != null && RootController.Instance.CardPackDiscountController != null)
                         {
-                            item.DiamondsCost = RootController.Instance.CardPackDiscountController.GetDiscountedCost(type, cost);
+                            item.DiamondsCost = RootController.Instance.CardPackDiscountController.GetDiscountedCost(cost);
                         }
                         items.Add(item);
                     }
@@ -196,7 +196,7 @@ namespace TCG.Controller
                     return false;
                 }
                 RootController.Instance.CardPackController.BuyPack(packItem.PackType);
-                RootController.Instance.CardPackDiscountController.OnPackBought(packItem.PackType);
+                RootController.Instance.CardPackDiscountController.OnPackBought();
                 ProductBoughtEvent.Fire(item);
                 return true;
             }

@@ -55,12 +55,7 @@ namespace TCG.ExtensionMethods
 
         public static List<TResult> Map<T, TResult>(this IEnumerable<T> source, Func<T, TResult> map)
         {
-            var result = new List<TResult>();
-            foreach (var item in source)
-            {
-                result.Add(map(item));
-            }
-            return result;
+            return source.MapIf(map, item => true);
         }
 
         public static List<TResult> MapIf<T, TResult>(this IEnumerable<T> source, Func<T, TResult> map, Func<T, bool> predicate)

@@ -50,13 +50,7 @@ namespace TCG.ExtensionMethods
         /// </summary>
         public static TAcc Fold<T, TAcc>(this IEnumerable<T> items, TAcc seed, Func<T, TAcc, TAcc> folder)
         {
-            var accumulator = seed;
-            foreach (var item in items)
-            {
-                accumulator = folder(item, accumulator);
-            }
-
-            return accumulator;
+            return items.FoldIf(seed, folder, item => true);
         }
     }
 }

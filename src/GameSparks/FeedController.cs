@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using GameSparks.Api.Requests;
-using GameSparks.Api.Responses;
 using GameSparks.Core;
 using TCG.Controller;
 using TCG.Model;

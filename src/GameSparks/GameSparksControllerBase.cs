@@ -48,10 +48,7 @@ namespace GameSparks
         {
             public InvalidJsonException(string json, string message) : base(message + "\n" + json)
             {
-                Json = json;
             }
-
-            public string Json { get; private set; }
         }
 
         /// <summary>

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using Billing;
+using TCG.Utilities;
 
 namespace TCG.IAP
 {
@@ -40,10 +41,7 @@ namespace TCG.IAP
 				{
 					list.Add(new StoreProduct(product));
 				}
-				if (callback != null)
-				{
-					callback(list);
-				}
+				callback.Fire(list);
 			});
 		}
 
@@ -64,10 +62,7 @@ namespace TCG.IAP
 					};
 					IAPPurchaseDatabase.AddPurchase(product.Identifier, billing.OrderId);
 				}
-				if (callback != null)
-				{
-					callback(result);
-				}
+				callback.Fire(result);
 			});
 		}
 

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using StorageHelpers;
 using TCG.Properties;
+using TCG.Utilities;
 using UnityEngine;
 
 namespace TCG.Model
@@ -109,7 +110,7 @@ namespace TCG.Model
 
 			Progress -= RequiredProgressForNextLevel;
 			SetLevel(Level + 1);
-			FireProgressChanged();
+			ProgressChangedEvent.Fire();
 		}
 
 		public void SetLevel(int level)
@@ -125,7 +126,7 @@ namespace TCG.Model
 		public void AddProgress(long amount)
 		{
 			Progress += (int)amount;
-			FireProgressChanged();
+			ProgressChangedEvent.Fire();
 		}
 
 		public void Deserialize(Dictionary<string, object> storage)
@@ -184,14 +185,6 @@ namespace TCG.Model
 			foreach (var card in cards)
 			{
 				card.SetLevel(Mathf.Clamp(card.Level + amount, 1, Mathf.Max(1, card.MaxLevel)));
-			}
-		}
-
-		private void FireProgressChanged()
-		{
-			if (ProgressChangedEvent != null)
-			{
-				ProgressChangedEvent();
 			}
 		}
 	}

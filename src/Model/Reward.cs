@@ -3,7 +3,6 @@
  * one card. A list of mixed rewards is saved as a list of dictionaries, each naming its type.
  * The list extensions sum or pick out the rewards of one kind.
  */
-using System;
 using System.Collections.Generic;
 using StorageHelpers;
 using TCG.CardPacks;

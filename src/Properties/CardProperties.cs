@@ -279,15 +279,6 @@ namespace TCG.Properties
             return GetTraitsAtLevel(level).Contains(trait);
         }
 
-        /// <summary>
-        /// The level at which the card gains the trait, or -1 if it never does.
-        /// </summary>
-        public int GetTraitUnlockLevel(Trait trait)
-        {
-            int level;
-            return GetUnlockLevels<Trait>(TraitsKey).TryGetValue(trait, out level) ? level : -1;
-        }
-
         public List<Direction> GetAttackDirectionsAtLevel(int level)
         {
             return GetUnlockedAtLevel<Direction>(AttackDirectionsKey, level);

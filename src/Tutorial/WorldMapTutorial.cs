@@ -11,7 +11,6 @@ using TCG.Controller;
 using TCG.Track;
 using UnityEngine;
 using IXBERO.Localization;
-using Tweening;
 using TCG.SceneLoading;
 
 namespace TCG.Tutorial

@@ -279,7 +279,6 @@ namespace TCG.UI
         protected virtual void ForceResetView()
         {
             DeselectCard();
-            _lastSelectedCardPresenter = null;
             if (_cardToUse != null)
             {
                 CancelSwitch();

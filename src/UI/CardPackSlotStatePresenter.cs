@@ -8,6 +8,7 @@ using System;
 using System.Collections;
 using IXBERO.Localization;
 using TCG.CardPacks;
+using TCG.Utilities;
 using TMPro;
 using UnityEngine;
 
@@ -37,7 +38,7 @@ namespace TCG.UI
 
         public void UpdateTime(TimeSpan timeLeft)
         {
-            TextLocalizer.SetOriginalText(timeLabel, Localization.Literal(FormatTime(timeLeft)));
+            TextLocalizer.SetOriginalText(timeLabel, Localization.Duration(timeLeft));
         }
 
         public void UpdateCost(int diamonds)
@@ -76,23 +77,7 @@ namespace TCG.UI
         private IEnumerator CallAfterOutro(Action onDone)
         {
             yield return new WaitForSeconds(outroDuration);
-            if (onDone != null)
-            {
-                onDone();
-            }
-        }
-
-        /// <summary>
-        /// Hours, minutes and seconds; a day or more shows as hours, so 26 hours is "26:00:00".
-        /// </summary>
-        private static string FormatTime(TimeSpan time)
-        {
-            if (time < TimeSpan.Zero)
-            {
-                time = TimeSpan.Zero;
-            }
-
-            return string.Format("{0:D2}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds);
+            onDone.Fire();
         }
     }
 }

@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using TCG.CardPacks;
+using TCG.Utilities;
 using UnityEngine;
 
 namespace TCG.UI
@@ -67,11 +68,7 @@ namespace TCG.UI
                 StartCoroutine(packPresenter.CoEnter());
             }
 
-            var handler = CardPackShowingEvent;
-            if (handler != null)
-            {
-                handler(pack);
-            }
+            CardPackShowingEvent.Fire(pack);
         }
 
         /// <summary>
@@ -110,10 +107,7 @@ namespace TCG.UI
 
             var action = _actionAfterExit;
             _actionAfterExit = null;
-            if (action != null)
-            {
-                action();
-            }
+            action.Fire();
         }
 
         private void ShowNextEffect()
@@ -128,11 +122,7 @@ namespace TCG.UI
             _currentCard = instance.GetComponent<PackCardPresenter>();
             _currentCard.SetData(effect);
 
-            var handler = EffectShownEvent;
-            if (handler != null)
-            {
-                handler(effect);
-            }
+            EffectShownEvent.Fire(effect);
         }
 
         private void ShowSummary()

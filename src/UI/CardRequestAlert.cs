@@ -9,6 +9,7 @@ using IXBERO.AlertSystem;
 using TCG.Controller;
 using TCG.ExtensionMethods;
 using TCG.Model;
+using TCG.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -65,11 +66,7 @@ namespace TCG.UI
             var feed = RootController.Instance.GameSparksControllerForever.FeedController;
             feed.NotifyCardRequested(SelectedCard.Name, () =>
             {
-                var handler = OnRequestSent;
-                if (handler != null)
-                {
-                    handler();
-                }
+                OnRequestSent.Fire();
 
                 Hide();
             });

@@ -132,14 +132,7 @@ namespace TCG.UI
 
         private void UpdateTime()
         {
-            var time = Endurance.TimeRemaining;
-            if (time.Ticks < 0)
-            {
-                time = System.TimeSpan.Zero;
-            }
-
-            TextLocalizer.SetOriginalText(timeRemainingLabel,
-                Localization.Literal(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds)));
+            TextLocalizer.SetOriginalText(timeRemainingLabel, Localization.Duration(Endurance.TimeRemaining));
         }
     }
 }

@@ -7,6 +7,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using TCG.Utilities;
 using UnityEngine;
 
 namespace TCG.UI
@@ -55,10 +56,7 @@ namespace TCG.UI
                 renderTexture.Release();
             }
 
-            if (onDone != null)
-            {
-                onDone(path);
-            }
+            onDone.Fire(path);
 
             Destroy(gameObject);
         }

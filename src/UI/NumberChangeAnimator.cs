@@ -6,6 +6,7 @@
 using System;
 using System.Collections;
 using IXBERO.Localization;
+using TCG.Utilities;
 using TMPro;
 using UnityEngine;
 
@@ -52,10 +53,7 @@ namespace TCG.UI
 
             ShowValue(_to);
             _routine = null;
-            if (onDone != null)
-            {
-                onDone();
-            }
+            onDone.Fire();
         }
 
         private void Stop()

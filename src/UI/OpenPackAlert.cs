@@ -50,7 +50,7 @@ namespace TCG.UI
         {
             var controller = RootController.Instance.CardPackController;
             TimeSpan timeLeft = Promise.IsUnlocking ? Promise.TimeLeft : Promise.Properties.OpeningTime;
-            TextLocalizer.SetOriginalText(timeLabel, Localization.Literal(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)timeLeft.TotalHours, timeLeft.Minutes, timeLeft.Seconds)));
+            TextLocalizer.SetOriginalText(timeLabel, Localization.Duration(timeLeft));
             TextLocalizer.SetOriginalText(costLabel, Localization.Integer(Promise.UpSpeedCostDiamonds));
             startUnlockingButton.gameObject.SetActive(!Promise.IsUnlocking && !controller.IsUnlockingSomeSlot);
             openNowButton.interactable = RootController.Instance.Player.Diamonds >= Promise.UpSpeedCostDiamonds;

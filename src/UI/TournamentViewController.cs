@@ -27,18 +27,12 @@ namespace TCG.UI
         [SerializeField] private TextMeshProUGUI timeRemainingLabel;
         [SerializeField] private TextMeshProUGUI trophiesLabel;
         [SerializeField] private GameObject pleaseLogInText;
-        [SerializeField] private CanvasGroup canvasGroup;
 
         private bool _searchingOpponent;
 
         public override ViewType Type
         {
             get { return ViewType.Tournament; }
-        }
-
-        public CanvasGroup CanvasGroup
-        {
-            get { return canvasGroup; }
         }
 
         private TournamentController Tournaments

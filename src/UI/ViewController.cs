@@ -8,6 +8,7 @@
 using System;
 using IXBERO.AlertSystem.Animation;
 using IXBERO.UI;
+using TCG.Utilities;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -87,19 +88,19 @@ namespace TCG.UI
             {
                 case ViewStatus.Showing:
                     OnShowing();
-                    Fire(OnShowingEvent);
+                    OnShowingEvent.Fire(this);
                     break;
                 case ViewStatus.Shown:
                     OnShown();
-                    Fire(OnShownEvent);
+                    OnShownEvent.Fire(this);
                     break;
                 case ViewStatus.Hiding:
                     OnHiding();
-                    Fire(OnHidingEvent);
+                    OnHidingEvent.Fire(this);
                     break;
                 case ViewStatus.Hidden:
                     OnHidden();
-                    Fire(OnHiddenEvent);
+                    OnHiddenEvent.Fire(this);
                     break;
             }
         }
@@ -108,10 +109,7 @@ namespace TCG.UI
         {
             if (openTransition == null)
             {
-                if (onDone != null)
-                {
-                    onDone(null);
-                }
+                onDone.Fire(null);
                 return;
             }
 
@@ -152,18 +150,7 @@ namespace TCG.UI
             openTransition.AnimationCompletedEvent -= OnOpenTransitionCompleted;
             Action<UIAnimation> onDone = _onOpenTransitionDone;
             _onOpenTransitionDone = null;
-            if (onDone != null)
-            {
-                onDone(animation);
-            }
-        }
-
-        private void Fire(Action<ViewController> handler)
-        {
-            if (handler != null)
-            {
-                handler(this);
-            }
+            onDone.Fire(animation);
         }
     }
 }

@@ -37,10 +37,8 @@ namespace GameSparks.Core
         /// <summary>The id the device authenticates with (the SDK uses the device's unique id).</summary>
         public static string DeviceId
         {
-            get { return string.IsNullOrEmpty(_deviceId) ? SystemInfo.deviceUniqueIdentifier : _deviceId; }
-            set { _deviceId = value; }
+            get { return SystemInfo.deviceUniqueIdentifier; }
         }
-        private static string _deviceId;
 
         /// <summary>Drops the session: not authenticated, no user; available again on the next frame.</summary>
         public static void Reset()
@@ -62,7 +60,6 @@ namespace GameSparks.Core
             Authenticated = false;
             _platform = new GSPlatform();
             _available = true;
-            _deviceId = null;
             GameSparksAvailable = null;
             GameSparksAuthenticated = null;
         }

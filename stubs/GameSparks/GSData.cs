@@ -69,20 +69,6 @@ namespace GameSparks.Core
             return value.HasValue ? (int)value.Value : (int?)null;
         }
 
-        public double? GetDouble(string key)
-        {
-            object value = GetObject(key);
-            if (value == null || value is bool || value is string || value is IEnumerable) return null;
-            try
-            {
-                return Convert.ToDouble(value, CultureInfo.InvariantCulture);
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-        }
-
         public bool? GetBoolean(string key)
         {
             object value = GetObject(key);
@@ -134,14 +120,6 @@ namespace GameSparks.Core
 
     public class GSRequestData : GSData
     {
-        public GSRequestData()
-        {
-        }
-
-        public GSRequestData(IDictionary<string, object> data) : base(data)
-        {
-        }
-
         public GSRequestData AddString(string key, string value)
         {
             BaseData[key] = value;
@@ -149,18 +127,6 @@ namespace GameSparks.Core
         }
 
         public GSRequestData AddBoolean(string key, bool value)
-        {
-            BaseData[key] = value;
-            return this;
-        }
-
-        public GSRequestData AddNumber(string key, long value)
-        {
-            BaseData[key] = value;
-            return this;
-        }
-
-        public GSRequestData AddObject(string key, GSData value)
         {
             BaseData[key] = value;
             return this;

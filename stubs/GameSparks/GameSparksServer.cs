@@ -24,6 +24,7 @@ namespace GameSparks.Server
             public readonly Dictionary<string, CloudSave> Saves = new Dictionary<string, CloudSave>();
             public long Points;
             public string Deck = string.Empty;
+            public string GameVersion;
         }
 
         private class CloudSave
@@ -45,8 +46,6 @@ namespace GameSparks.Server
 
         /// <summary>Every event received, in order (event key, attributes as JSON).</summary>
         public static readonly List<KeyValuePair<string, string>> ReceivedEvents = new List<KeyValuePair<string, string>>();
-
-        public static string GameVersion = "1.4.5";
 
         /// <summary>Forgets every user, save, property and feed record, and resets the client.</summary>
         public static void Reset()
@@ -117,6 +116,9 @@ namespace GameSparks.Server
                     var events = battles == null ? null : battles.GetGSDataList("Events");
                     user.Points += events == null ? 0 : events.Count;
                     user.Deck = GSJson.To(request.GetObject("deck"));
+                    return Reply(null);
+                case "UpdateGameVersion":
+                    user.GameVersion = request.GetString("Version");
                     return Reply(null);
                 case "GetLeaderboardData":
                     return Leaderboard(user, request);
@@ -200,7 +202,6 @@ namespace GameSparks.Server
             var reply = new Dictionary<string, object>();
             reply["userId"] = user.Id;
             reply["displayName"] = user.DisplayName;
-            reply["authToken"] = Guid.NewGuid().ToString();
             return new GSData(reply);
         }
 
@@ -210,7 +211,7 @@ namespace GameSparks.Server
             CloudSave save;
             bool hasSave = user.Saves.TryGetValue(dataId ?? string.Empty, out save);
             script["HasSyncData"] = hasSave;
-            script["GameVersion"] = GameVersion;
+            script["GameVersion"] = user.GameVersion;
             if (hasSave)
             {
                 var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);

@@ -21,12 +21,9 @@ namespace GameSparks.Api.Requests
 
         public string RequestType { get; private set; }
         public GSRequestData Data { get; private set; }
-        public int MaxResponseTimeInSeconds { get; private set; }
-        public bool Durable { get; private set; }
 
         public TRequest SetMaxResponseTimeInSeconds(int seconds)
         {
-            MaxResponseTimeInSeconds = seconds;
             return (TRequest)this;
         }
 
@@ -37,7 +34,6 @@ namespace GameSparks.Api.Requests
 
         public TRequest SetDurable(bool durable)
         {
-            Durable = durable;
             return (TRequest)this;
         }
 

@@ -33,7 +33,6 @@ namespace GameSparks.Api.Responses
         public AuthenticationResponse(GSData response) : base(response) { }
         public string DisplayName { get { return BaseData.GetString("displayName"); } }
         public string UserId { get { return BaseData.GetString("userId"); } }
-        public bool? NewPlayer { get { return BaseData.GetBoolean("newPlayer"); } }
     }
 
     public class RegistrationResponse : GSTypedResponse

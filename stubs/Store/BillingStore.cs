@@ -68,7 +68,6 @@ namespace Billing
         public static void ResetForTests()
         {
             _payNext = false;
-            IsAvailable = true;
         }
 
         private static List<Dictionary<string, object>> CreateCatalogue()

@@ -2,8 +2,8 @@
 // plugged into the engine stand-in's WWW.Handler by Install. userprops.php registers an unknown user
 // (a new userKey and userId) and answers, as a flat JSON object, the userKey, userId, the properties
 // kept for that user ("property.<key>") and the currencies not yet delivered to it (each handed out in
-// one answer only, "<currency>:<amount>" joined by commas). api.php records stats, intents and
-// newsletter registrations and answers purchase validation unpaid. error.php records the reports.
+// one answer only, "<currency>:<amount>" joined by commas). api.php answers purchase validation
+// unpaid and every other call with "ok". error.php records the reports.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,13 +27,8 @@ namespace StudioWebApi
         private static readonly List<User> Users = new List<User>();
         private static long _nextUserId = 1000;
 
-        /// <summary>Every api.php request's fields, in order.</summary>
-        public static readonly List<Dictionary<string, string>> ApiCalls = new List<Dictionary<string, string>>();
-
         /// <summary>Every error.php report's fields, in order.</summary>
         public static readonly List<Dictionary<string, string>> ErrorReports = new List<Dictionary<string, string>>();
-
-        public static bool Available = true;
 
         public static void Install()
         {
@@ -43,10 +38,8 @@ namespace StudioWebApi
         public static void Reset()
         {
             Users.Clear();
-            ApiCalls.Clear();
             ErrorReports.Clear();
             _nextUserId = 1000;
-            Available = true;
             Install();
         }
 
@@ -69,11 +62,6 @@ namespace StudioWebApi
 
         public static string Handle(string url, WWWForm form)
         {
-            if (!Available)
-            {
-                throw new Exception("Could not resolve host");
-            }
-
             var fields = new Dictionary<string, string>();
             if (form != null)
             {
@@ -89,7 +77,6 @@ namespace StudioWebApi
                 case "userprops.php":
                     return UserProps(fields);
                 case "api.php":
-                    ApiCalls.Add(fields);
                     return Api(fields);
                 case "error.php":
                     ErrorReports.Add(fields);
@@ -134,18 +121,7 @@ namespace StudioWebApi
             string action;
             fields.TryGetValue("action", out action);
             var reply = new Dictionary<string, string>();
-            if (action == "purchase_success_extended")
-            {
-                reply["status"] = "unpaid";
-            }
-            else if (action == "getpricepoints")
-            {
-                reply["status"] = "ok";
-            }
-            else
-            {
-                reply["status"] = "ok";
-            }
+            reply["status"] = action == "purchase_success_extended" ? "unpaid" : "ok";
             return ToJson(reply);
         }
 

@@ -40,9 +40,29 @@ namespace TCG.Tests
         /// <summary>The data folder of this test (Application.persistentDataPath).</summary>
         protected string DataDir { get; private set; }
 
+        /// <summary>The bundled balance properties (the boot scene's properties asset).</summary>
+        protected static string BundledProperties
+        {
+            get { return Resources.Load<TextAsset>("BalanceProperties").text; }
+        }
+
+        /// <summary>Runs frames until the callback has given its result.</summary>
+        protected static T Await<T>(Action<Action<T>> call) where T : class
+        {
+            T result = null;
+            call(r => result = r);
+            Xunit.Assert.True(EngineLoop.RunUntil(() => result != null, 10f), "no answer");
+            return result;
+        }
+
         public virtual void Dispose()
         {
             EngineLoop.Reset();
+            // After the engine: objects unsubscribe through the RootController when they are destroyed.
+            if (TCG.Controller.RootController.Instance != null)
+            {
+                TCG.Controller.RootController.Delete();
+            }
             Environment.SetEnvironmentVariable("TCG_DATA_DIR", null);
             try
             {

@@ -47,7 +47,6 @@ namespace TCG.Battle.Card
 		[SerializeField] private FloatingTextSpawner floatingTexts;
 
 		private BattlePresenter _presenter;
-		private BattleControllerBase _controller;
 		private bool _isOpponentCard;
 
 		public event Action<BattleCardPresenter> PlayAnimationFinishedEvent;
@@ -64,7 +63,6 @@ namespace TCG.Battle.Card
 		public void Init(BattlePresenter presenter, BattleControllerBase controller)
 		{
 			_presenter = presenter;
-			_controller = controller;
 		}
 
 		public void LookLikeOpponentCard()

@@ -4,7 +4,6 @@
  * card, which reports it through its drop callback. A locked slot (tutorials) takes no drops,
  * and a slot holding a living card sends the hand card back.
  */
-using TCG.Battle.Card;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -28,7 +28,6 @@ namespace TCG.Battle.Card
 		[SerializeField] private float moveDuration = 0.25f;
 		[SerializeField] private float dragScale = 0.01f;
 
-		private BattlePlayer _player;
 		private BattlePresenter _presenter;
 		private Action<BattleCardSlot> _onDropped;
 		private bool _isDragging;
@@ -54,7 +53,6 @@ namespace TCG.Battle.Card
 
 		public void Initialize(BattlePlayer player, BattlePresenter presenter)
 		{
-			_player = player;
 			_presenter = presenter;
 		}
 

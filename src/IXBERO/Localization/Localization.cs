@@ -80,6 +80,20 @@ namespace IXBERO.Localization
             return new RawString(culture => value.ToString("F" + Math.Max(0, decimals), culture.NumberFormat));
         }
 
+        /// <summary>
+        /// Hours, minutes and seconds; a day or more shows as hours, so 26 hours is "26:00:00", and
+        /// a negative time shows as zero.
+        /// </summary>
+        public static RawString Duration(TimeSpan time)
+        {
+            if (time < TimeSpan.Zero)
+            {
+                time = TimeSpan.Zero;
+            }
+
+            return Literal(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds));
+        }
+
         public static RawString LongDateTime(DateTime dateTime)
         {
             return new RawString(culture => dateTime.ToString("F", culture.DateTimeFormat));

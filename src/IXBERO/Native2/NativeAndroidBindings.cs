@@ -15,10 +15,6 @@ namespace IXBERO.Native2
 		private const string JavaClassName = "com.ixbero.native2.NativeBindings";
 		private const float DefaultDpi = 160f;
 
-		public NativeAndroidBindings()
-		{
-		}
-
 		public override float Density
 		{
 			get { return CallJava("getDensity", () => (Screen.dpi > 0 ? Screen.dpi : DefaultDpi) / DefaultDpi); }

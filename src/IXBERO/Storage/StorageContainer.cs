@@ -2,6 +2,7 @@
  * The stored data of one lifecycle: a root dictionary whose entries are named sub-dictionaries.
  */
 using System.Collections.Generic;
+using StorageHelpers;
 
 namespace IXBERO.Storage
 {
@@ -19,13 +20,7 @@ namespace IXBERO.Storage
         /// </summary>
         public Dictionary<string, object> GetDictionary(string key)
         {
-            var dictionary = Root.ContainsKey(key) ? Root[key] as Dictionary<string, object> : null;
-            if (dictionary == null)
-            {
-                dictionary = new Dictionary<string, object>();
-                Root[key] = dictionary;
-            }
-            return dictionary;
+            return SubDictionary.GetOrCreate(Root, key);
         }
     }
 }

@@ -50,20 +50,13 @@ namespace IXBERO.UI
         }
 
         /// <summary>
-        /// Runs the action with the instance if one is registered, else the optional fallback.
+        /// Runs the action with the instance if one is registered.
         /// </summary>
-        public static void DoWith(Action<T> actionWithInstance, Action actionIfNotAvailable = null)
+        public static void DoWith(Action<T> actionWithInstance)
         {
-            if (IsAvailable)
+            if (IsAvailable && actionWithInstance != null)
             {
-                if (actionWithInstance != null)
-                {
-                    actionWithInstance(_instance);
-                }
-            }
-            else if (actionIfNotAvailable != null)
-            {
-                actionIfNotAvailable();
+                actionWithInstance(_instance);
             }
         }
 

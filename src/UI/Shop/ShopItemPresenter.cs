@@ -3,6 +3,7 @@
  * item through Show, and hands the item to the callback when clicked.
  */
 using System;
+using TCG.Utilities;
 using UnityEngine;
 
 namespace TCG.UI.Shop
@@ -27,10 +28,7 @@ namespace TCG.UI.Shop
 
         protected void Purchase()
         {
-            if (_onClick != null)
-            {
-                _onClick(Item);
-            }
+            _onClick.Fire(Item);
         }
 
         protected abstract void Show(TItem item);

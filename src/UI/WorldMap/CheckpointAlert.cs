@@ -10,6 +10,7 @@ using IXBERO.Localization;
 using TCG.Controller;
 using TCG.Model;
 using TCG.SceneLoading;
+using TCG.Utilities;
 using TMPro;
 using UnityEngine;
 
@@ -55,20 +56,12 @@ namespace TCG.UI.WorldMap
 
         public void OnNextClicked()
         {
-            var handler = NextClickedEvent;
-            if (handler != null)
-            {
-                handler();
-            }
+            NextClickedEvent.Fire();
         }
 
         public void OnPreviousClicked()
         {
-            var handler = PreviousClickedEvent;
-            if (handler != null)
-            {
-                handler();
-            }
+            PreviousClickedEvent.Fire();
         }
 
         public void OnCloseClicked()

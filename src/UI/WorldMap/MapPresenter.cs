@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections;
+using TCG.Utilities;
 using UnityEngine;
 
 namespace TCG.UI.WorldMap
@@ -130,11 +131,7 @@ namespace TCG.UI.WorldMap
             mapCamera.transform.position = position;
             mapCamera.orthographicSize = size;
 
-            var handler = OnCameraChangedEvent;
-            if (handler != null)
-            {
-                handler();
-            }
+            OnCameraChangedEvent.Fire();
         }
     }
 }

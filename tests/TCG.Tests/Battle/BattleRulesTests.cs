@@ -10,19 +10,10 @@ namespace TCG.Tests.Battle
 {
     public class BattleRulesTests : GameTest
     {
-        public override void Dispose()
-        {
-            if (RootController.Instance != null)
-            {
-                RootController.Delete();
-            }
-            base.Dispose();
-        }
-
         [Fact]
         public void TimeRunningOutInTheFrameOfALethalHitEndsTheBattleAndPaysItOnce()
         {
-            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
+            RootController.Create(BundledProperties);
             var root = RootController.Instance;
             root.PropertiesManager.GetOverriddenProperties("quanotro").ReplaceProperties(
                 new Dictionary<string, string> { { "battle.battleDurationSeconds", "2" } });
@@ -53,7 +44,7 @@ namespace TCG.Tests.Battle
         [Fact]
         public void DrawingIntoAHandWithGapsShowsEachCardOnce()
         {
-            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
+            RootController.Create(BundledProperties);
             // The battle tutorials draw into chosen slots, then refill the hand.
             var player = BattlePlayer.CreateFromDeck(PlayerCard.GetCardListFrom(new List<string> { "Squire", "Archer" }, null), 100f, true);
             player.DrawCardUnsorted(2);

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using IXBERO.AlertSystem;
-using System.Reflection;
 using TCG.Battle;
 using TCG.Battle.Card;
 using TCG.Controller;
 using TCG.Effects;
 using TCG.EndOfBattle;
+using TCG.Tests.UIFoundation;
 using TCG.Track;
 using TCG.UI;
 using TMPro;
@@ -48,7 +48,7 @@ namespace TCG.Tests.Battle
             HandSlots = Slots<HandCardSlot>(presenterObject.transform, "HandSlot", 4, handCardPrefab);
 
             var stack = Child(presenterObject.transform, "Stack").AddComponent<StackPresenter>();
-            Set(stack, "cardPresenters", Slots<StackCardSlot>(stack.transform, "StackSlot", 2, stackCardPrefab));
+            SceneKit.Set(stack, "cardPresenters", Slots<StackCardSlot>(stack.transform, "StackSlot", 2, stackCardPrefab));
 
             var timesUp = Child(presenterObject.transform, "TimesUp");
             timesUp.AddComponent<Animator>();
@@ -57,45 +57,45 @@ namespace TCG.Tests.Battle
             var backgrounds = ScriptableObject.CreateInstance<SpriteArray>();
             backgrounds.sprites = new[] { Resources.Load<Sprite>("Backgrounds/Territory1") };
             var timer = Child(presenterObject.transform, "StartTimer").AddComponent<BattleStartTimerPresenter>();
-            Set(timer, "moveOut", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            Set(timer, "moveIn", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            Set(timer, "text", Text(timer.transform, "Count"));
+            SceneKit.Set(timer, "moveOut", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            SceneKit.Set(timer, "moveIn", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            SceneKit.Set(timer, "text", Text(timer.transform, "Count"));
             var speedButton = Child(presenterObject.transform, "Speed").AddComponent<SpeedButton>();
-            Set(speedButton, "slowImage", Child(speedButton.transform, "Slow"));
-            Set(speedButton, "fastImage", Child(speedButton.transform, "Fast"));
+            SceneKit.Set(speedButton, "slowImage", Child(speedButton.transform, "Slow"));
+            SceneKit.Set(speedButton, "fastImage", Child(speedButton.transform, "Fast"));
 
-            Set(Presenter, "battleCamera", Child(presenterObject.transform, "Camera").AddComponent<Camera>());
-            Set(Presenter, "physicsRaycaster", Child(presenterObject.transform, "Raycaster").AddComponent<PhysicsRaycaster>());
-            Set(Presenter, "playerTableCardSlots", PlayerSlots);
-            Set(Presenter, "opponentTableCardSlots", OpponentSlots);
-            Set(Presenter, "handCardSlots", HandSlots);
-            Set(Presenter, "stackPresenter", stack);
-            Set(Presenter, "playerEnergy", EnergyBar(presenterObject.transform, "PlayerEnergy"));
-            Set(Presenter, "opponentEnergy", EnergyBar(presenterObject.transform, "OpponentEnergy"));
-            Set(Presenter, "timing", Text(presenterObject.transform, "Timing"));
-            Set(Presenter, "timesUp", timesUp);
-            Set(Presenter, "playerHealth", HealthBar(presenterObject.transform, "PlayerHealth"));
-            Set(Presenter, "opponentHealth", HealthBar(presenterObject.transform, "OpponentHealth"));
-            Set(Presenter, "playerDamagePositions", new Vector3[3]);
-            Set(Presenter, "opponentDamagePositions", new Vector3[3]);
-            Set(Presenter, "playerHealthVignet", Vignet(presenterObject.transform));
-            Set(Presenter, "uiRoot", Child(presenterObject.transform, "UI"));
-            Set(Presenter, "battleRoot", Child(presenterObject.transform, "Battle"));
-            Set(Presenter, "background", background);
-            Set(Presenter, "territoryBackgrounds", backgrounds);
-            Set(Presenter, "speedButton", speedButton);
-            Set(Presenter, "pauseButton", Child(presenterObject.transform, "Pause").AddComponent<PauseButton>());
-            Set(Presenter, "startTimer", timer);
-            Set(Presenter, "attackEffectPrefab", AttackEffectPrefab());
+            SceneKit.Set(Presenter, "battleCamera", Child(presenterObject.transform, "Camera").AddComponent<Camera>());
+            SceneKit.Set(Presenter, "physicsRaycaster", Child(presenterObject.transform, "Raycaster").AddComponent<PhysicsRaycaster>());
+            SceneKit.Set(Presenter, "playerTableCardSlots", PlayerSlots);
+            SceneKit.Set(Presenter, "opponentTableCardSlots", OpponentSlots);
+            SceneKit.Set(Presenter, "handCardSlots", HandSlots);
+            SceneKit.Set(Presenter, "stackPresenter", stack);
+            SceneKit.Set(Presenter, "playerEnergy", EnergyBar(presenterObject.transform, "PlayerEnergy"));
+            SceneKit.Set(Presenter, "opponentEnergy", EnergyBar(presenterObject.transform, "OpponentEnergy"));
+            SceneKit.Set(Presenter, "timing", Text(presenterObject.transform, "Timing"));
+            SceneKit.Set(Presenter, "timesUp", timesUp);
+            SceneKit.Set(Presenter, "playerHealth", HealthBar(presenterObject.transform, "PlayerHealth"));
+            SceneKit.Set(Presenter, "opponentHealth", HealthBar(presenterObject.transform, "OpponentHealth"));
+            SceneKit.Set(Presenter, "playerDamagePositions", new Vector3[3]);
+            SceneKit.Set(Presenter, "opponentDamagePositions", new Vector3[3]);
+            SceneKit.Set(Presenter, "playerHealthVignet", Vignet(presenterObject.transform));
+            SceneKit.Set(Presenter, "uiRoot", Child(presenterObject.transform, "UI"));
+            SceneKit.Set(Presenter, "battleRoot", Child(presenterObject.transform, "Battle"));
+            SceneKit.Set(Presenter, "background", background);
+            SceneKit.Set(Presenter, "territoryBackgrounds", backgrounds);
+            SceneKit.Set(Presenter, "speedButton", speedButton);
+            SceneKit.Set(Presenter, "pauseButton", Child(presenterObject.transform, "Pause").AddComponent<PauseButton>());
+            SceneKit.Set(Presenter, "startTimer", timer);
+            SceneKit.Set(Presenter, "attackEffectPrefab", AttackEffectPrefab());
 
             var controllerObject = Child(root.transform, "BattleController");
             Controller = controllerObject.AddComponent<TController>();
             Ai = controllerObject.AddComponent<AiControllerRegular>();
-            Set(Ai, "battleController", Controller);
+            SceneKit.Set(Ai, "battleController", Controller);
             EndOfBattle = endOfBattle != null ? endOfBattle(Child(root.transform, "EndOfBattle"), Controller) : RegularEndOfBattle(root.transform, Controller as BattleControllerCheckpoint);
-            Set(Controller, "battlePresenter", Presenter);
-            Set(Controller, "endOfBattlePresenter", EndOfBattle);
-            Set(Controller, "aiController", Ai);
+            SceneKit.Set(Controller, "battlePresenter", Presenter);
+            SceneKit.Set(Controller, "endOfBattlePresenter", EndOfBattle);
+            SceneKit.Set(Controller, "aiController", Ai);
 
             root.SetActive(true);
         }
@@ -169,13 +169,13 @@ namespace TCG.Tests.Battle
         {
             var controller = Child(parent, "Alerts").AddComponent<AlertController>();
             var cardInfo = Alert<CardInfoAlert>(controller.transform);
-            Set(cardInfo, "title", Text(cardInfo.transform, "Title"));
-            Set(cardInfo, "description", Text(cardInfo.transform, "Description"));
+            SceneKit.Set(cardInfo, "title", Text(cardInfo.transform, "Title"));
+            SceneKit.Set(cardInfo, "description", Text(cardInfo.transform, "Description"));
             var traitExplanation = Alert<TraitExplanationAlert>(controller.transform);
-            Set(traitExplanation, "title", Text(traitExplanation.transform, "Title"));
-            Set(traitExplanation, "explanation", Text(traitExplanation.transform, "Explanation"));
-            Set(controller, "alertCamera", Child(controller.transform, "Camera").AddComponent<Camera>());
-            Set(controller, "alerts", new List<Alert> { cardInfo, traitExplanation });
+            SceneKit.Set(traitExplanation, "title", Text(traitExplanation.transform, "Title"));
+            SceneKit.Set(traitExplanation, "explanation", Text(traitExplanation.transform, "Explanation"));
+            SceneKit.Set(controller, "alertCamera", Child(controller.transform, "Camera").AddComponent<Camera>());
+            SceneKit.Set(controller, "alerts", new List<Alert> { cardInfo, traitExplanation });
             return controller;
         }
 
@@ -184,25 +184,11 @@ namespace TCG.Tests.Battle
             var alertObject = new GameObject(typeof(T).Name, typeof(RectTransform));
             alertObject.transform.SetParent(parent, false);
             var alert = alertObject.AddComponent<T>();
-            Set(alert, "canvas", alertObject.AddComponent<Canvas>());
-            Set(alert, "canvasGroup", alertObject.AddComponent<CanvasGroup>());
-            Set(alert, "windowRect", alertObject.GetComponent<RectTransform>());
-            Set(alert, "animationsObject", Child(alertObject.transform, "Animations"));
+            SceneKit.Set(alert, "canvas", alertObject.AddComponent<Canvas>());
+            SceneKit.Set(alert, "canvasGroup", alertObject.AddComponent<CanvasGroup>());
+            SceneKit.Set(alert, "windowRect", alertObject.GetComponent<RectTransform>());
+            SceneKit.Set(alert, "animationsObject", Child(alertObject.transform, "Animations"));
             return alert;
-        }
-
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return target;
-                }
-            }
-            throw new ArgumentException(target.GetType().Name + " has no field " + field);
         }
 
         public static GameObject Child(Transform parent, string name)
@@ -223,7 +209,7 @@ namespace TCG.Tests.Battle
             for (int i = 0; i < count; i++)
             {
                 slots[i] = Child(parent, name + i).AddComponent<T>();
-                Set(slots[i], "cardPrefab", cardPrefab);
+                SceneKit.Set(slots[i], "cardPrefab", cardPrefab);
             }
             return slots;
         }
@@ -233,13 +219,13 @@ namespace TCG.Tests.Battle
             var prefab = Child(_prefabs, "BattleCard");
             var card = prefab.AddComponent<BattleCardPresenter>();
             var cardRoot = Child(prefab.transform, "Card");
-            Set(card, "cardRoot", cardRoot);
-            Set(card, "cardImage", Child(cardRoot.transform, "Art").AddComponent<RawImage>());
-            Set(card, "attackText", Text(cardRoot.transform, "Attack"));
-            Set(card, "healthText", Text(cardRoot.transform, "Health"));
-            Set(card, "deploymentFill", Child(cardRoot.transform, "Deployment").AddComponent<Image>());
-            Set(card, "cannotAttackIndicator", Child(cardRoot.transform, "CannotAttack"));
-            Set(card, "animator", prefab.AddComponent<Animator>());
+            SceneKit.Set(card, "cardRoot", cardRoot);
+            SceneKit.Set(card, "cardImage", Child(cardRoot.transform, "Art").AddComponent<RawImage>());
+            SceneKit.Set(card, "attackText", Text(cardRoot.transform, "Attack"));
+            SceneKit.Set(card, "healthText", Text(cardRoot.transform, "Health"));
+            SceneKit.Set(card, "deploymentFill", Child(cardRoot.transform, "Deployment").AddComponent<Image>());
+            SceneKit.Set(card, "cannotAttackIndicator", Child(cardRoot.transform, "CannotAttack"));
+            SceneKit.Set(card, "animator", prefab.AddComponent<Animator>());
             return prefab;
         }
 
@@ -248,10 +234,10 @@ namespace TCG.Tests.Battle
             var prefab = Child(_prefabs, "HandCard");
             var card = prefab.AddComponent<HandCardPresenter>();
             var cardRoot = Child(prefab.transform, "Card");
-            Set(card, "cardRoot", cardRoot);
-            Set(card, "cardImage", Child(cardRoot.transform, "Art").AddComponent<RawImage>());
-            Set(card, "energyCostText", Text(cardRoot.transform, "Energy"));
-            Set(card, "animator", prefab.AddComponent<Animator>());
+            SceneKit.Set(card, "cardRoot", cardRoot);
+            SceneKit.Set(card, "cardImage", Child(cardRoot.transform, "Art").AddComponent<RawImage>());
+            SceneKit.Set(card, "energyCostText", Text(cardRoot.transform, "Energy"));
+            SceneKit.Set(card, "animator", prefab.AddComponent<Animator>());
             return prefab;
         }
 
@@ -259,8 +245,8 @@ namespace TCG.Tests.Battle
         {
             var prefab = Child(_prefabs, "StackCard");
             var card = prefab.AddComponent<StackCardPresenter>();
-            Set(card, "frontImage", Child(prefab.transform, "Front").AddComponent<RawImage>());
-            Set(card, "animator", prefab.AddComponent<Animator>());
+            SceneKit.Set(card, "frontImage", Child(prefab.transform, "Front").AddComponent<RawImage>());
+            SceneKit.Set(card, "animator", prefab.AddComponent<Animator>());
             return prefab;
         }
 
@@ -268,10 +254,10 @@ namespace TCG.Tests.Battle
         {
             var prefab = Child(_prefabs, "AttackEffect");
             var effect = prefab.AddComponent<AttackEffectPresenter>();
-            Set(effect, "hitEffect", Child(prefab.transform, "Hit"));
-            Set(effect, "swooshEffect", Child(prefab.transform, "Swoosh"));
-            Set(effect, "swooshSprite", Child(prefab.transform, "SwooshSprite").AddComponent<SpriteRenderer>());
-            Set(effect, "swooshDefaultLength", 1f);
+            SceneKit.Set(effect, "hitEffect", Child(prefab.transform, "Hit"));
+            SceneKit.Set(effect, "swooshEffect", Child(prefab.transform, "Swoosh"));
+            SceneKit.Set(effect, "swooshSprite", Child(prefab.transform, "SwooshSprite").AddComponent<SpriteRenderer>());
+            SceneKit.Set(effect, "swooshDefaultLength", 1f);
             return prefab;
         }
 
@@ -282,33 +268,33 @@ namespace TCG.Tests.Battle
             for (int i = 0; i < segments.Length; i++)
             {
                 segments[i] = Child(bar.transform, "Segment" + i).AddComponent<EnergyBarSegment>();
-                Set(segments[i], "fill", Child(segments[i].transform, "Fill").AddComponent<Image>());
-                Set(segments[i], "fullLook", Child(segments[i].transform, "Full"));
-                Set(segments[i], "animator", segments[i].gameObject.AddComponent<Animator>());
+                SceneKit.Set(segments[i], "fill", Child(segments[i].transform, "Fill").AddComponent<Image>());
+                SceneKit.Set(segments[i], "fullLook", Child(segments[i].transform, "Full"));
+                SceneKit.Set(segments[i], "animator", segments[i].gameObject.AddComponent<Animator>());
             }
-            Set(bar, "text", Text(bar.transform, "Energy"));
-            Set(bar, "segments", segments);
+            SceneKit.Set(bar, "text", Text(bar.transform, "Energy"));
+            SceneKit.Set(bar, "segments", segments);
             return bar;
         }
 
         private static HealthBarPresenter HealthBar(Transform parent, string name)
         {
             var bar = Child(parent, name).AddComponent<HealthBarPresenter>();
-            Set(bar, "text", Text(bar.transform, "Health"));
-            Set(bar, "barFill", Child(bar.transform, "Fill").transform);
-            Set(bar, "barDrain", Child(bar.transform, "Drain").transform);
-            Set(bar, "barHeal", Child(bar.transform, "Heal").transform);
-            Set(bar, "takeDamageCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            SceneKit.Set(bar, "text", Text(bar.transform, "Health"));
+            SceneKit.Set(bar, "barFill", Child(bar.transform, "Fill").transform);
+            SceneKit.Set(bar, "barDrain", Child(bar.transform, "Drain").transform);
+            SceneKit.Set(bar, "barHeal", Child(bar.transform, "Heal").transform);
+            SceneKit.Set(bar, "takeDamageCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             var damageTaken = new Assets.Scripts.TCG.Battle.DamageTakenPresenter[3];
             for (int i = 0; i < damageTaken.Length; i++)
             {
                 damageTaken[i] = Child(bar.transform, "DamageTaken" + i).AddComponent<Assets.Scripts.TCG.Battle.DamageTakenPresenter>();
-                Set(damageTaken[i], "damageText", Text(damageTaken[i].transform, "Text"));
-                Set(damageTaken[i], "damageTakenAnimation", damageTaken[i].gameObject.AddComponent<UnityEngine.Animation>());
+                SceneKit.Set(damageTaken[i], "damageText", Text(damageTaken[i].transform, "Text"));
+                SceneKit.Set(damageTaken[i], "damageTakenAnimation", damageTaken[i].gameObject.AddComponent<UnityEngine.Animation>());
             }
-            Set(bar, "damageTakenPresenters", damageTaken);
-            Set(bar, "reviveParticles", Child(bar.transform, "Revive").AddComponent<ParticleSystem>());
-            Set(bar, "heartBeatAnimation", Child(bar.transform, "Heart").AddComponent<Animator>());
+            SceneKit.Set(bar, "damageTakenPresenters", damageTaken);
+            SceneKit.Set(bar, "reviveParticles", Child(bar.transform, "Revive").AddComponent<ParticleSystem>());
+            SceneKit.Set(bar, "heartBeatAnimation", Child(bar.transform, "Heart").AddComponent<Animator>());
             return bar;
         }
 
@@ -317,8 +303,8 @@ namespace TCG.Tests.Battle
             var vignet = Child(parent, "Vignet").AddComponent<HealthVignet>();
             var fader = Child(vignet.transform, "Fader");
             fader.AddComponent<CanvasGroup>();
-            Set(vignet, "fadeAnimation", fader.AddComponent<CanvasGroupFader>());
-            Set(vignet, "vignetImage", fader.AddComponent<RawImage>());
+            SceneKit.Set(vignet, "fadeAnimation", fader.AddComponent<CanvasGroupFader>());
+            SceneKit.Set(vignet, "vignetImage", fader.AddComponent<RawImage>());
             return vignet;
         }
 
@@ -327,17 +313,17 @@ namespace TCG.Tests.Battle
             var endOfBattle = Child(parent, "EndOfBattle").AddComponent<RegularEndOfBattlePresenter>();
             var victory = Child(endOfBattle.transform, "Victory");
             victory.SetActive(false);
-            Set(endOfBattle, "victoryScreen", victory);
-            Set(endOfBattle, "rewardPackImage", Child(victory.transform, "Pack").AddComponent<Image>());
-            Set(endOfBattle, "cardPackImages", ScriptableObject.CreateInstance<CardPackImages>());
-            Set(endOfBattle, "noFreeSlotIndicator", Child(victory.transform, "NoFreeSlot"));
-            Set(endOfBattle, "goodyCoinsText", Text(victory.transform, "Goody"));
+            SceneKit.Set(endOfBattle, "victoryScreen", victory);
+            SceneKit.Set(endOfBattle, "rewardPackImage", Child(victory.transform, "Pack").AddComponent<Image>());
+            SceneKit.Set(endOfBattle, "cardPackImages", ScriptableObject.CreateInstance<CardPackImages>());
+            SceneKit.Set(endOfBattle, "noFreeSlotIndicator", Child(victory.transform, "NoFreeSlot"));
+            SceneKit.Set(endOfBattle, "goodyCoinsText", Text(victory.transform, "Goody"));
             var defeat = Child(endOfBattle.transform, "Defeat");
             defeat.SetActive(false);
             var defeatScreen = defeat.AddComponent<DefeatScreenPresenter>();
-            Set(defeatScreen, "animator", defeat.AddComponent<Animator>());
-            Set(defeatScreen, "battleControllerCheckpoint", controller);
-            Set(endOfBattle, "defeatScreen", defeatScreen);
+            SceneKit.Set(defeatScreen, "animator", defeat.AddComponent<Animator>());
+            SceneKit.Set(defeatScreen, "battleControllerCheckpoint", controller);
+            SceneKit.Set(endOfBattle, "defeatScreen", defeatScreen);
             return endOfBattle;
         }
     }

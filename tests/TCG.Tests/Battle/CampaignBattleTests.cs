@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using TCG.Battle.Card;
 using TCG.CardPacks;
@@ -6,20 +5,14 @@ using TCG.Controller;
 using TCG.EndOfBattle;
 using TCG.Model;
 using TCG.SceneLoading;
-using TCG.UI;
+using TCG.Tests.Screens;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace TCG.Tests.Battle
 {
     public class CampaignBattleTests : GameTest
     {
-        private static string Properties
-        {
-            get { return Resources.Load<TextAsset>("BalanceProperties").text; }
-        }
-
         /// <summary>
         /// What BattleSceneEntryPoint does for campaign scene data: select (reset) the checkpoint
         /// controller, set it up from the data, then start the countdown.
@@ -38,19 +31,7 @@ namespace TCG.Tests.Battle
         [Fact]
         public void CampaignBattleIsPlayedToItsEndAndItsResultIsAppliedAndSaved()
         {
-            RootController.Create(Properties);
-            try
-            {
-                PlayWonCampaignBattle();
-            }
-            finally
-            {
-                RootController.Delete();
-            }
-        }
-
-        private static void PlayWonCampaignBattle()
-        {
+            RootController.Create(BundledProperties);
             UnityEngine.Random.InitState(3);
             var root = RootController.Instance;
             PlayerCard.LevelupCards(root.Player.FoundCardCollection, 4);
@@ -89,7 +70,7 @@ namespace TCG.Tests.Battle
 
             long coins = root.Player.Coins;
             RootController.Delete();
-            RootController.Create(Properties);
+            RootController.Create(BundledProperties);
             root = RootController.Instance;
             Assert.Equal(coins, root.Player.Coins);
             Assert.Equal(CardPackType.Tutorial2, root.CardPackController.GetPromise(0).Type);
@@ -100,19 +81,7 @@ namespace TCG.Tests.Battle
         [Fact]
         public void GivingUpLosesOnceAndTheDefeatScreensRetryReloadsTheSameCheckpoint()
         {
-            RootController.Create(Properties);
-            try
-            {
-                GiveUpAndRetry();
-            }
-            finally
-            {
-                RootController.Delete();
-            }
-        }
-
-        private static void GiveUpAndRetry()
-        {
+            RootController.Create(BundledProperties);
             var root = RootController.Instance;
             var checkpoint = root.CampaignController.Territories[0].CurrentCheckpointData;
             var scene = StartCheckpointBattle(checkpoint);
@@ -134,53 +103,15 @@ namespace TCG.Tests.Battle
 
             // The loading screen's loader (as that scene holds one) carries the new battle's data
             // to the battle scene's entry point.
-            SceneManager.SceneContent["LoadingScreen"] = () => LoadingScreen.Build();
-            ISceneData reloaded = null;
-            SceneManager.SceneContent["BattleView"] = () =>
-            {
-                BattleScene<BattleControllerCheckpoint>.Alerts(null);
-                new GameObject("EntryPoint").AddComponent<CapturingEntryPoint>().Loaded = data => reloaded = data;
-            };
-            string loadedScene = null;
-            Loader.SceneLoadedEventHandler onLoaded = name => loadedScene = name;
-            Loader.SceneLoadedEvent += onLoaded;
+            var battleView = ScreenKit.RecordLoadOf("BattleView");
             defeat.OnRetryButtonClicked();
 
             Assert.Contains(log, line => line.StartsWith("[Tracking] ArenaRestart"));
             Assert.Equal(1, checkpoint.TimesLost);
-            Assert.True(EngineLoop.RunUntil(() => loadedScene != null, 10f));
-            Loader.SceneLoadedEvent -= onLoaded;
-            Assert.Equal("BattleView", loadedScene);
-            var battleData = Assert.IsType<BattleSceneData>(reloaded);
+            Assert.True(EngineLoop.RunUntil(() => battleView.Data != null, 10f));
+            var battleData = Assert.IsType<BattleSceneData>(battleView.Data);
             Assert.Same(checkpoint, battleData.Checkpoint);
             Assert.NotSame(controller.Player, battleData.Player);
-        }
-
-        private class CapturingEntryPoint : SceneEntryPoint
-        {
-            public Action<ISceneData> Loaded;
-
-            public override void OnSceneLoaded(ISceneData data)
-            {
-                Loaded(data);
-            }
-        }
-
-        private static class LoadingScreen
-        {
-            public static void Build()
-            {
-                var loaderObject = new GameObject("Loader");
-                loaderObject.SetActive(false);
-                var loader = loaderObject.AddComponent<RegularLoader>();
-                var bar = new GameObject("Progress", typeof(RectTransform));
-                bar.transform.SetParent(loaderObject.transform, false);
-                var progress = bar.AddComponent<ProgressBar>();
-                BattleScene<BattleControllerCheckpoint>.Set(progress, "padding", new ProgressBar.Padding());
-                BattleScene<BattleControllerCheckpoint>.Set(loader, "uiGroup", loaderObject.AddComponent<CanvasGroup>());
-                BattleScene<BattleControllerCheckpoint>.Set(loader, "progressbar", progress);
-                loaderObject.SetActive(true);
-            }
         }
     }
 }

@@ -13,19 +13,7 @@ namespace TCG.Tests.Battle
         [Fact]
         public void WonPacksWaitInSlotsUnlockInTimeOrForDiamondsAndOpeningCreditsThem()
         {
-            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
-            try
-            {
-                UnlockAndOpenPacks();
-            }
-            finally
-            {
-                RootController.Delete();
-            }
-        }
-
-        private static void UnlockAndOpenPacks()
-        {
+            RootController.Create(BundledProperties);
             UnityEngine.Random.InitState(11);
             var root = RootController.Instance;
             root.PropertiesManager.GetOverriddenProperties("quanotro").ReplaceProperties(

@@ -4,6 +4,7 @@ using TCG.Controller;
 using TCG.EndOfBattle;
 using TCG.Model;
 using TCG.SceneLoading;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TMPro;
 using UnityEngine;
@@ -17,19 +18,7 @@ namespace TCG.Tests.Battle
         [Fact]
         public void WonTiersGiveTheirRewardsUseUpTheirCardsAndTheRunEndsAndResets()
         {
-            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
-            try
-            {
-                PlayRun();
-            }
-            finally
-            {
-                RootController.Delete();
-            }
-        }
-
-        private static void PlayRun()
-        {
+            RootController.Create(BundledProperties);
             UnityEngine.Random.InitState(5);
             var root = RootController.Instance;
             var player = root.Player;
@@ -184,7 +173,7 @@ namespace TCG.Tests.Battle
 
         private static void Set(object target, string field, object value)
         {
-            BattleScene<BattleControllerEndurance>.Set(target, field, value);
+            SceneKit.Set(target, field, value);
         }
     }
 }

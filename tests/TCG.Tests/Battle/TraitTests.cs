@@ -21,7 +21,7 @@ namespace TCG.Tests.Battle
 
         private void StartBattle(float energyStart, string[] playerDeck, string[] opponentDeck)
         {
-            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
+            RootController.Create(BundledProperties);
             _scene = new BattleScene<BattleControllerCheckpoint>();
             var player = BattlePlayer.CreateFromDeck(PlayerCard.GetCardListFrom(new List<string>(playerDeck), null), 100f, true);
             var opponent = BattlePlayer.CreateFromDeck(PlayerCard.GetCardListFrom(new List<string>(opponentDeck), null), 100f, false);
@@ -30,15 +30,6 @@ namespace TCG.Tests.Battle
             Controller.SetupBattle(new BattleSceneData(player, opponent, RootController.Instance.CampaignController.Territories[0].Checkpoints[0]));
             _scene.Ai.SetEnabled(false);
             Controller.OnTimerPassed();
-        }
-
-        public override void Dispose()
-        {
-            if (RootController.Instance != null)
-            {
-                RootController.Delete();
-            }
-            base.Dispose();
         }
 
         private void PlayerPlays(string card, int slot)

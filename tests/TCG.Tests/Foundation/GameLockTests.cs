@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TCG.Controller;
-using UnityEngine;
 using Xunit;
 
 namespace TCG.Tests.Foundation
@@ -10,28 +9,21 @@ namespace TCG.Tests.Foundation
         [Fact]
         public void VersionWhoseLockDateHasPassedIsLockedAndOneWithoutDateIsNot()
         {
-            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
-            try
-            {
-                var gameLock = RootController.Instance.GameLockController;
-                Assert.False(gameLock.IsInstallLocked());
+            RootController.Create(BundledProperties);
+            var gameLock = RootController.Instance.GameLockController;
+            Assert.False(gameLock.IsInstallLocked());
 
-                RootController.Instance.PropertiesManager.GetOverriddenProperties("quanotro").ReplaceProperties(
-                    new Dictionary<string, string> { { "game.versionLockDates", "1.3.0@2017-01-01T00:00:00Z, 1.4.0@2999-01-01T00:00:00Z" } });
+            RootController.Instance.PropertiesManager.GetOverriddenProperties("quanotro").ReplaceProperties(
+                new Dictionary<string, string> { { "game.versionLockDates", "1.3.0@2017-01-01T00:00:00Z, 1.4.0@2999-01-01T00:00:00Z" } });
 
-                Assert.True(gameLock.IsInstallLocked("1.3.0"));
-                Assert.False(gameLock.IsInstallLocked("1.4.0"));
-                Assert.False(gameLock.IsInstallLocked());
+            Assert.True(gameLock.IsInstallLocked("1.3.0"));
+            Assert.False(gameLock.IsInstallLocked("1.4.0"));
+            Assert.False(gameLock.IsInstallLocked());
 
-                // A version taken off the lock list is free again, though it was locked before.
-                RootController.Instance.PropertiesManager.GetOverriddenProperties("quanotro").ReplaceProperties(
-                    new Dictionary<string, string>());
-                Assert.False(gameLock.IsInstallLocked("1.3.0"));
-            }
-            finally
-            {
-                RootController.Delete();
-            }
+            // A version taken off the lock list is free again, though it was locked before.
+            RootController.Instance.PropertiesManager.GetOverriddenProperties("quanotro").ReplaceProperties(
+                new Dictionary<string, string>());
+            Assert.False(gameLock.IsInstallLocked("1.3.0"));
         }
     }
 }

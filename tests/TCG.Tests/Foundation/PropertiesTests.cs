@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TCG.Controller;
 using TCG.Properties;
-using UnityEngine;
 using Xunit;
 
 namespace TCG.Tests.Foundation
@@ -12,46 +11,31 @@ namespace TCG.Tests.Foundation
 
         private static CombinedPropertiesManager CreateProperties()
         {
-            var bundled = Resources.Load<TextAsset>("BalanceProperties").text;
-            return new CombinedPropertiesManager(new CachedPropertiesManager(bundled).Load(),
+            return new CombinedPropertiesManager(new CachedPropertiesManager(BundledProperties).Load(),
                 new CustomPropertiesManager("gamesparks"), new CustomPropertiesManager("quanotro"));
         }
 
         [Fact]
         public void LaterLayerOverridesBundledValueFiresChangesAndSurvivesARestart()
         {
-            var bundled = Resources.Load<TextAsset>("BalanceProperties").text;
             var changes = new List<string>();
-            RootController.Create(bundled);
-            try
-            {
-                var properties = RootController.Instance.PropertiesManager;
-                properties.PropertyChangedEvent += (key, change) => changes.Add(key + " " + change);
-                Assert.Equal(120f, new BattleProperties().BattleDurationInSeconds);
+            RootController.Create(BundledProperties);
+            var properties = RootController.Instance.PropertiesManager;
+            properties.PropertyChangedEvent += (key, change) => changes.Add(key + " " + change);
+            Assert.Equal(120f, new BattleProperties().BattleDurationInSeconds);
 
-                properties.GetOverriddenProperties("quanotro").ReplaceProperties(new Dictionary<string, string> { { DurationKey, "60" } });
-                properties.GetOverriddenProperties("gamesparks").SetProperties(new Dictionary<string, string> { { DurationKey, "90.5" } });
+            properties.GetOverriddenProperties("quanotro").ReplaceProperties(new Dictionary<string, string> { { DurationKey, "60" } });
+            properties.GetOverriddenProperties("gamesparks").SetProperties(new Dictionary<string, string> { { DurationKey, "90.5" } });
 
-                Assert.Equal(60f, new BattleProperties().BattleDurationInSeconds);
-                Assert.Equal(new[] { DurationKey + " Added", DurationKey + " Added" }, changes);
-                RootController.Instance.SaveAll();
-            }
-            finally
-            {
-                RootController.Delete();
-            }
+            Assert.Equal(60f, new BattleProperties().BattleDurationInSeconds);
+            Assert.Equal(new[] { DurationKey + " Added", DurationKey + " Added" }, changes);
+            RootController.Instance.SaveAll();
+            RootController.Delete();
 
-            RootController.Create(bundled);
-            try
-            {
-                Assert.Equal(60f, new BattleProperties().BattleDurationInSeconds);
-                RootController.Instance.PropertiesManager.GetOverriddenProperties("quanotro").RemoveProperties(new[] { DurationKey });
-                Assert.Equal(90.5f, new BattleProperties().BattleDurationInSeconds);
-            }
-            finally
-            {
-                RootController.Delete();
-            }
+            RootController.Create(BundledProperties);
+            Assert.Equal(60f, new BattleProperties().BattleDurationInSeconds);
+            RootController.Instance.PropertiesManager.GetOverriddenProperties("quanotro").RemoveProperties(new[] { DurationKey });
+            Assert.Equal(90.5f, new BattleProperties().BattleDurationInSeconds);
         }
 
         [Fact]

@@ -10,7 +10,6 @@ namespace TCG.Tests.Foundation
         [Fact]
         public void PlayerDataSavedInOneSessionIsReadBackInTheNext()
         {
-            Storage.NewSession();
             Storage.ChangePlayer("PlayerAnna", false);
             var root = Storage.Get(StorageLifecycle.Player).GetDictionary("RootData");
             var player = root.GetOrCreate("PlayerData");
@@ -39,7 +38,6 @@ namespace TCG.Tests.Foundation
         [Fact]
         public void ChangingPlayersKeepsEachPlayersDataApart()
         {
-            Storage.NewSession();
             Storage.ChangePlayer("PlayerAnna", false);
             Storage.Get(StorageLifecycle.Player).Root.Set("Coins", 1);
             Storage.SaveLifecycle(StorageLifecycle.Player);
@@ -56,7 +54,6 @@ namespace TCG.Tests.Foundation
         [Fact]
         public void NewGameDeletesGameAndPlayerDataButKeepsForeverData()
         {
-            Storage.NewSession();
             Storage.ChangePlayer("PlayerAnna", false);
             Storage.Get(StorageLifecycle.Player).Root.Set("Coins", 1);
             Storage.Get(StorageLifecycle.Game).Root.Set("Label", "x");

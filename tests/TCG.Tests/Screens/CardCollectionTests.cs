@@ -1,6 +1,7 @@
 using System.Linq;
 using TCG.Battle;
 using TCG.Model;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,14 +15,14 @@ namespace TCG.Tests.Screens
         public void SwappingACardIntoTheDeckChangesTheActiveDeck_TheDeckButtonsSwitchDecks()
         {
             var player = ScreenKit.StartSession().Player;
-            var main = ScreenKit.Inactive("Main");
+            var main = SceneKit.Inactive("Main");
             ScreenKit.Audio(main);
-            var prefabs = ScreenKit.Child(main, "Prefabs");
+            var prefabs = SceneKit.Child(main, "Prefabs");
             prefabs.SetActive(false);
             var cardPrefab = ScreenKit.Build<CollectionCardPresenter>(prefabs, "Card");
             cardPrefab.Set("_traitIconController", ScreenKit.Build<TraitIconController>(cardPrefab.gameObject, "Traits"));
 
-            var views = ScreenKit.Child(main, "Views");
+            var views = SceneKit.Child(main, "Views");
             var collection = ScreenKit.Add<CardCollectionViewController>(views, "Collection");
             var scroll = ScreenKit.ScrollView(collection.gameObject, "Cards");
             var deckSelection = ScreenKit.Build<DeckSelectionController>(collection.gameObject, "Decks");
@@ -29,7 +30,7 @@ namespace TCG.Tests.Screens
                 .Set("sortOrderController", ScreenKit.Build<SortOrderController>(collection.gameObject, "Sort"))
                 .Set("deckSelectionController", deckSelection)
                 .Set("cardPrefab", cardPrefab));
-            var preview = ScreenKit.Get<GameObject>(collection, "preview").AddComponent<PreviewCard>().Set("collectionView", collection);
+            var preview = SceneKit.Get<GameObject>(collection, "preview").AddComponent<PreviewCard>().Set("collectionView", collection);
             var deckB = ScreenKit.Bind(deckSelection, "DeckBButton", deckSelection.OnButtonBClicked);
             var navigation = ScreenKit.Navigation(views, collection);
             main.SetActive(true);

@@ -1,5 +1,6 @@
 using TCG.Battle;
 using TCG.Model;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,14 +23,14 @@ namespace TCG.Tests.Screens
         {
             _player = ScreenKit.StartSession().Player;
 
-            var main = ScreenKit.Inactive("Main");
+            var main = SceneKit.Inactive("Main");
             ScreenKit.Audio(main);
-            var prefabs = ScreenKit.Child(main, "Prefabs");
+            var prefabs = SceneKit.Child(main, "Prefabs");
             prefabs.SetActive(false);
             var atLevel = ScreenKit.Build<CardAtLevelPresenter>(prefabs, "CardAtLevel");
             atLevel.Set("icons", ScreenKit.Build<TraitIconController>(atLevel.gameObject, "Traits"));
 
-            var views = ScreenKit.Child(main, "Views");
+            var views = SceneKit.Child(main, "Views");
             _info = ScreenKit.Build<CardInfoViewController>(views, "CardInfo").Set("cardAtLevelPrefab", atLevel);
             var upgradeCard = ScreenKit.Build<UpgradeCardPresenter>(views, "UpgradeCard")
                 .Set("traitIcons", ScreenKit.Build<TraitIconController>(views, "UpgradeTraits"));
@@ -39,7 +40,7 @@ namespace TCG.Tests.Screens
             _redUpgradeButton = ScreenKit.Bind(_info, "redUpgradeButton", _info.OnUpgradeClicked);
             _confirmButton = ScreenKit.Button(_upgradeView.gameObject, "Confirm", _upgradeView.OnConfirmClicked);
 
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             _buyMoreCoins = ScreenKit.Alert<BuyMoreCoinsAlert>(alerts);
             ScreenKit.Alerts(alerts, _buyMoreCoins);
             main.SetActive(true);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXBERO.AlertSystem;
 using TCG.CardPacks;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TCG.SceneLoading;
 using UnityEngine;
@@ -21,21 +22,21 @@ namespace TCG.Tests.Screens
             root.CardPackController.AddCardPackPromise(CardPackType.Bronze, 1, 0);
             player.AddDiamonds(root.CardPackController.GetPromise(0).UpSpeedCostDiamonds);
 
-            var main = ScreenKit.Inactive("Main");
+            var main = SceneKit.Inactive("Main");
             ScreenKit.Audio(main);
-            var prefabs = ScreenKit.Child(main, "Prefabs");
+            var prefabs = SceneKit.Child(main, "Prefabs");
             prefabs.SetActive(false);
 
-            var views = ScreenKit.Child(main, "Views");
+            var views = SceneKit.Child(main, "Views");
             CardPackSlotPresenter[] slots;
             var campaign = ScreenKit.Campaign(views, out slots);
             Button continueButton;
             var packView = ScreenKit.PackView(views, prefabs, out continueButton);
-            var summary = ScreenKit.Get<PackSummaryPresenter>(packView, "summary");
+            var summary = SceneKit.Get<PackSummaryPresenter>(packView, "summary");
             var navigation = ScreenKit.Navigation(views, campaign, packView);
             ScreenKit.TabBar(main, navigation);
 
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             var openPack = ScreenKit.Alert<OpenPackAlert>(alerts);
             var openNow = ScreenKit.Bind(openPack, "openNowButton", openPack.OnOpenNowClicked);
             ScreenKit.Alerts(alerts, openPack, ScreenKit.Alert<GenericAlert>(alerts), ScreenKit.Alert<EnduranceUnlockedAlert>(alerts));
@@ -66,7 +67,7 @@ namespace TCG.Tests.Screens
             }
             packView.OnScreenClicked();
             Assert.True(packView.IsShowingSummary);
-            Assert.Equal(pack.Effects.Length, ScreenKit.Get<Transform>(summary, "cardSummaryParent").childCount);
+            Assert.Equal(pack.Effects.Length, SceneKit.Get<Transform>(summary, "cardSummaryParent").childCount);
 
             // The continue button unlocks after a moment and leaves for the campaign.
             ScreenKit.Click(continueButton);
@@ -91,21 +92,21 @@ namespace TCG.Tests.Screens
             ScreenKit.RecordLoadOf("Main");
             SceneManager.SceneContent["Main"] = () =>
             {
-                var main = ScreenKit.Inactive("Main");
+                var main = SceneKit.Inactive("Main");
                 ScreenKit.Audio(main);
-                var prefabs = ScreenKit.Child(main, "Prefabs");
+                var prefabs = SceneKit.Child(main, "Prefabs");
                 prefabs.SetActive(false);
-                var views = ScreenKit.Child(main, "Views");
+                var views = SceneKit.Child(main, "Views");
                 CardPackSlotPresenter[] slots;
                 var campaign = ScreenKit.Campaign(views, out slots);
                 packView = ScreenKit.PackView(views, prefabs, out continueButton);
                 navigation = ScreenKit.Navigation(views, campaign, packView);
                 ScreenKit.TabBar(main, navigation);
                 var feed = ScreenKit.Build<FeedView>(main, "Feed");
-                ScreenKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", ScreenKit.Add<TMPro.TextMeshProUGUI>(prefabs, "FeedRow").gameObject));
-                main.AddComponent<MainSceneEntryPoint>().Set("cardPackController", ScreenKit.Get<CardPackController>(campaign, "cardPackController")).Set("friendsFeed", feed).Set("defaultView", ViewController.ViewType.Campaign);
+                SceneKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", ScreenKit.Add<TMPro.TextMeshProUGUI>(prefabs, "FeedRow").gameObject));
+                main.AddComponent<MainSceneEntryPoint>().Set("cardPackController", SceneKit.Get<CardPackController>(campaign, "cardPackController")).Set("friendsFeed", feed).Set("defaultView", ViewController.ViewType.Campaign);
                 main.SetActive(true);
-                var alerts = ScreenKit.Inactive("Alerts");
+                var alerts = SceneKit.Inactive("Alerts");
                 ScreenKit.Alerts(alerts, ScreenKit.Alert<LevelupAlert>(alerts), ScreenKit.Alert<CardInfoAlert>(alerts), ScreenKit.Alert<GenericAlert>(alerts),
                     ScreenKit.Alert<OpenPackAlert>(alerts), ScreenKit.Alert<EnduranceUnlockedAlert>(alerts), ScreenKit.Alert<LeaderboardTransitionGiftAlert>(alerts));
             };

@@ -1,4 +1,5 @@
 using TCG.SceneLoading;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using UnityEngine;
 using Xunit;
@@ -12,8 +13,8 @@ namespace TCG.Tests.Screens
         {
             var root = ScreenKit.StartSession();
             var battleView = ScreenKit.RecordLoadOf("BattleView");
-            var scene = ScreenKit.Inactive("EnduranceMode");
-            var prefabs = ScreenKit.Child(scene, "Prefabs");
+            var scene = SceneKit.Inactive("EnduranceMode");
+            var prefabs = SceneKit.Child(scene, "Prefabs");
             prefabs.SetActive(false);
             var tiers = ScreenKit.Build<EnduranceTiersViewController>(scene, "Tiers")
                 .Set("tierPrefab", ScreenKit.Build<EnduranceTierPresenter>(prefabs, "Tier"));

@@ -4,6 +4,7 @@ using System.Reflection;
 using IXBERO.AlertSystem;
 using TCG.Controller;
 using TCG.SceneLoading;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TMPro;
 using UnityEngine;
@@ -19,15 +20,6 @@ namespace TCG.Tests.Screens
     /// </summary>
     internal static class ScreenKit
     {
-        public static void EndSession()
-        {
-            EngineLoop.Reset();
-            if (RootController.Instance != null)
-            {
-                RootController.Delete();
-            }
-        }
-
         public static RootController StartSession()
         {
             RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
@@ -36,23 +28,9 @@ namespace TCG.Tests.Screens
             return RootController.Instance;
         }
 
-        public static GameObject Inactive(string name)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.SetActive(false);
-            return go;
-        }
-
-        public static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         public static T Add<T>(GameObject parent, string name) where T : Component
         {
-            return Child(parent, name).AddComponent<T>();
+            return SceneKit.Child(parent, name).AddComponent<T>();
         }
 
         public static Button Button(GameObject parent, string name, UnityAction onClick = null)
@@ -116,20 +94,20 @@ namespace TCG.Tests.Screens
                 && !typeof(ViewController).IsAssignableFrom(type) && !typeof(Alert).IsAssignableFrom(type)
                 && !type.Name.EndsWith("Controller") && !type.Name.EndsWith("Director") && depth < 3)
             {
-                return Wire(Child(go, name).AddComponent(type), depth + 1);
+                return Wire(SceneKit.Child(go, name).AddComponent(type), depth + 1);
             }
             if (type == typeof(GameObject))
             {
-                return Child(go, name);
+                return SceneKit.Child(go, name);
             }
             if (type == typeof(Transform) || type == typeof(RectTransform))
             {
-                return Child(go, name).GetComponent<RectTransform>();
+                return SceneKit.Child(go, name).GetComponent<RectTransform>();
             }
             if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type.Namespace != null
                 && (type.Namespace.StartsWith("UnityEngine") || type.Namespace.StartsWith("TMPro")))
             {
-                var component = Child(go, name).AddComponent(type);
+                var component = SceneKit.Child(go, name).AddComponent(type);
                 var renderer = component as Renderer;
                 if (renderer != null)
                 {
@@ -139,8 +117,8 @@ namespace TCG.Tests.Screens
                 var scroll = component as ScrollRect;
                 if (scroll != null)
                 {
-                    scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
-                    scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
+                    scroll.viewport = SceneKit.Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
+                    scroll.content = SceneKit.Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
                 }
                 return component;
             }
@@ -169,28 +147,12 @@ namespace TCG.Tests.Screens
         }
 
         /// <summary>
-        /// Reads a serialized field, private ones of base classes included.
-        /// </summary>
-        public static T Get<T>(object target, string field)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return (T)info.GetValue(target);
-                }
-            }
-            throw new ArgumentException("No field " + field + " on " + target.GetType().Name);
-        }
-
-        /// <summary>
         /// A button on the object of a serialized GameObject or Button field, wired to the handler
         /// as the scene's button would be.
         /// </summary>
         public static Button Bind(object target, string field, UnityAction onClick)
         {
-            var value = Get<object>(target, field);
+            var value = SceneKit.Get<object>(target, field);
             var button = value as Button ?? ((GameObject)value).GetComponent<Button>() ?? ((GameObject)value).AddComponent<Button>();
             button.onClick.AddListener(onClick);
             return button;
@@ -261,7 +223,7 @@ namespace TCG.Tests.Screens
             cardPrefab.Set("traitIcons", Build<TCG.Battle.TraitIconController>(cardPrefab.gameObject, "Traits"));
             var tilePrefab = Build<PackCardSummaryPresenter>(prefabs, "SummaryTile");
             var view = Build<CardPackView>(views, "CardPack").Set("cardPrefab", cardPrefab);
-            var summary = Get<PackSummaryPresenter>(view, "summary").Set("cardSummaryCardPrefab", tilePrefab.gameObject);
+            var summary = SceneKit.Get<PackSummaryPresenter>(view, "summary").Set("cardSummaryCardPrefab", tilePrefab.gameObject);
             continueButton = Bind(summary, "continueButton", view.OnContinueClicked);
             return view;
         }
@@ -280,26 +242,9 @@ namespace TCG.Tests.Screens
             return Build<TCG.Audio.AudioPlayer>(parent, "Audio");
         }
 
-        /// <summary>
-        /// Sets a serialized field, private ones of base classes included.
-        /// </summary>
-        public static T Set<T>(this T target, string field, object value) where T : class
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return target;
-                }
-            }
-            throw new ArgumentException("No field " + field + " on " + target.GetType().Name);
-        }
-
         public static T Alert<T>(GameObject alerts) where T : Alert
         {
-            var go = Child(alerts, typeof(T).Name);
+            var go = SceneKit.Child(alerts, typeof(T).Name);
             return Wire(go.AddComponent<T>().Set("canvas", go.AddComponent<Canvas>()).Set("canvasGroup", go.AddComponent<CanvasGroup>()));
         }
 
@@ -311,7 +256,7 @@ namespace TCG.Tests.Screens
         {
             var controller = alerts.AddComponent<AlertController>()
                 .Set("alertCamera", Add<Camera>(alerts, "AlertCamera"))
-                .Set("overlay", Child(alerts, "Overlay"))
+                .Set("overlay", SceneKit.Child(alerts, "Overlay"))
                 .Set("alerts", new List<Alert>(registered));
             alerts.SetActive(true);
             return controller;
@@ -326,8 +271,8 @@ namespace TCG.Tests.Screens
             var record = new SceneRecord();
             SceneManager.SceneContent["LoadingScreen"] = () =>
             {
-                var loader = Inactive("Loader");
-                var bar = Add<ProgressBar>(loader, "ProgressBar").Set("fill", Child(loader, "Fill").GetComponent<RectTransform>()).Set("padding", new ProgressBar.Padding());
+                var loader = SceneKit.Inactive("Loader");
+                var bar = Add<ProgressBar>(loader, "ProgressBar").Set("fill", SceneKit.Child(loader, "Fill").GetComponent<RectTransform>()).Set("padding", new ProgressBar.Padding());
                 loader.AddComponent<RegularLoader>()
                     .Set("uiGroup", loader.AddComponent<CanvasGroup>())
                     .Set("progressbar", bar);
@@ -336,7 +281,7 @@ namespace TCG.Tests.Screens
             SceneManager.SceneContent[scene] = () =>
             {
                 // The tutorials look for the card info alert in every scene but the main one.
-                var alerts = Inactive("Alerts");
+                var alerts = SceneKit.Inactive("Alerts");
                 Alerts(alerts, Alert<CardInfoAlert>(alerts));
                 record.EntryPoint = new GameObject("EntryPoint").AddComponent<RecordingEntryPoint>();
             };
@@ -350,16 +295,6 @@ namespace TCG.Tests.Screens
             public ISceneData Data
             {
                 get { return EntryPoint == null ? null : EntryPoint.Received; }
-            }
-        }
-
-        public class RecordingEntryPoint : SceneEntryPoint
-        {
-            public ISceneData Received;
-
-            public override void OnSceneLoaded(ISceneData data)
-            {
-                Received = data;
             }
         }
     }
@@ -386,7 +321,6 @@ namespace TCG.Tests.Screens
         public override void Dispose()
         {
             Application.logMessageReceived -= OnLog;
-            ScreenKit.EndSession();
             base.Dispose();
         }
 

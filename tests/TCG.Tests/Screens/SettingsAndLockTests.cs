@@ -1,4 +1,5 @@
 using TCG.SceneLoading;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,14 +13,14 @@ namespace TCG.Tests.Screens
         public void TheSettingsTogglesChangeThePreferences()
         {
             var preferences = ScreenKit.StartSession().GamePreferences;
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             var settings = ScreenKit.Alert<SettingsAlert>(alerts);
             ScreenKit.Alerts(alerts, settings);
             IXBERO.AlertSystem.AlertController.Instance.Show<SettingsAlert>();
             Assert.True(EngineLoop.RunUntil(() => settings.isActiveAndEnabled, 5f));
-            var music = ScreenKit.Get<Toggle>(settings, "musicToggle");
-            var sound = ScreenKit.Get<Toggle>(settings, "soundfxToggle");
-            var notifications = ScreenKit.Get<Toggle>(settings, "notificationsToggle");
+            var music = SceneKit.Get<Toggle>(settings, "musicToggle");
+            var sound = SceneKit.Get<Toggle>(settings, "soundfxToggle");
+            var notifications = SceneKit.Get<Toggle>(settings, "notificationsToggle");
             Assert.Equal(preferences.MusicOn, music.isOn);
 
             music.OnPointerClick(null);
@@ -37,7 +38,7 @@ namespace TCG.Tests.Screens
         [Fact]
         public void TheLockedViewsButtonOpensTheStoreOrTheMailLink()
         {
-            var scene = ScreenKit.Inactive("LockedGameView");
+            var scene = SceneKit.Inactive("LockedGameView");
             var view = ScreenKit.Build<LockedGameViewController>(scene, "View");
             var entryPoint = scene.AddComponent<LockedGameSceneEntryPoint>().Set("controller", view);
             var button = ScreenKit.Bind(view, "actionButton", view.OnActionButtonClicked);

@@ -1,3 +1,4 @@
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TCG.UI.Shop;
 using UnityEngine;
@@ -15,12 +16,12 @@ namespace TCG.Tests.Screens
             var player = root.Player;
             player.AddCoins(10000);
 
-            var main = ScreenKit.Inactive("Main");
+            var main = SceneKit.Inactive("Main");
             ScreenKit.Audio(main);
-            var views = ScreenKit.Child(main, "Views");
+            var views = SceneKit.Child(main, "Views");
             var shopView = ScreenKit.Build<ShopViewController>(views, "Shop");
             var navigation = ScreenKit.Navigation(views, shopView);
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             var purchase = ScreenKit.Alert<PurchaseCardAlert>(alerts);
             ScreenKit.Alerts(alerts, purchase);
             main.SetActive(true);
@@ -28,7 +29,7 @@ namespace TCG.Tests.Screens
             navigation.Show(ViewController.ViewType.Shop);
             EngineLoop.Run(1f);
 
-            var offer = ScreenKit.Get<CardShopItemPresenterList>(shopView, "cardList").Presenters[0];
+            var offer = SceneKit.Get<CardShopItemPresenterList>(shopView, "cardList").Presenters[0];
             var card = player.GetCardByName(offer.Item.CardName);
             long progress = card.Progress;
             long coins = player.Coins;
@@ -37,7 +38,7 @@ namespace TCG.Tests.Screens
             // The offer opens the alert, whose "buy five" button buys.
             offer.OnClicked();
             Assert.True(EngineLoop.RunUntil(() => purchase.isActiveAndEnabled, 5f));
-            ScreenKit.Click(ScreenKit.Get<Button>(purchase, "buyFiveButton"));
+            ScreenKit.Click(SceneKit.Get<Button>(purchase, "buyFiveButton"));
             Assert.Equal(coins - price, player.Coins);
             Assert.Equal(progress + 5, card.Progress);
             Assert.True(EngineLoop.RunUntil(() => !purchase.isActiveAndEnabled, 5f));
@@ -47,7 +48,7 @@ namespace TCG.Tests.Screens
             long next = offer.Item.CoinCost(1);
             offer.OnClicked();
             Assert.True(EngineLoop.RunUntil(() => purchase.isActiveAndEnabled, 5f));
-            ScreenKit.Click(ScreenKit.Get<Button>(purchase, "buyOneButton"));
+            ScreenKit.Click(SceneKit.Get<Button>(purchase, "buyOneButton"));
             Assert.Equal(coins - price - next, player.Coins);
             Assert.Equal(progress + 6, card.Progress);
             AssertNoExceptionLogged();

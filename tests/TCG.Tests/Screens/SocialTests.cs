@@ -1,8 +1,8 @@
-using System;
 using System.Linq;
 using GameSparks;
 using TCG.Controller;
 using TCG.GameSparks;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TMPro;
 using UnityEngine;
@@ -13,14 +13,6 @@ namespace TCG.Tests.Screens
 {
     public class SocialTests : ScreenTest
     {
-        private static T Await<T>(Action<Action<T>> call) where T : class
-        {
-            T result = null;
-            call(r => result = r);
-            Assert.True(EngineLoop.RunUntil(() => result != null, 10f), "no answer");
-            return result;
-        }
-
         private static void SignUpAndWin(RootController root, string name)
         {
             var auth = root.GameSparksControllerForever.Authenticator;
@@ -36,7 +28,7 @@ namespace TCG.Tests.Screens
 
         private static LeaderboardView Board(GameObject parent, bool friendsOnly)
         {
-            var prefabs = ScreenKit.Child(parent, "Prefabs");
+            var prefabs = SceneKit.Child(parent, "Prefabs");
             prefabs.SetActive(false);
             var row = ScreenKit.Build<LeaderboardEntryPresenter>(prefabs, "Row");
             row.Set("deckCards", new[] { ScreenKit.Build<UIBareCardPresenter>(row.gameObject, "Card") });
@@ -46,7 +38,7 @@ namespace TCG.Tests.Screens
 
         private static LeaderboardEntryPresenter[] Rows(LeaderboardView board)
         {
-            var content = ScreenKit.Get<Transform>(board, "content");
+            var content = SceneKit.Get<Transform>(board, "content");
             return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<LeaderboardEntryPresenter>())
                 .Where(row => row.gameObject.activeSelf).ToArray();
         }
@@ -60,10 +52,10 @@ namespace TCG.Tests.Screens
             var code = Await<FriendsController.InviteCodeResult>(friends.GetInviteCode).InviteCode;
             SignUpAndWin(root, "ann");
 
-            var main = ScreenKit.Inactive("Main");
+            var main = SceneKit.Inactive("Main");
             var global = Board(main, false);
             var friendsBoard = Board(main, true);
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             var addFriend = ScreenKit.Alert<ALDEFENAddFriendAlert>(alerts);
             var addButton = ScreenKit.Bind(addFriend, "addButton", addFriend.OnAddClicked);
             ScreenKit.Alerts(alerts, addFriend);
@@ -82,7 +74,7 @@ namespace TCG.Tests.Screens
             // Ann types Bob's invite code; the friends board then lists him too.
             IXBERO.AlertSystem.AlertController.Instance.Show<ALDEFENAddFriendAlert>();
             Assert.True(EngineLoop.RunUntil(() => addFriend.isActiveAndEnabled, 5f));
-            ScreenKit.Get<TMP_InputField>(addFriend, "codeInput").text = code;
+            SceneKit.Get<TMP_InputField>(addFriend, "codeInput").text = code;
             ScreenKit.Click(addButton);
             Assert.True(EngineLoop.RunUntil(() => !addFriend.isActiveAndEnabled, 10f));
             Assert.True(addFriend.SuccessfullyAdded);
@@ -97,7 +89,7 @@ namespace TCG.Tests.Screens
             var root = ScreenKit.StartSession();
             SignUpAndWin(root, "ann");
             global::GameSparks.Server.GameSparksServer.Available = false;
-            var main = ScreenKit.Inactive("Main");
+            var main = SceneKit.Inactive("Main");
             var board = Board(main, false);
             main.SetActive(true);
             board.ShowContent(true);
@@ -124,13 +116,13 @@ namespace TCG.Tests.Screens
             SignUpAndWin(root, "ann");
             Assert.True(Await<FriendsController.AddFriendResult>(cb => gs.FriendsController.AddFriend(code, cb)).Success);
 
-            var main = ScreenKit.Inactive("Main");
-            var prefabs = ScreenKit.Child(main, "Prefabs");
+            var main = SceneKit.Inactive("Main");
+            var prefabs = SceneKit.Child(main, "Prefabs");
             prefabs.SetActive(false);
             var feedRow = ScreenKit.Add<TextMeshProUGUI>(prefabs, "FeedRow").gameObject;
             var friends = ScreenKit.Add<FriendsView>(main, "Friends");
             var feed = ScreenKit.Build<FeedView>(friends.gameObject, "Feed");
-            ScreenKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", feedRow));
+            SceneKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", feedRow));
             var list = Board(friends.gameObject, true);
             var tabs = ScreenKit.Build<TCG.UI.TabSystem.TabView>(friends.gameObject, "Tabs")
                 .Set("orderedTabButtonViews", new System.Collections.Generic.List<TCG.UI.TabSystem.TabButtonView>
@@ -139,13 +131,13 @@ namespace TCG.Tests.Screens
                 })
                 .Set("orderedTabContentViews", new System.Collections.Generic.List<TCG.UI.TabSystem.TabContentView> { feed, list });
             ScreenKit.Wire(friends.Set("feed", feed).Set("list", list).Set("toggleButtons", tabs));
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             ScreenKit.Alerts(alerts, ScreenKit.Alert<BusyWaitingAlert>(alerts), ScreenKit.Alert<IXBERO.AlertSystem.GenericAlert>(alerts));
             main.SetActive(true);
             friends.ShowContent(true);
 
             // Bob's card request is in Ann's feed.
-            var rows = ScreenKit.Get<RectTransform>(ScreenKit.Get<VerticalRecyclingList>(ScreenKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter"), "list"), "contentParent");
+            var rows = SceneKit.Get<RectTransform>(SceneKit.Get<VerticalRecyclingList>(SceneKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter"), "list"), "contentParent");
             Assert.True(EngineLoop.RunUntil(() => rows.childCount > 0 && rows.GetChild(0).GetComponent<TextMeshProUGUI>().text.StartsWith("Asks for"), 10f));
 
             // The invite code goes out as an image file.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TCG.CardPacks;
 using TCG.Model;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using Tweening;
 using UnityEngine;
@@ -26,16 +27,16 @@ namespace TCG.Tests.Screens
             });
             long coins = player.Coins, diamonds = player.Diamonds, progress = card.Progress;
 
-            var main = ScreenKit.Inactive("Main");
+            var main = SceneKit.Inactive("Main");
             ScreenKit.Audio(main);
-            var prefabs = ScreenKit.Child(main, "Prefabs");
+            var prefabs = SceneKit.Child(main, "Prefabs");
             prefabs.SetActive(false);
-            var views = ScreenKit.Child(main, "Views");
+            var views = SceneKit.Child(main, "Views");
             Button continuePack;
             var packView = ScreenKit.PackView(views, prefabs, out continuePack);
             var tournament = ScreenKit.Build<TournamentViewController>(views, "Tournament");
             var navigation = ScreenKit.Navigation(views, tournament, packView);
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             var alert = ScreenKit.Alert<TournamentRewardsAlert>(alerts)
                 .Set("flyingCoinTweener", ScreenKit.Build<TransformToTargetTweenerTrack>(main, "CoinFly"))
                 .Set("flyingDiamondTweener", ScreenKit.Build<TransformToTargetTweenerTrack>(main, "DiamondFly"));
@@ -48,7 +49,7 @@ namespace TCG.Tests.Screens
             navigation.Show(ViewController.ViewType.Tournament);
             Assert.True(EngineLoop.RunUntil(() => alert.isActiveAndEnabled, 5f));
             // One row for the pack and one per card reward.
-            Assert.Equal(3, ScreenKit.Get<Transform>(alert, "container").childCount);
+            Assert.Equal(3, SceneKit.Get<Transform>(alert, "container").childCount);
 
             ScreenKit.Click(continueRewards);
             Assert.True(EngineLoop.RunUntil(() => packView.Pack != null, 10f));

@@ -1,6 +1,7 @@
 using TCG.Controller;
 using TCG.Effects;
 using TCG.SceneLoading;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TCG.UI.WorldMap;
 using UnityEngine;
@@ -16,8 +17,8 @@ namespace TCG.Tests.Screens
             var root = ScreenKit.StartSession();
             var battleView = ScreenKit.RecordLoadOf("BattleView");
 
-            var map = ScreenKit.Inactive("WorldMap");
-            var prefabs = ScreenKit.Child(map, "Prefabs");
+            var map = SceneKit.Inactive("WorldMap");
+            var prefabs = SceneKit.Child(map, "Prefabs");
             prefabs.SetActive(false);
             var rewardCard = ScreenKit.Build<RewardCardPresenter>(prefabs, "RewardCard");
 
@@ -34,7 +35,7 @@ namespace TCG.Tests.Screens
             ScreenKit.Wire(director.Set("mapPresenter", mapPresenter).Set("territoryUi", territoryUi).Set("cardsInTerritory", cards));
             var battleButton = ScreenKit.Button(territoryUi.gameObject, "Battle", director.OnBattleButtonClicked);
 
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             var alert = ScreenKit.Alert<CheckpointAlert>(alerts);
             var fightButton = ScreenKit.Button(alert.gameObject, "Fight", alert.OnFightClicked);
             ScreenKit.Alerts(alerts, alert);

@@ -8,6 +8,7 @@ using TCG.Controller;
 using TCG.GameSparks;
 using TCG.SceneLoading;
 using TCG.Tests.Screens;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TCG.UI.Social;
 using TMPro;
@@ -58,20 +59,20 @@ namespace TCG.Tests.Services
             Assert.True(Login("ann", "secret").Success);
 
             // The game asks the player; "yes" pulls the remote save and restarts the game with it.
-            var alerts = ScreenKit.Inactive("Alerts");
+            var alerts = SceneKit.Inactive("Alerts");
             var question = ScreenKit.Alert<GenericAlert>(alerts);
             ScreenKit.Alerts(alerts, question);
             ScreenKit.RecordLoadOf("Restart");
             SceneManager.SceneContent["Restart"] = () => new GameObject("Restart").AddComponent<RestartSceneEntryPoint>();
             SceneManager.SceneContent["Boot"] = () =>
             {
-                var boot = ScreenKit.Inactive("Boot");
-                boot.AddComponent<First>().Set("propertiesAsset", new TextAsset(BundledProperties)).Set("initializers", ScreenKit.Child(boot, "Initializers"));
+                var boot = SceneKit.Inactive("Boot");
+                boot.AddComponent<First>().Set("propertiesAsset", new TextAsset(BundledProperties)).Set("initializers", SceneKit.Child(boot, "Initializers"));
                 boot.SetActive(true);
             };
             root.GameSparksControllerGame.CloudSaveController.SynchronizeCloudSave();
             Assert.True(EngineLoop.RunUntil(() => question.Status == AlertStatus.Shown, 10f));
-            Assert.StartsWith("A saved game from", ScreenKit.Get<TextMeshProUGUI>(question, "messageText").text);
+            Assert.StartsWith("A saved game from", SceneKit.Get<TextMeshProUGUI>(question, "messageText").text);
 
             question.OnFirstButtonClicked();
             Assert.True(EngineLoop.RunUntil(() => RootController.Instance != null && RootController.Instance != root, 10f));
@@ -115,11 +116,11 @@ namespace TCG.Tests.Services
             Login("ann", "a");
             var card = root.Player.GetCardByName(request.CardName);
             int progress = card.Progress;
-            var friends = ScreenKit.Inactive("Friends");
+            var friends = SceneKit.Inactive("Friends");
             var row = ScreenKit.Add<TextMeshProUGUI>(friends, "Row").gameObject;
             var feed = ScreenKit.Build<FeedView>(friends, "Feed");
-            ScreenKit.Get<FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", row));
-            var alerts = ScreenKit.Inactive("Alerts");
+            SceneKit.Get<FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", row));
+            var alerts = SceneKit.Inactive("Alerts");
             var fulfilled = ScreenKit.Alert<CardRequestFulfilledAlert>(alerts);
             ScreenKit.Alerts(alerts, fulfilled);
             friends.SetActive(true);

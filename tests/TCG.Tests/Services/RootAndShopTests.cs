@@ -4,6 +4,7 @@ using Billing;
 using TCG.Controller;
 using TCG.IAP;
 using TCG.Tests.Screens;
+using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TCG.UI.Shop;
 using UnityEngine;
@@ -111,9 +112,9 @@ namespace TCG.Tests.Services
             var root = StartSession();
             var opened = new List<CardPacks.CardPack>();
             root.CardPackController.CardPackOpenedEvent += (slot, pack) => opened.Add(pack);
-            var main = ScreenKit.Inactive("Main");
+            var main = SceneKit.Inactive("Main");
             var campaign = ScreenKit.Build<CampaignViewController>(main, "Campaign");
-            var videoButton = ScreenKit.Get<GameObject>(ScreenKit.Get<VideoButtonPresenter>(campaign, "videoButton"), "root");
+            var videoButton = SceneKit.Get<GameObject>(SceneKit.Get<VideoButtonPresenter>(campaign, "videoButton"), "root");
             main.SetActive(true);
             EngineLoop.Step();
 

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Billing;
 using Facebook.Unity;
 using GameSparks;
@@ -12,16 +10,12 @@ using UnityEngine;
 namespace TCG.Tests.Services
 {
     /// <summary>
-    /// Fresh service stand-ins and no RootController at the start of every test.
+    /// Fresh service stand-ins at the start of every test.
     /// </summary>
     public abstract class ServicesTestBase : GameTest
     {
         protected ServicesTestBase()
         {
-            if (RootController.Instance != null)
-            {
-                RootController.Delete();
-            }
             GameSparksServer.Reset();
             WebApiServer.Reset();
             BillingStore.ResetForTests();
@@ -31,18 +25,9 @@ namespace TCG.Tests.Services
 
         public override void Dispose()
         {
-            if (RootController.Instance != null)
-            {
-                RootController.Delete();
-            }
             GameSparksServer.Reset();
             WWW.Handler = null;
             base.Dispose();
-        }
-
-        protected static string BundledProperties
-        {
-            get { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "BalanceProperties.txt")); }
         }
 
         protected static RootController StartSession()
@@ -60,15 +45,6 @@ namespace TCG.Tests.Services
         protected static WebClient AddWebClient()
         {
             return new GameObject("WebClient").AddComponent<WebClient>();
-        }
-
-        /// <summary>Runs frames until the callback has given its result.</summary>
-        protected static T Await<T>(Action<Action<T>> call) where T : class
-        {
-            T result = null;
-            call(r => result = r);
-            Xunit.Assert.True(EngineLoop.RunUntil(() => result != null, 10f), "no answer");
-            return result;
         }
 
         protected static Result Register(string name, string password)

@@ -17,7 +17,7 @@ namespace TCG.Tests.Tutorial
         public void AnUnseenTraitPausesTheBattleIsExplainedAndRemembered()
         {
             UnityEngine.Random.InitState(4);
-            Start(TutorialScenes.Properties);
+            Start(BundledProperties);
             FinishBattleTutorials();
 
             // The first campaign battle: the first official battle tutorial hands over to the
@@ -52,7 +52,7 @@ namespace TCG.Tests.Tutorial
             RootController.Instance.SaveAll();
             EngineLoop.Reset();
             RootController.Delete();
-            RootController.Create(TutorialScenes.Properties);
+            RootController.Create(BundledProperties);
             Assert.All(shown, trait => Assert.True(Tutorials.AbilitiesTutorial.HasShownTrait(trait)));
         }
     }

@@ -14,7 +14,7 @@ namespace TCG.Tests.Tutorial
         public void TheFirstBattleTutorialPlayedToItsEndLeadsToTheNextOne()
         {
             UnityEngine.Random.InitState(1);
-            Start(TutorialScenes.Properties);
+            Start(BundledProperties);
             var first = Tutorials.CurrentTutorial;
             Assert.IsType<BattleTutorial_01>(first);
 
@@ -30,7 +30,7 @@ namespace TCG.Tests.Tutorial
         public void TheLastBattleTutorialLostIsReplayedOrGivesTheTutorialPackAndGoesToMain()
         {
             UnityEngine.Random.InitState(1);
-            Start(TutorialScenes.Properties);
+            Start(BundledProperties);
             Tutorials.EndCurrentTutorial();
             Tutorials.StartNextBattleTutorial();
             Tutorials.EndCurrentTutorial();

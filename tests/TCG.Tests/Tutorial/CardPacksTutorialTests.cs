@@ -21,7 +21,7 @@ namespace TCG.Tests.Tutorial
         [InlineData(true)]
         public void TheCardPackTutorialStartsWithTheCampaignViewAndOnceFinishedIsNotShownAgain(bool unlockedBefore)
         {
-            Start(TutorialScenes.Properties);
+            Start(BundledProperties);
             FinishBattleTutorials();
             var packs = RootController.Instance.CardPackController;
             packs.AddCardPackPromise(CardPackType.Tutorial2, 1);
@@ -73,7 +73,7 @@ namespace TCG.Tests.Tutorial
             RootController.Instance.SaveAll();
             EngineLoop.Reset();
             RootController.Delete();
-            RootController.Create(TutorialScenes.Properties);
+            RootController.Create(BundledProperties);
             Assert.False(Tutorials.ShouldStartCardPacksTutorial());
             // The store and card collection badges it raised wait for those views.
             Assert.True(Tutorials.ShouldShowStoreBadge && Tutorials.ShouldShowCardCollectionBadge);

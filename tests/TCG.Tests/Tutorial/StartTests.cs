@@ -28,7 +28,7 @@ namespace TCG.Tests.Tutorial
         [Fact]
         public void ANewPlayerGoesToTheBattleTutorialAndWithItFinishedToMain()
         {
-            Start(TutorialScenes.Properties);
+            Start(BundledProperties);
             Assert.Equal(new[] { "CalrofenWelcomeLoadingScreen", "BattleView" }, LoadedScenes);
             Assert.True(EngineLoop.RunUntil(() => Battle.Controller.IsStarted, 5f));
             Assert.IsType<BattleTutorial_01>(Tutorials.CurrentTutorial);
@@ -37,7 +37,7 @@ namespace TCG.Tests.Tutorial
             // With the three battle tutorials ended finished and saved, the next start goes to Main.
             FinishBattleTutorials();
             RootController.Instance.SaveAll();
-            Restart(TutorialScenes.Properties);
+            Restart(BundledProperties);
             Assert.Equal(new[] { "CalrofenSplashLoadingScreen", "Main" }, LoadedScenes);
             Assert.False(Tutorials.ShouldStartBattleTutorial());
         }
@@ -45,11 +45,11 @@ namespace TCG.Tests.Tutorial
         [Fact]
         public void APassedLockDateOrARequiredUpdateSendsTheStartToTheLockedView()
         {
-            Start(TutorialScenes.Properties.Replace("game.versionLockDates =", "game.versionLockDates = " + VersionUpdateController.GameVersion + "@2020-01-01T00:00:00Z"));
+            Start(BundledProperties.Replace("game.versionLockDates =", "game.versionLockDates = " + VersionUpdateController.GameVersion + "@2020-01-01T00:00:00Z"));
             Assert.Equal(new[] { "CalrofenSplashLoadingScreen", "LockedGameView" }, LoadedScenes);
             Assert.Equal(LockReason.BetaEnded, _lockData.Reason);
 
-            Restart(TutorialScenes.Properties + "\ngame.requiredVersion = 99.0.0\n");
+            Restart(BundledProperties + "\ngame.requiredVersion = 99.0.0\n");
             Assert.Equal(new[] { "CalrofenSplashLoadingScreen", "LockedGameView" }, LoadedScenes);
             Assert.Equal(LockReason.NewVersionAvailable, _lockData.Reason);
         }

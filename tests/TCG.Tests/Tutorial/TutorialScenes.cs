@@ -25,11 +25,6 @@ namespace TCG.Tests.Tutorial
     /// </summary>
     internal static class TutorialScenes
     {
-        public static string Properties
-        {
-            get { return Resources.Load<TextAsset>("BalanceProperties").text; }
-        }
-
         /// <summary>
         /// The boot scene: First with the properties and its inactive initializers object, which
         /// carries the always-on components and the tutorial overlay.
@@ -68,7 +63,7 @@ namespace TCG.Tests.Tutorial
             go.transform.SetParent(parent, false);
             var presenter = go.AddComponent<TutorialPresenter>();
             Fill(presenter);
-            var canvas = (Canvas)Get(presenter, "canvas");
+            var canvas = SceneKit.Get<Canvas>(presenter, "canvas");
             canvas.worldCamera = new GameObject("TutorialCamera").AddComponent<Camera>();
             canvas.worldCamera.transform.SetParent(go.transform, false);
             var texts = new List<TutorialPresenter.TextPosition>();
@@ -116,7 +111,7 @@ namespace TCG.Tests.Tutorial
                 Array.ForEach(scene.HandSlots, slot => cards.Add(slot.Card));
                 foreach (MonoBehaviour card in cards)
                 {
-                    var icons = Child(card, "TraitIcons").AddComponent<TraitIconController>();
+                    var icons = SceneKit.Child(card.gameObject, "TraitIcons").AddComponent<TraitIconController>();
                     Fill(icons);
                     SceneKit.Set(card, "traitIcons", icons);
                 }
@@ -161,7 +156,7 @@ namespace TCG.Tests.Tutorial
                 types.Add(typeof(CardPackView));
                 foreach (Type type in types)
                 {
-                    var view = (ViewController)Child(navigationObject.GetComponent<RectTransform>(), type.Name).AddComponent(type);
+                    var view = (ViewController)SceneKit.Child(navigationObject, type.Name).AddComponent(type);
                     if (view is CampaignViewController)
                     {
                         SceneKit.Set(view, "cardPackController", CardPackSlots(view));
@@ -172,7 +167,7 @@ namespace TCG.Tests.Tutorial
                 var navigation = navigationObject.AddComponent<NavigationController>();
                 SceneKit.Set(navigation, "viewControllers", views);
                 Fill(navigation);
-                var tabBar = Child(root.GetComponent<RectTransform>(), "TabBar").AddComponent<TabBarController>();
+                var tabBar = SceneKit.Child(root, "TabBar").AddComponent<TabBarController>();
                 SceneKit.Set(tabBar, "navigationController", navigation);
                 SceneKit.Set(tabBar, "tabButtons", new List<TabBarButton>());
                 Fill(tabBar);
@@ -186,11 +181,11 @@ namespace TCG.Tests.Tutorial
         /// </summary>
         private static CardPackController CardPackSlots(Component view)
         {
-            var controller = Child(view, "CardPacks").AddComponent<CardPackController>();
+            var controller = SceneKit.Child(view.gameObject, "CardPacks").AddComponent<CardPackController>();
             var slots = new CardPackSlotPresenter[4];
             for (int i = 0; i < slots.Length; i++)
             {
-                slots[i] = Child(controller, "Slot" + i).AddComponent<CardPackSlotPresenter>();
+                slots[i] = SceneKit.Child(controller.gameObject, "Slot" + i).AddComponent<CardPackSlotPresenter>();
                 SceneKit.Set(slots[i], "cardPackController", controller);
                 Fill(slots[i]);
             }
@@ -282,11 +277,11 @@ namespace TCG.Tests.Tutorial
                     }
                     else if (component is Component && type == typeof(GameObject) && (GameObject)value == null)
                     {
-                        field.SetValue(component, Child((Component)component, field.Name));
+                        field.SetValue(component, SceneKit.Child(((Component)component).gameObject, field.Name));
                     }
                     else if (component is Component && typeof(Component).IsAssignableFrom(type) && Concrete(type) != null && (Component)value == null && depth < 4 && !IsSceneSingleton(type))
                     {
-                        var child = Child((Component)component, field.Name);
+                        var child = SceneKit.Child(((Component)component).gameObject, field.Name);
                         Component part = child.AddComponent(Concrete(type));
                         if (part is Renderer)
                         {
@@ -328,26 +323,6 @@ namespace TCG.Tests.Tutorial
             }
             return false;
         }
-
-        private static GameObject Child(Component parent, string name)
-        {
-            var child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
-        public static object Get(object target, string field)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return info.GetValue(target);
-                }
-            }
-            throw new ArgumentException(target.GetType().Name + " has no field " + field);
-        }
     }
 
     /// <summary>
@@ -358,15 +333,6 @@ namespace TCG.Tests.Tutorial
     public abstract class TutorialTest : GameTest
     {
         protected readonly List<string> LoadedScenes = new List<string>();
-
-        protected TutorialTest()
-        {
-            // First creates the RootController; one left by an earlier test would be kept.
-            if (RootController.Instance != null)
-            {
-                RootController.Delete();
-            }
-        }
 
         /// <summary>
         /// The battle of the last "BattleView" loaded.
@@ -453,11 +419,11 @@ namespace TCG.Tests.Tutorial
                 {
                     presenter.OnScreenClicked();
                 }
-                else if (((GameObject)TutorialScenes.Get(presenter, "dragAnimationToSlot1")).activeSelf)
+                else if (SceneKit.Get<GameObject>(presenter, "dragAnimationToSlot1").activeSelf)
                 {
                     DragFirstHandCard(1);
                 }
-                else if (((GameObject)TutorialScenes.Get(presenter, "dragAnimationToSlot2")).activeSelf)
+                else if (SceneKit.Get<GameObject>(presenter, "dragAnimationToSlot2").activeSelf)
                 {
                     DragFirstHandCard(2);
                 }
@@ -467,7 +433,7 @@ namespace TCG.Tests.Tutorial
 
         protected static bool ClickOverlayUp
         {
-            get { return ((GameObject)TutorialScenes.Get(TutorialPresenter.Instance, "clickOverlay")).activeSelf; }
+            get { return SceneKit.Get<GameObject>(TutorialPresenter.Instance, "clickOverlay").activeSelf; }
         }
 
         private void DragFirstHandCard(int tableIndex)
@@ -480,16 +446,6 @@ namespace TCG.Tests.Tutorial
                     return;
                 }
             }
-        }
-
-        public override void Dispose()
-        {
-            EngineLoop.Reset();
-            if (RootController.Instance != null)
-            {
-                RootController.Delete();
-            }
-            base.Dispose();
         }
     }
 }

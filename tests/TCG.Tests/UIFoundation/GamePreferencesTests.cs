@@ -10,37 +10,27 @@ namespace TCG.Tests.UIFoundation
         [Fact]
         public void SoundStaysOffAcrossARestartAndTheAudioListenerFollowsIt()
         {
-            string properties = Resources.Load<TextAsset>("BalanceProperties").text;
-            RootController.Create(properties);
+            RootController.Create(BundledProperties);
             RootController.Instance.GamePreferences.SoundOn = false;
             RootController.Instance.SaveAll();
             RootController.Delete();
 
-            RootController.Create(properties);
-            try
-            {
-                var preferences = RootController.Instance.GamePreferences;
-                Assert.False(preferences.SoundOn);
-                Assert.True(preferences.MusicOn);
+            RootController.Create(BundledProperties);
+            var preferences = RootController.Instance.GamePreferences;
+            Assert.False(preferences.SoundOn);
+            Assert.True(preferences.MusicOn);
 
-                var sound = SceneKit.Inactive("Sound");
-                var source = sound.AddComponent<AudioSource>();
-                var listener = sound.AddComponent<AudioSettingListener>().Set("clip", source);
-                var settingField = typeof(AudioSettingListener).GetField("setting", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                settingField.SetValue(listener, System.Enum.Parse(settingField.FieldType, "SoundFX"));
-                sound.SetActive(true);
-                EngineLoop.Step();
-                Assert.False(source.enabled);
+            var sound = SceneKit.Inactive("Sound");
+            var source = sound.AddComponent<AudioSource>();
+            var listener = sound.AddComponent<AudioSettingListener>().Set("clip", source);
+            var settingField = typeof(AudioSettingListener).GetField("setting", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            settingField.SetValue(listener, System.Enum.Parse(settingField.FieldType, "SoundFX"));
+            sound.SetActive(true);
+            EngineLoop.Step();
+            Assert.False(source.enabled);
 
-                preferences.SoundOn = true;
-                Assert.True(source.enabled);
-            }
-            finally
-            {
-                // The listener unsubscribes through the RootController when it is destroyed.
-                EngineLoop.Reset();
-                RootController.Delete();
-            }
+            preferences.SoundOn = true;
+            Assert.True(source.enabled);
         }
     }
 }

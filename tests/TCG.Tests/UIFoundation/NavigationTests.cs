@@ -34,15 +34,7 @@ namespace TCG.Tests.UIFoundation
 
         public NavigationTests()
         {
-            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text);
-        }
-
-        public override void Dispose()
-        {
-            // The tab bar unsubscribes through the RootController when it is destroyed.
-            EngineLoop.Reset();
-            RootController.Delete();
-            base.Dispose();
+            RootController.Create(BundledProperties);
         }
 
         private static TestView MakeTab(GameObject parent, ViewController.ViewType type)

@@ -12,16 +12,6 @@ namespace TCG.Tests.UIFoundation
         {
         }
 
-        public class RecordingEntryPoint : SceneEntryPoint
-        {
-            public ISceneData Received;
-
-            public override void OnSceneLoaded(ISceneData data)
-            {
-                Received = data;
-            }
-        }
-
         [Fact]
         public void LoadsTheTargetThroughTheLoadingSceneHandsItTheDataAndUnloadsTheOldScene()
         {

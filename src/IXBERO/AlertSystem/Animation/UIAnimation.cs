@@ -55,11 +55,6 @@ namespace IXBERO.AlertSystem.Animation
             get { return duration; }
         }
 
-        public bool IsPlaying
-        {
-            get { return enabled && _time < duration; }
-        }
-
         public static AnimationCurve EaseInOutCurve()
         {
             return AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
