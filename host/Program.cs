@@ -98,6 +98,14 @@ namespace Host
             var tutorialOverlay = new GameObject("TutorialPresenter");
             tutorialOverlay.transform.SetParent(initializers.transform, false);
             Fill(tutorialOverlay.AddComponent<TutorialPresenter>(), 0);
+            // The text box's animator is on its own object, and its clips call it back as they end.
+            var textBox = tutorialOverlay.GetComponentInChildren<TutorialTextPresenter>(true);
+            SetField(textBox, "animator", textBox.gameObject.AddComponent<Animator>());
+            var clips = textBox.gameObject.AddComponent<AnimatorClipEvents>();
+            clips.Add("Enter", "EnterAnimationFinished", 0, 0.5f);
+            clips.Add("EnterImmediately", "EnterAnimationFinished", 1, 0f);
+            clips.Add("Exit", "ExitAnimationFinished", 0, 0.5f);
+            clips.Add("ExitImmediately", "ExitAnimationFinished", 1, 0f);
 
             var boot = new GameObject("First");
             boot.SetActive(false);

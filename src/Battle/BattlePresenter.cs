@@ -614,14 +614,13 @@ namespace TCG.Battle
     
         /// <summary>
         /// The swoosh runs from the target side's own table slot to that side's damage position for
-        /// the same index. The damage position is used here without the battleRoot conversion
-        /// applied in DoDamage.
+        /// the same index, converted from battleRoot local space as in DoDamage.
         /// </summary>
         public void ShowRampageAttack(BattlePlayer targetPlayer, int slotIndex)
         {
             BattleCardSlot[] slots = targetPlayer.IsPlayer ? playerTableCardSlots : opponentTableCardSlots;
             Vector3[] damagePositions = targetPlayer.IsPlayer ? playerDamagePositions : opponentDamagePositions;
-            DoAttack(slots[slotIndex].transform.position, damagePositions[slotIndex], rampageSwooshColor);
+            DoAttack(slots[slotIndex].transform.position, battleRoot.transform.TransformPoint(damagePositions[slotIndex]), rampageSwooshColor);
         }
     
         /// <summary>

@@ -3,7 +3,8 @@
  * in alerts, initialized in Awake and kept hidden) and reuses it for every show. Show runs the
  * setup callback while the alert is Showing and the shown callback once it is Shown;
  * ShowAfterOthers waits in a queue until no alert is up. The overlay behind the alerts is on while
- * any alert is up. A click on the overlay hides the top alert when that alert is cancellable.
+ * any alert is up. A click on the overlay hides the top alert when that alert is cancellable (a
+ * GenericAlert runs its cancel action too).
  */
 using System;
 using System.Collections.Generic;
@@ -150,7 +151,12 @@ namespace IXBERO.AlertSystem
             }
 
             Alert top = _visibleAlerts[_visibleAlerts.Count - 1];
-            if (top.Cancellable)
+            if (top is GenericAlert)
+            {
+                // Cancelling runs the alert's cancel action, as its close button does.
+                ((GenericAlert)top).OnCloseButtonClicked();
+            }
+            else if (top.Cancellable)
             {
                 Hide(top);
             }

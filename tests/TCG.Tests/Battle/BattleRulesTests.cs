@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using TCG.Battle.Card;
 using TCG.Controller;
 using TCG.Model;
+using TCG.Properties;
 using TCG.SceneLoading;
+using TCG.Tests.UIFoundation;
 using UnityEngine;
 using Xunit;
 
@@ -39,6 +42,51 @@ namespace TCG.Tests.Battle
             Assert.Equal(1, ends);
             Assert.Equal(1, checkpoint.TimesWon);
             Assert.Single(root.CardPackController.GetOccupiedSlots());
+        }
+
+        [Fact]
+        public void ACardWithoutArtIsLoggedAndStillPlayed()
+        {
+            RootController.Create(BundledProperties);
+            var root = RootController.Instance;
+            root.PropertiesManager.GetOverriddenProperties("quanotro").ReplaceProperties(
+                new Dictionary<string, string> { { "Militia.spriteIdentifier", "Missing" } });
+            var log = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => log.Add(message);
+            var scene = new BattleScene<BattleControllerCheckpoint>();
+            var player = BattlePlayer.CreateFromDeck(PlayerCard.GetCardListFrom(new List<string> { "Militia" }, null), 100f, true);
+            var opponent = BattlePlayer.CreateFromDeck(new List<PlayerCard>(), 100f, false);
+            scene.Controller.Reset();
+            scene.Controller.SetupBattle(new BattleSceneData(player, opponent, root.CampaignController.Territories[0].Checkpoints[0]));
+            scene.Ai.SetEnabled(false);
+            scene.Controller.OnTimerPassed();
+
+            scene.DragHandCardToSlot(0, 0);
+
+            Assert.Contains("Unable to get large texture for 'Missing'", log);
+            Assert.Equal("Militia", scene.Controller.Player.Table[0].OriginalCard.Name);
+        }
+
+        [Fact]
+        public void ATimedEffectPlaysAgainAfterItsCardWasHidden()
+        {
+            var card = new GameObject("Card");
+            var fx = card.AddComponent<BattleCardFx>();
+            var stun = new GameObject("StunEffect");
+            stun.AddComponent<ParticleSystem>();
+            var prefabs = ScriptableObject.CreateInstance<BattleVFXPrefabs>();
+            SceneKit.Set(prefabs, "continuousEffects", new[] { new BattleVFXPrefabs.TraitEffect { effectForTrait = CardProperties.Trait.Stun, effectPrefab = stun } });
+            SceneKit.Set(fx, "vfxPrefabs", prefabs);
+            fx.ReceiveStun(5f, false);
+            Assert.Equal(1, card.transform.childCount);
+
+            // A killed card's root is hidden, which ends its effects; the next card there is stunned.
+            card.SetActive(false);
+            EngineLoop.Step();
+            card.SetActive(true);
+            fx.ReceiveStun(5f, false);
+
+            Assert.Equal(1, card.transform.childCount);
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using TCG.Controller;
+using TCG.Effects;
 using TCG.Model;
 using TCG.SceneLoading;
+using TCG.Tests.UIFoundation;
 using UnityEngine;
 using Xunit;
 
@@ -77,9 +79,27 @@ namespace TCG.Tests.Battle
         }
 
         [Fact]
+        public void HealMendsAHitNeighbourOnceForEachDirection()
+        {
+            StartBattle(10f, new[] { "Militia", "Acolyte" }, new[] { "Militia" });
+            PlayerPlays("Militia", 0);
+            PlayerPlays("Acolyte", 1);
+            OpponentPlays("Militia", 0);
+            var militia = Controller.Player.Table[0];
+
+            // The hit of 7 at 2.0 s is healed by 8 (up to the militia's 25), the one at 3.5 s not.
+            RunTo(Controller, 2.2f);
+            Assert.Equal(25f, militia.CurrentHealth);
+            RunTo(Controller, 3.9f);
+            Assert.Equal(25f - 7f, militia.CurrentHealth);
+        }
+
+        [Fact]
         public void PoisonTicksRampageOverflowsAndReviveHealsThePlayer()
         {
             StartBattle(10f, new[] { "Alchemist", "Brute", "Monk", "Militia" }, new[] { "Militia", "Militia", "Militia" });
+            SceneKit.Set(_scene.Presenter, "rampageSwooshColor", Color.red);
+            _scene.Presenter.transform.Find("Battle").position = new Vector3(0f, 5f, 0f);
             Controller.Player.CurrentHealth = 50f;
             PlayerPlays("Alchemist", 0);
             PlayerPlays("Brute", 1);
@@ -102,6 +122,10 @@ namespace TCG.Tests.Battle
             // go on to the opponent.
             Assert.Null(Controller.Opponent.Table[1]);
             Assert.Equal(100f - 7f, Controller.Opponent.CurrentHealth);
+            // Its swoosh hits the opponent's damage position, which lies in the battle root's space.
+            var rampage = Array.Find(UnityEngine.Object.FindObjectsOfType<AttackEffectPresenter>(),
+                effect => effect.transform.Find("SwooshSprite").GetComponent<SpriteRenderer>().color == Color.red);
+            Assert.Equal(new Vector3(0f, 5f, 0f), rampage.transform.Find("Hit").position);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using TCG.Model;
 using TCG.Tests.UIFoundation;
 using TCG.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -14,6 +15,7 @@ namespace TCG.Tests.Screens
         private readonly NavigationController _navigation;
         private readonly CardInfoViewController _info;
         private readonly CardUpgradeView _upgradeView;
+        private readonly CardCompareViewController _compare;
         private readonly BuyMoreCoinsAlert _buyMoreCoins;
         private readonly Button _upgradeButton;
         private readonly Button _redUpgradeButton;
@@ -35,7 +37,8 @@ namespace TCG.Tests.Screens
             var upgradeCard = ScreenKit.Build<UpgradeCardPresenter>(views, "UpgradeCard")
                 .Set("traitIcons", ScreenKit.Build<TraitIconController>(views, "UpgradeTraits"));
             _upgradeView = ScreenKit.Build<CardUpgradeView>(views, "CardUpgrade").Set("upgradeCard", upgradeCard);
-            _navigation = ScreenKit.Navigation(views, _info, _upgradeView);
+            _compare = ScreenKit.Build<CardCompareViewController>(views, "CardCompare").Set("cardAtLevelPrefab", atLevel);
+            _navigation = ScreenKit.Navigation(views, _info, _upgradeView, _compare);
             _upgradeButton = ScreenKit.Bind(_info, "upgradeButton", _info.OnUpgradeClicked);
             _redUpgradeButton = ScreenKit.Bind(_info, "redUpgradeButton", _info.OnUpgradeClicked);
             _confirmButton = ScreenKit.Button(_upgradeView.gameObject, "Confirm", _upgradeView.OnConfirmClicked);
@@ -98,6 +101,31 @@ namespace TCG.Tests.Screens
             Assert.Equal(card.MaxLevel, _info.ShowingLevel);
             Assert.True(_info.CurrentPresenter.gameObject.activeSelf);
             AssertNoExceptionLogged();
+        }
+
+        [Fact]
+        public void ACardRowLetGoBetweenTwoCardsSnapsBackToTheShownOne()
+        {
+            var card = _player.FoundCardCollection[0];
+            ShowInfo(card);
+            AssertSnapsBack(_info, _info.OnBeginDrag, _info.OnEndDrag);
+
+            ((CardCompareViewController)_navigation.Show(ViewController.ViewType.CardCompare)).Init(card, false);
+            EngineLoop.Run(1f);
+            AssertSnapsBack(_compare, _compare.OnBeginDrag, _compare.OnEndDrag);
+        }
+
+        private static void AssertSnapsBack(ViewController view, System.Action<BaseEventData> beginDrag, System.Action<BaseEventData> endDrag)
+        {
+            var scroll = SceneKit.Get<ScrollRect>(view, "cardsScrollView");
+            // The row's layout makes it as wide as its cards.
+            scroll.content.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, scroll.viewport.rect.width * 5);
+            beginDrag(new PointerEventData(null));
+            scroll.horizontalNormalizedPosition = 0.1f;
+            Assert.Equal(0.1f, scroll.horizontalNormalizedPosition, 3);
+            endDrag(new PointerEventData(null));
+            EngineLoop.Run(2f);
+            Assert.InRange(scroll.horizontalNormalizedPosition, -0.01f, 0.01f);
         }
     }
 }

@@ -48,6 +48,7 @@ namespace TCG.Tests.Screens
             // The locked pack in the first slot is opened at once for diamonds.
             var shown = new List<CardPackEffect>();
             packView.EffectShownEvent += shown.Add;
+            long copies = player.FoundCardCollection.Sum(c => (long)c.Progress);
             slots[0].OnSlotClicked();
             Assert.True(EngineLoop.RunUntil(() => openPack.isActiveAndEnabled, 5f));
             ScreenKit.Click(openNow);
@@ -79,6 +80,7 @@ namespace TCG.Tests.Screens
             {
                 Assert.NotNull(player.GetCardByName(card.Name));
             }
+            Assert.Equal(copies + pack.Effects.OfType<CardEffect>().Sum(e => (long)e.Amount), player.FoundCardCollection.Sum(c => (long)c.Progress));
             AssertNoExceptionLogged();
         }
 

@@ -19,12 +19,14 @@ namespace TCG.Tests.Screens
             var tiers = ScreenKit.Build<EnduranceTiersViewController>(scene, "Tiers")
                 .Set("tierPrefab", ScreenKit.Build<EnduranceTierPresenter>(prefabs, "Tier"));
             var battleButton = ScreenKit.Bind(tiers, "battleButton", tiers.OnBattleClicked);
-            var navigation = ScreenKit.Navigation(scene, tiers);
+            ScreenKit.Navigation(scene, tiers);
+            var entryPoint = scene.AddComponent<EnduranceSceneEntryPoint>();
             scene.SetActive(true);
             EngineLoop.Step();
 
-            navigation.Show(ViewController.ViewType.EnduranceTiers);
+            entryPoint.OnSceneLoaded(null);
             EngineLoop.Run(1f);
+            Assert.Equal(IXBERO.UI.ViewStatus.Shown, tiers.ViewStatus);
             var endurance = root.EnduranceController;
             Assert.True(endurance.TierCount > 0);
             Assert.Equal(endurance.TierCount, tiers.Tiers.Count);

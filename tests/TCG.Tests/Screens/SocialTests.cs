@@ -44,21 +44,15 @@ namespace TCG.Tests.Screens
         }
 
         [Fact]
-        public void TheLeaderboardListsTheServersEntriesWithThePlayersRow_AFriendIsAddedByInviteCode()
+        public void TheLeaderboardListsTheServersEntriesWithThePlayersRow()
         {
             var root = ScreenKit.StartSession();
-            var friends = root.GameSparksControllerForever.FriendsController;
             SignUpAndWin(root, "bob");
-            var code = Await<FriendsController.InviteCodeResult>(friends.GetInviteCode).InviteCode;
             SignUpAndWin(root, "ann");
 
             var main = SceneKit.Inactive("Main");
             var global = Board(main, false);
             var friendsBoard = Board(main, true);
-            var alerts = SceneKit.Inactive("Alerts");
-            var addFriend = ScreenKit.Alert<ALDEFENAddFriendAlert>(alerts);
-            var addButton = ScreenKit.Bind(addFriend, "addButton", addFriend.OnAddClicked);
-            ScreenKit.Alerts(alerts, addFriend);
             main.SetActive(true);
             global.ShowContent(true);
             friendsBoard.ShowContent(true);
@@ -70,16 +64,6 @@ namespace TCG.Tests.Screens
             Assert.False(rows.Single(r => r.PlayerName == "bob").Selected);
             Assert.All(rows, r => Assert.Equal(1, r.PrimaryScore));
             Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.Rank).OrderBy(r => r));
-
-            // Ann types Bob's invite code; the friends board then lists him too.
-            IXBERO.AlertSystem.AlertController.Instance.Show<ALDEFENAddFriendAlert>();
-            Assert.True(EngineLoop.RunUntil(() => addFriend.isActiveAndEnabled, 5f));
-            SceneKit.Get<TMP_InputField>(addFriend, "codeInput").text = code;
-            ScreenKit.Click(addButton);
-            Assert.True(EngineLoop.RunUntil(() => !addFriend.isActiveAndEnabled, 10f));
-            Assert.True(addFriend.SuccessfullyAdded);
-            friendsBoard.NotifyLeaderboardChanged();
-            Assert.True(EngineLoop.RunUntil(() => Rows(friendsBoard).Length == 2, 10f));
             AssertNoExceptionLogged();
         }
 
@@ -100,11 +84,14 @@ namespace TCG.Tests.Screens
             global::GameSparks.Server.GameSparksServer.Available = true;
             main.SetActive(true);
             Assert.True(EngineLoop.RunUntil(() => Rows(board).Length == 1, 10f));
+            // The list scrolls to the player's row, here the only one.
+            EngineLoop.Step();
+            Assert.False(float.IsNaN(SceneKit.Get<ScrollRect>(board, "scrollRect").content.position.y));
             AssertNoExceptionLogged();
         }
 
         [Fact]
-        public void TheFriendsScreenListsTheFriendsFeed_TheInviteButtonSharesTheCodeAsAnImage()
+        public void AFriendAddedByInviteCodeJoinsTheFriendsListAndFeed_TheInviteButtonSharesTheCodeAsAnImage()
         {
             var root = ScreenKit.StartSession();
             var gs = root.GameSparksControllerForever;
@@ -114,7 +101,6 @@ namespace TCG.Tests.Screens
             gs.FeedController.NotifyCardRequested(root.Player.FoundCardCollection[0].Name, () => requested = true);
             Assert.True(EngineLoop.RunUntil(() => requested, 10f));
             SignUpAndWin(root, "ann");
-            Assert.True(Await<FriendsController.AddFriendResult>(cb => gs.FriendsController.AddFriend(code, cb)).Success);
 
             var main = SceneKit.Inactive("Main");
             var prefabs = SceneKit.Child(main, "Prefabs");
@@ -132,11 +118,20 @@ namespace TCG.Tests.Screens
                 .Set("orderedTabContentViews", new System.Collections.Generic.List<TCG.UI.TabSystem.TabContentView> { feed, list });
             ScreenKit.Wire(friends.Set("feed", feed).Set("list", list).Set("toggleButtons", tabs));
             var alerts = SceneKit.Inactive("Alerts");
-            ScreenKit.Alerts(alerts, ScreenKit.Alert<BusyWaitingAlert>(alerts), ScreenKit.Alert<IXBERO.AlertSystem.GenericAlert>(alerts));
+            var addFriend = ScreenKit.Alert<ALDEFENAddFriendAlert>(alerts);
+            var addButton = ScreenKit.Bind(addFriend, "addButton", addFriend.OnAddClicked);
+            ScreenKit.Alerts(alerts, addFriend, ScreenKit.Alert<BusyWaitingAlert>(alerts), ScreenKit.Alert<IXBERO.AlertSystem.GenericAlert>(alerts));
             main.SetActive(true);
             friends.ShowContent(true);
+            EngineLoop.Run(1f);
 
-            // Bob's card request is in Ann's feed.
+            // Ann types Bob's invite code; the feed then shows his card request.
+            friends.OnAddButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => addFriend.isActiveAndEnabled, 5f));
+            SceneKit.Get<TMP_InputField>(addFriend, "codeInput").text = code;
+            ScreenKit.Click(addButton);
+            Assert.True(EngineLoop.RunUntil(() => !addFriend.isActiveAndEnabled, 10f));
+            Assert.True(addFriend.SuccessfullyAdded);
             var rows = SceneKit.Get<RectTransform>(SceneKit.Get<VerticalRecyclingList>(SceneKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter"), "list"), "contentParent");
             Assert.True(EngineLoop.RunUntil(() => rows.childCount > 0 && rows.GetChild(0).GetComponent<TextMeshProUGUI>().text.StartsWith("Asks for"), 10f));
 

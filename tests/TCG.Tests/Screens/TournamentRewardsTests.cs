@@ -39,7 +39,7 @@ namespace TCG.Tests.Screens
             var alerts = SceneKit.Inactive("Alerts");
             var alert = ScreenKit.Alert<TournamentRewardsAlert>(alerts)
                 .Set("flyingCoinTweener", ScreenKit.Build<TransformToTargetTweenerTrack>(main, "CoinFly"))
-                .Set("flyingDiamondTweener", ScreenKit.Build<TransformToTargetTweenerTrack>(main, "DiamondFly"));
+                .Set("flyingDiamondTweener", ScreenKit.Build<TransformToTargetTweenerTrack>(main, "DiamondFly").Set("duration", 4f));
             var continueRewards = ScreenKit.Button(alert.gameObject, "Continue", alert.OnContinueClicked);
             ScreenKit.Alerts(alerts, alert);
             main.SetActive(true);
@@ -52,6 +52,9 @@ namespace TCG.Tests.Screens
             Assert.Equal(3, SceneKit.Get<Transform>(alert, "container").childCount);
 
             ScreenKit.Click(continueRewards);
+            // The packs wait for the diamonds' own (longer) flight.
+            EngineLoop.Run(3f);
+            Assert.Null(packView.Pack);
             Assert.True(EngineLoop.RunUntil(() => packView.Pack != null, 10f));
             // The pack's own coins and diamonds come with it.
             var pack = packView.Pack;
@@ -71,6 +74,56 @@ namespace TCG.Tests.Screens
             Assert.Equal(progress + 3 + pack.Effects.OfType<CardEffect>().Where(e => e.Name == card.Name).Sum(e => e.Amount), card.Progress);
             Assert.False(rewards.HasPendingRewards);
             AssertNoExceptionLogged();
+        }
+
+        [Fact]
+        public void TheBattleButtonFightsAnOpponentFetchedFromTheServer()
+        {
+            var root = ScreenKit.StartSession();
+            var battleView = ScreenKit.RecordLoadOf("BattleView");
+            global::StudioWebApi.WebApiServer.Reset();
+            var web = new GameObject("WebClient").AddComponent<TCG.Webservice.WebClient>();
+            Await<Dictionary<string, string>>(cb => web.DownloadUserProps((result, props) => cb(props)));
+            var user = global::StudioWebApi.WebApiServer.FindUser(web.UserKey);
+            user.Fields["totalOpponents"] = "1";
+            user.Fields["opponent[0].name"] = "Zed";
+            user.Fields["opponent[0].battle_deck"] = "Squire:2,Archer:1";
+
+            var views = SceneKit.Inactive("Views");
+            var tournament = ScreenKit.Build<TournamentViewController>(views, "Tournament");
+            var navigation = ScreenKit.Navigation(views, tournament);
+            views.SetActive(true);
+            EngineLoop.Step();
+            navigation.Show(ViewController.ViewType.Tournament);
+
+            tournament.OnBattleClicked();
+            Assert.True(EngineLoop.RunUntil(() => battleView.Data != null, 10f));
+            var data = Assert.IsType<TCG.SceneLoading.TournamentBattleSceneData>(battleView.Data);
+            Assert.Equal("Zed", data.OnlineOpponent.Name);
+            Assert.False(data.Opponent.IsPlayer);
+            Assert.True(data.Player.IsPlayer);
+            AssertNoExceptionLogged();
+        }
+
+        [Fact]
+        public void FlyingTrailsKeepTheirWidthToTheCanvasScaleAfterBeingReenabled()
+        {
+            var scene = SceneKit.Inactive("Main");
+            var scaler = ScreenKit.Add<CanvasScaler>(scene, "Canvas");
+            var trail = ScreenKit.Add<TrailRenderer>(scene, "Trail");
+            trail.startWidth = trail.endWidth = 2f;
+            var trails = ScreenKit.Add<TrailScaler>(scene, "Trails").Set("canvasScaler", scaler)
+                .Set("trailCam", ScreenKit.Add<Camera>(scene, "TrailCam")).Set("trailRenderers", new[] { trail });
+            scaler.transform.localScale = Vector3.one * 0.5f;
+            scene.SetActive(true);
+            EngineLoop.Step();
+            Assert.Equal(1f, trail.startWidth, 3);
+
+            trails.gameObject.SetActive(false);
+            trails.gameObject.SetActive(true);
+            scaler.transform.localScale = Vector3.one * 0.25f;
+            EngineLoop.Step();
+            Assert.Equal(0.5f, trail.startWidth, 3);
         }
     }
 }

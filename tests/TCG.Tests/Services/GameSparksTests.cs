@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameSparks;
+using GameSparks.Core;
 using GameSparks.Server;
 using IXBERO.AlertSystem;
 using TCG.Controller;
@@ -80,6 +82,29 @@ namespace TCG.Tests.Services
         }
 
         [Fact]
+        public void CloudSave_ASyncWhileOfflineKeepsTheDeviceIndices_SoTheNextOnePushesWithoutAConflict()
+        {
+            var cloud = StartSession().GameSparksControllerGame.CloudSaveController;
+            Register("ann", "secret");
+            Assert.True(EngineLoop.RunUntil(() => CloudPushes() == 1, 10f));
+            cloud.SynchronizeCloudSave();
+            Assert.True(EngineLoop.RunUntil(() => CloudPushes() == 2, 10f));
+
+            GameSparksServer.Available = false;
+            cloud.SynchronizeCloudSave();
+            EngineLoop.Run(1f);
+            GameSparksServer.Available = true;
+
+            cloud.SynchronizeCloudSave();
+            Assert.True(EngineLoop.RunUntil(() => CloudPushes() == 3, 10f));
+        }
+
+        private static int CloudPushes()
+        {
+            return GameSparksServer.ReceivedEvents.Count(e => e.Key == "CloudSavePushData");
+        }
+
+        [Fact]
         public void Friends_Leaderboard_Feed()
         {
             var root = StartSession();
@@ -128,6 +153,18 @@ namespace TCG.Tests.Services
             Assert.True(EngineLoop.RunUntil(() => fulfilled.Status == AlertStatus.Shown, 10f));
             Assert.Equal(progress + request.AmountNeeded, card.Progress);
             Assert.Empty(gs.FeedController.GetUnclaimedRequests());
+        }
+
+        [Fact]
+        public void Feed_AMalformedDonationIsReportedWithItsPayload()
+        {
+            StartSession();
+            var record = new GSData((IDictionary<string, object>)GSJson.From(
+                "{\"Id\":\"e1\",\"UserId\":\"u1\",\"TimeCreated\":0,\"EntryData\":{\"CardName\":\"Monk\",\"AmountNeeded\":2," +
+                "\"AmountDonated\":1,\"RequestStatus\":\"Open\",\"DonatedData\":[{\"UserId\":\"u2\"}]}}"));
+
+            var error = Assert.Throws<GameSparksControllerBase.InvalidJsonException>(() => new TCGFeedController.CardRequestEntry(record));
+            Assert.Contains("\"UserId\":\"u2\"", error.Message);
         }
 
         [Fact]

@@ -72,6 +72,23 @@ namespace TCG.Tests.Services
         }
 
         [Fact]
+        public void Shop_AOneTimeDiscountLowersThePackPriceForOnePurchase()
+        {
+            var root = StartSession();
+            var shop = root.ShopController;
+            long fullPrice = shop.CardPackItems.First(item => item.PackType == CardPacks.CardPackType.Wooden).DiamondsCost;
+            root.CardPackDiscountController.EnableOneTimeDiscounts();
+            var pack = shop.CardPackItems.First(item => item.PackType == CardPacks.CardPackType.Wooden);
+            Assert.True(pack.IsDiscounted);
+            root.Player.AddDiamonds(fullPrice);
+            long diamonds = root.Player.Diamonds;
+
+            Assert.True(shop.TryPurchaseShopItem(pack));
+            Assert.Equal(diamonds - pack.DiamondsCost, root.Player.Diamonds);
+            Assert.Equal(fullPrice, shop.CardPackItems.First(item => item.PackType == CardPacks.CardPackType.Wooden).DiamondsCost);
+        }
+
+        [Fact]
         public void Shop_DiamondPackFromTheStore_StaysUnpaidAndGrantsNothing()
         {
             var root = StartSession();

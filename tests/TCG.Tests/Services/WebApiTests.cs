@@ -35,16 +35,18 @@ namespace TCG.Tests.Services
         }
 
         [Fact]
-        public void ExceptionReporter_SendsAnErrorReport()
+        public void ExceptionReporter_SendsAnErrorReportWithTheStoredUserId()
         {
             StartSession();
-            AddWebClient();
+            var web = AddWebClient();
+            Await<Dictionary<string, string>>(cb => web.DownloadUserProps((result, props) => cb(props)));
             new GameObject("Reporter").AddComponent<ExceptionReporter>();
 
             Debug.LogError("something broke");
 
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.ErrorReports.Count > 0, 10f));
             Assert.Equal("error", WebApiServer.ErrorReports[0]["log"]);
+            Assert.Equal(WebApiServer.FindUser(web.UserKey).UserId.ToString(), WebApiServer.ErrorReports[0]["userId"]);
             Assert.Contains("something broke", WebApiServer.ErrorReports[0]["stacktrace"]);
         }
 

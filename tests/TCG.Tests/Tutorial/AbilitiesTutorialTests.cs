@@ -5,7 +5,9 @@ using TCG.Model;
 using TCG.Properties;
 using TCG.SceneLoading;
 using TCG.Tests.Battle;
+using TCG.Tests.UIFoundation;
 using TCG.Tutorial;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -35,7 +37,17 @@ namespace TCG.Tests.Tutorial
             var cards = new List<PlayerCard>(battle.Controller.Player.Hand);
             Array.ForEach(battle.Controller.Opponent.Table, card => cards.Add(card == null ? null : card.OriginalCard));
 
-            Assert.True(PlayUntil(() => Tutorials.CurrentTutorial == null));
+            // The explanation texts follow one another in the tutorial's text box.
+            var label = SceneKit.Get<TextMeshProUGUI>(SceneKit.Get<TutorialTextPresenter>(TutorialPresenter.Instance, "text"), "text");
+            var texts = new List<string>();
+            Assert.True(PlayUntil(() =>
+            {
+                if (texts.Count == 0 || texts[texts.Count - 1] != label.text)
+                {
+                    texts.Add(label.text);
+                }
+                return Tutorials.CurrentTutorial == null;
+            }));
             Assert.False(battle.Controller.IsPaused);
             var shown = new List<CardProperties.Trait>();
             foreach (CardProperties.Trait trait in Enum.GetValues(typeof(CardProperties.Trait)))
@@ -44,6 +56,7 @@ namespace TCG.Tests.Tutorial
                 {
                     shown.Add(trait);
                     Assert.Contains(cards, card => card != null && card.HasTrait(trait));
+                    Assert.Contains(CalrofenLocalizations.GetTraitExplanation(trait).Translate(), texts);
                 }
             }
             Assert.NotEmpty(shown);

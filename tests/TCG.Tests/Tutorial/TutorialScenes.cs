@@ -79,6 +79,14 @@ namespace TCG.Tests.Tutorial
             SceneKit.Set(presenter, "textPositions", texts.ToArray());
             SceneKit.Set(presenter, "positions", positions.ToArray());
             SceneKit.Set(presenter, "highlightRects", new[] { new TutorialPresenter.HighlighRect { key = "deck" } });
+            // The text box's animator is on its own object, and its clips call it back as they end.
+            var textBox = SceneKit.Get<TutorialTextPresenter>(presenter, "text");
+            SceneKit.Set(textBox, "animator", textBox.gameObject.AddComponent<Animator>());
+            var clips = textBox.gameObject.AddComponent<AnimatorClipEvents>();
+            clips.Add("Enter", "EnterAnimationFinished", 0, 0.5f);
+            clips.Add("EnterImmediately", "EnterAnimationFinished", 1, 0f);
+            clips.Add("Exit", "ExitAnimationFinished", 0, 0.5f);
+            clips.Add("ExitImmediately", "ExitAnimationFinished", 1, 0f);
             go.SetActive(true);
             return presenter;
         }
@@ -403,8 +411,8 @@ namespace TCG.Tests.Tutorial
         }
 
         /// <summary>
-        /// Plays until the condition holds: a tap when the tutorial's click overlay is up, the
-        /// first hand card dragged to the slot its drag hint shows.
+        /// Plays until the condition holds: a tap when the tutorial's click overlay is up and its
+        /// next text has come in, the first hand card dragged to the slot its drag hint shows.
         /// </summary>
         protected bool PlayUntil(Func<bool> condition, float maxSeconds = 300f)
         {
@@ -417,7 +425,10 @@ namespace TCG.Tests.Tutorial
                 var presenter = TutorialPresenter.Instance;
                 if (ClickOverlayUp)
                 {
-                    presenter.OnScreenClicked();
+                    if (SceneKit.Get<Action<bool>>(presenter, "_pendingShow") == null)
+                    {
+                        presenter.OnScreenClicked();
+                    }
                 }
                 else if (SceneKit.Get<GameObject>(presenter, "dragAnimationToSlot1").activeSelf)
                 {

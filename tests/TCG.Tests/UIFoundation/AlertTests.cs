@@ -85,7 +85,11 @@ namespace TCG.Tests.UIFoundation
             _controller.Show<GenericAlert>(alert => alert.LookLikeYesNoAlert(Localization.Key("give_up_are_you_sure"), () => answers.Add("yes"), () => answers.Add("no")));
             _generic.OnSecondButtonClicked();
 
-            Assert.Equal(new[] { "yes", "no" }, answers);
+            // A tap on the overlay cancels, which for a yes/no alert is its no.
+            _controller.Show<GenericAlert>(alert => alert.LookLikeYesNoAlert(Localization.Key("give_up_are_you_sure"), () => answers.Add("yes"), () => answers.Add("no")));
+            _controller.OnOverlayClicked();
+
+            Assert.Equal(new[] { "yes", "no", "no" }, answers);
             Assert.False(_controller.IsAlertShowing());
         }
     }

@@ -90,6 +90,8 @@ namespace TCG.Tests.UIFoundation
                 .Set("animator", barObject.AddComponent<Animator>());
             root.SetActive(true);
             EngineLoop.Step();
+            // Start sets every badge: endurance is still locked for a new player, so the campaign tab has none.
+            Assert.False(campaignButton.transform.Find("Exclamation").gameObject.activeSelf);
 
             // A view with an open transition is Shown once the transition has played.
             navigation.Show(ViewController.ViewType.CardInfo);
