@@ -11,7 +11,7 @@ using GameSparks.Core;
 
 namespace GameSparks.Server
 {
-    public static class GameSparksServer
+    public static partial class GameSparksServer
     {
         private class User
         {
@@ -58,6 +58,7 @@ namespace GameSparks.Server
             _nextId = 1;
             _currentUserId = null;
             Available = true;
+            ResetTournament();
             GS.ResetClient();
         }
 
@@ -136,7 +137,7 @@ namespace GameSparks.Server
                 case "GetFeed":
                     return Feed(user);
                 default:
-                    return Reply(null);
+                    return HandleTournament(user, eventKey, request) ?? Reply(null);
             }
         }
 
