@@ -1,7 +1,10 @@
 /*
  * Statistics the studio web API receives with every player-data call: the player's level,
  * currencies and card count, the minutes played (counted while the app is in the foreground) and
- * the split-test groups the player was put in. The minutes and the groups are saved.
+ * the split-test groups the player was put in, and what the server needs to offer the player to
+ * others as a tournament opponent: the display name (while logged in), the trophies in the current
+ * tournament and the battle deck ("card:level" joined by commas). The minutes and the groups are
+ * saved.
  */
 using System;
 using System.Collections.Generic;
@@ -68,6 +71,11 @@ namespace TCG.Controller
             result["stats_coins"] = player.Coins.ToString(CultureInfo.InvariantCulture);
             result["stats_diamonds"] = player.Diamonds.ToString(CultureInfo.InvariantCulture);
             result["stats_cards"] = player.FoundCardCollection.Count.ToString(CultureInfo.InvariantCulture);
+            var authenticator = RootController.Instance.GameSparksControllerForever.Authenticator;
+            var tournament = RootController.Instance.GameSparksControllerGame.TournamentController.CurrentTournament;
+            result["stats_name"] = authenticator.IsLoggedIn && authenticator.DisplayName != null ? authenticator.DisplayName : string.Empty;
+            result["stats_trophies"] = (tournament == null ? 0 : tournament.Trophies).ToString(CultureInfo.InvariantCulture);
+            result["stats_battle_deck"] = string.Join(",", player.ActiveBattleDeck.ConvertAll(card => card.Name + ":" + card.Level.ToString(CultureInfo.InvariantCulture)));
             foreach (var choice in SplitTestStats.Choices)
             {
                 result["ab_" + choice.Key] = choice.Value;

@@ -1,6 +1,7 @@
 // Stand-in for the app store's billing service behind the game's TCG.IAP classes, written for this
 // port. It lists its catalogue of diamond packs and answers every purchase unpaid; only a test's own
-// call (PayNextPurchase) makes the next purchase paid.
+// call (PayNextPurchase) makes the next purchase paid. It keeps its record of the paid orders (order id
+// and product), which the web API stand-in's purchase validation asks (IsPaid).
 using System;
 using System.Collections.Generic;
 
@@ -19,6 +20,7 @@ namespace Billing
     {
         private static bool _payNext;
         private static int _nextOrder = 1;
+        private static readonly Dictionary<string, string> PaidOrders = new Dictionary<string, string>();
 
         public static bool IsAvailable = true;
 
@@ -51,12 +53,20 @@ namespace Billing
                 result.OrderId = "order." + _nextOrder++;
                 result.PurchaseData = "{\"productId\":\"" + productId + "\",\"orderId\":\"" + result.OrderId + "\"}";
                 result.Signature = "unsigned";
+                PaidOrders[result.OrderId] = productId;
             }
             else
             {
                 result.Error = "unpaid";
             }
             callback(result);
+        }
+
+        /// <summary>Whether the store's record holds the order as paid for the product.</summary>
+        public static bool IsPaid(string orderId, string productId)
+        {
+            string paidProduct;
+            return orderId != null && PaidOrders.TryGetValue(orderId, out paidProduct) && paidProduct == productId;
         }
 
         /// <summary>Test-only: the next purchase is paid.</summary>
@@ -68,6 +78,7 @@ namespace Billing
         public static void ResetForTests()
         {
             _payNext = false;
+            PaidOrders.Clear();
         }
 
         private static List<Dictionary<string, object>> CreateCatalogue()
