@@ -115,12 +115,17 @@ namespace TCG.Model
 		}
 
 		/// <summary>
-		/// Puts a card into the active deck in place of another, or adds it when cardToSwitchOut
-		/// is null and the deck is not full.
+		/// Puts a card into the deck in place of another, or adds it when cardToSwitchOut is null
+		/// and the deck is not full. A card the deck already holds trades places with the other.
 		/// </summary>
-		public void SwapCardInActiveDeck(PlayerCard cardToPutIn, PlayerCard cardToSwitchOut)
+		public void SwapCardInDeck(BattleDeck deck, PlayerCard cardToPutIn, PlayerCard cardToSwitchOut)
 		{
-			ActiveBattleDeck.SwapCards(cardToPutIn, cardToSwitchOut);
+			int placeOfCardToPutIn = deck.IndexOf(cardToPutIn);
+			deck.SwapCards(cardToPutIn, cardToSwitchOut);
+			if (placeOfCardToPutIn >= 0 && cardToSwitchOut != null)
+			{
+				deck[placeOfCardToPutIn] = cardToSwitchOut;
+			}
 			DeckChangedEvent.Fire();
 		}
 

@@ -2,7 +2,7 @@
  * Base of the card collection screens: a battle deck in two rows of presenters and a scrolling
  * list of the other cards, built from pooled presenters. A click on a card opens its menu (info,
  * level up, use); "use" enters the preview mode, in which the card to use floats above the deck
- * and a click on a deck card swaps the two in the player's active deck. The preview's use
+ * and a click on a deck card swaps the two in the view's BattleDeck. The preview's use
  * animation ends in TurnOffPreview and UpdatePresentersAfterSwitch, which rebuild the lists; a
  * click anywhere else cancels. Subclasses decide what the lists hold, how a card is initialised and
  * which menu buttons show. Three predicates, set by tutorials, limit which cards can be clicked
@@ -418,7 +418,7 @@ namespace TCG.UI
         private void SwitchCardIntoDeck(BaseCollectionCardPresenter deckPresenter)
         {
             var cardToUse = _cardToUse;
-            Player.SwapCardInActiveDeck(cardToUse, deckPresenter.Card);
+            Player.SwapCardInDeck(BattleDeck, cardToUse, deckPresenter.Card);
             InitCard(cardToUse, deckPresenter);
 
             // The preview's use animation ends in PreviewCard.OnUseAnimationFinish; without an

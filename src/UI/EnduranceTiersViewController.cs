@@ -2,8 +2,9 @@
  * The endurance mode screen: the ladder of tiers with their rewards, the time left in the run and
  * the button that starts the battle for the next tier with the run's deck, which is the player's
  * active deck until the run starts. A finished run, or a deck with used cards, disables the
- * battle button; the reset button ends the run for its diamond cost. The back button returns to
- * the main scene.
+ * battle button; the reset button ends the run for its diamond cost. Once the run has started, the
+ * deck button opens the run's deck, where used cards are swapped for unused ones. The back button
+ * returns to the main scene.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -23,6 +24,7 @@ namespace TCG.UI
         [SerializeField] private Transform tierParent;
         [SerializeField] private Button battleButton;
         [SerializeField] private Button resetButton;
+        [SerializeField] private Button deckButton;
         [SerializeField] private TextMeshProUGUI resetCostLabel;
         [SerializeField] private TextMeshProUGUI timeRemainingLabel;
 
@@ -58,6 +60,15 @@ namespace TCG.UI
             StopAllCoroutines();
         }
 
+        /// <summary>
+        /// Leaving the scene destroys the view without hiding it.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            Endurance.OnCurrentTierChanged -= UpdateContent;
+            base.OnDestroy();
+        }
+
         public void OnBattleClicked()
         {
             var endurance = Endurance;
@@ -78,6 +89,11 @@ namespace TCG.UI
                 Endurance.EndRun();
                 UpdateContent();
             }
+        }
+
+        public void OnDeckClicked()
+        {
+            NavigationController.Instance.Show(ViewType.EnduranceCardCollection);
         }
 
         public void OnBackClicked()
@@ -117,6 +133,8 @@ namespace TCG.UI
 
             battleButton.interactable = !endurance.Completed && endurance.DeckIsValid();
             resetButton.interactable = endurance.HasStarted;
+            // Until the run starts its deck follows the active deck, so it is changed in the run only.
+            deckButton.interactable = endurance.HasStarted;
             TextLocalizer.SetOriginalText(resetCostLabel, Localization.Integer(endurance.ResetCost));
             UpdateTime();
         }

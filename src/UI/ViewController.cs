@@ -26,7 +26,8 @@ namespace TCG.UI
             CardPack,
             Shop,
             Tournament,
-            EnduranceTiers
+            EnduranceTiers,
+            EnduranceCardCollection
         }
 
         public event Action<ViewController> OnShowingEvent;

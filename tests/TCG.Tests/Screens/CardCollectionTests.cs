@@ -1,70 +1,95 @@
+using System.Collections.Generic;
 using System.Linq;
-using TCG.Battle;
 using TCG.Model;
 using TCG.Tests.UIFoundation;
 using TCG.UI;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace TCG.Tests.Screens
 {
     public class CardCollectionTests : ScreenTest
     {
-        [Fact]
-        public void SwappingACardIntoTheDeckChangesTheActiveDeck_TheDeckButtonsSwitchDecks()
+        private Player _player;
+        private CardCollectionViewController _collection;
+        private PreviewCard _preview;
+        private DeckSelectionController _deckSelection;
+
+        /// <summary>
+        /// The main scene's card collection view, shown for a player with a ninth card, so that
+        /// cards can be used.
+        /// </summary>
+        private PlayerCard ShowCollection()
         {
-            var player = ScreenKit.StartSession().Player;
+            _player = ScreenKit.StartSession().Player;
             var main = SceneKit.Inactive("Main");
             ScreenKit.Audio(main);
             var prefabs = SceneKit.Child(main, "Prefabs");
             prefabs.SetActive(false);
-            var cardPrefab = ScreenKit.Build<CollectionCardPresenter>(prefabs, "Card");
-            cardPrefab.Set("_traitIconController", ScreenKit.Build<TraitIconController>(cardPrefab.gameObject, "Traits"));
-
             var views = SceneKit.Child(main, "Views");
-            var collection = ScreenKit.Add<CardCollectionViewController>(views, "Collection");
-            var scroll = ScreenKit.ScrollView(collection.gameObject, "Cards");
-            var deckSelection = ScreenKit.Build<DeckSelectionController>(collection.gameObject, "Decks");
-            ScreenKit.Wire(collection.Set("scrollToPosition", scroll).Set("cardsList", scroll.GetComponent<ScrollRect>())
-                .Set("sortOrderController", ScreenKit.Build<SortOrderController>(collection.gameObject, "Sort"))
-                .Set("deckSelectionController", deckSelection)
-                .Set("cardPrefab", cardPrefab));
-            var preview = SceneKit.Get<GameObject>(collection, "preview").AddComponent<PreviewCard>().Set("collectionView", collection);
-            var deckB = ScreenKit.Bind(deckSelection, "DeckBButton", deckSelection.OnButtonBClicked);
-            var navigation = ScreenKit.Navigation(views, collection);
+            _collection = ScreenKit.CollectionView<CardCollectionViewController>(views, prefabs, out _preview);
+            _deckSelection = ScreenKit.Build<DeckSelectionController>(_collection.gameObject, "Decks");
+            _collection.Set("deckSelectionController", _deckSelection);
+            var navigation = ScreenKit.Navigation(views, _collection);
             main.SetActive(true);
             EngineLoop.Step();
 
-            // A ninth card, so that cards can be used.
-            var newCard = player.AddCard(TCG.Properties.CardProperties.AllCardNames.First(n => player.GetCardByName(n) == null), 1, CardFoundSource.Campaign);
+            var newCard = _player.AddCard(TCG.Properties.CardProperties.AllCardNames.First(n => _player.GetCardByName(n) == null), 1, CardFoundSource.Campaign);
             navigation.Show(ViewController.ViewType.CardCollection);
             EngineLoop.Run(1f);
+            return newCard;
+        }
 
+        /// <summary>
+        /// Tap the card, "use", then tap the deck card it replaces; the preview's use animation
+        /// ends the switch.
+        /// </summary>
+        private CollectionCardPresenter UseCardOn(PlayerCard card, PlayerCard deckCard)
+        {
             var presenters = Object.FindObjectsOfType<CollectionCardPresenter>();
-            var newCardPresenter = presenters.Single(p => p.Card == newCard);
-            var replaced = player.ActiveBattleDeck[2];
-            var deckSlot = presenters.Single(p => p.Card == replaced);
-
-            // Tap the new card, "use", then tap the deck card it replaces; the preview's use
-            // animation ends the switch.
-            newCardPresenter.OnCardClicked();
-            newCardPresenter.OnUseClicked();
-            Assert.True(collection.IsUsingCard);
+            var presenter = presenters.Single(p => p.Card == card);
+            presenter.OnCardClicked();
+            Assert.True(SceneKit.Get<GameObject>(presenter, "useButton").activeSelf);
+            presenter.OnUseClicked();
+            Assert.True(_collection.IsUsingCard);
+            var deckSlot = presenters.Single(p => p.Card == deckCard);
             deckSlot.OnCardClicked();
-            preview.OnUseAnimationFinish();
+            _preview.OnUseAnimationFinish();
+            Assert.False(_collection.IsUsingCard);
+            return deckSlot;
+        }
 
-            Assert.Equal(newCard, player.ActiveBattleDeck[2]);
-            Assert.DoesNotContain(replaced, player.ActiveBattleDeck);
+        [Fact]
+        public void SwappingACardIntoTheDeckChangesTheActiveDeck_TheDeckButtonsSwitchDecks()
+        {
+            var newCard = ShowCollection();
+            var deckB = ScreenKit.Bind(_deckSelection, "DeckBButton", _deckSelection.OnButtonBClicked);
+            var replaced = _player.ActiveBattleDeck[2];
+            var deckSlot = UseCardOn(newCard, replaced);
+
+            Assert.Equal(newCard, _player.ActiveBattleDeck[2]);
+            Assert.DoesNotContain(replaced, _player.ActiveBattleDeck);
             Assert.Equal(newCard, deckSlot.Card);
-            Assert.False(collection.IsUsingCard);
             Assert.Contains(replaced, Object.FindObjectsOfType<CollectionCardPresenter>().Where(p => p.gameObject.activeInHierarchy).Select(p => p.Card));
 
             // The second deck is another deck: the switch above is not in it.
             ScreenKit.Click(deckB);
-            Assert.Equal(1, player.ActiveDeckIndex);
-            Assert.DoesNotContain(newCard, player.ActiveBattleDeck);
-            Assert.Contains(replaced, player.ActiveBattleDeck);
+            Assert.Equal(1, _player.ActiveDeckIndex);
+            Assert.DoesNotContain(newCard, _player.ActiveBattleDeck);
+            Assert.Contains(replaced, _player.ActiveBattleDeck);
+            AssertNoExceptionLogged();
+        }
+
+        [Fact]
+        public void UsingADeckCardOnAnotherDeckSlotSwapsTheTwoPlaces()
+        {
+            ShowCollection();
+            var deck = new List<PlayerCard>(_player.ActiveBattleDeck);
+            UseCardOn(deck[0], deck[3]);
+
+            Assert.Equal(deck[3], _player.ActiveBattleDeck[0]);
+            Assert.Equal(deck[0], _player.ActiveBattleDeck[3]);
+            Assert.Equal(8, _player.ActiveBattleDeck.Distinct().Count());
             AssertNoExceptionLogged();
         }
     }

@@ -179,6 +179,22 @@ namespace TCG.Tests.Screens
         }
 
         /// <summary>
+        /// A card collection view with its card prefab, its scroll view and its preview card.
+        /// </summary>
+        public static T CollectionView<T>(GameObject views, GameObject prefabs, out PreviewCard preview) where T : BaseCardCollectionViewController
+        {
+            var cardPrefab = Build<CollectionCardPresenter>(prefabs, "Card");
+            cardPrefab.Set("_traitIconController", Build<TCG.Battle.TraitIconController>(cardPrefab.gameObject, "Traits"));
+            var view = Add<T>(views, typeof(T).Name);
+            var scroll = ScrollView(view.gameObject, "Cards");
+            Wire(view.Set("scrollToPosition", scroll).Set("cardsList", scroll.GetComponent<ScrollRect>())
+                .Set("sortOrderController", Build<SortOrderController>(view.gameObject, "Sort"))
+                .Set("cardPrefab", cardPrefab));
+            preview = SceneKit.Get<GameObject>(view, "preview").AddComponent<PreviewCard>().Set("collectionView", view);
+            return view;
+        }
+
+        /// <summary>
         /// The main scene's tab bar, with its four tab buttons.
         /// </summary>
         public static TabBarController TabBar(GameObject parent, NavigationController navigation)

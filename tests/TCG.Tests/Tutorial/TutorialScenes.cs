@@ -180,7 +180,7 @@ namespace TCG.Tests.Tutorial
                 SceneKit.Set(tabBar, "tabButtons", new List<TabBarButton>());
                 Fill(tabBar);
                 root.SetActive(true);
-                Alerts(typeof(LevelupAlert), typeof(CardInfoAlert), typeof(GenericAlert), typeof(OpenPackAlert));
+                Alerts(typeof(LevelupAlert), typeof(CardInfoAlert), typeof(GenericAlert), typeof(OpenPackAlert), typeof(EnduranceUnlockedAlert));
             };
         }
 
@@ -392,7 +392,7 @@ namespace TCG.Tests.Tutorial
         /// <summary>
         /// Starts a scene load and runs frames until the loader has finished it.
         /// </summary>
-        protected static void WaitForLoad(Action startLoad)
+        protected internal static void WaitForLoad(Action startLoad)
         {
             bool loaded = false;
             Loader.SceneLoadedEventHandler onLoaded = scene => loaded = true;
