@@ -2,13 +2,15 @@
  * The player's own state: coins, diamonds, experience and level, the collection of found cards
  * with the cards newly added since the player last looked, and three battle decks of which one is
  * active. A new player starts with the currencies and default deck of the "player" properties.
- * Every change fires the event the screens listen to. Serialize writes back into the storage
- * dictionary the constructor read.
+ * Every change fires the event the screens listen to; a newly found card and a card's new level
+ * also go to the friends' feed. Serialize writes back into the storage dictionary the constructor read.
  */
 using System;
 using System.Collections.Generic;
 using StorageHelpers;
 using TCG.Battle;
+using TCG.Controller;
+using TCG.GameSparks;
 using TCG.Properties;
 using TCG.Utilities;
 using UnityEngine;
@@ -233,6 +235,7 @@ namespace TCG.Model
 				card = new PlayerCard(name);
 				AddToCollection(card);
 				_newlyAddedCards.Add(card);
+				TellFriends(feed => feed.NotifyCardUnlocked(name, source));
 			}
 
 			card.AddProgress(amount);
@@ -368,6 +371,19 @@ namespace TCG.Model
 		{
 			CardsChangedEvent.Fire();
 			StatsChangedEvent.Fire();
+			TellFriends(feed => feed.NotifyCardUpgraded(card.Name, to));
+		}
+
+		/// <summary>
+		/// A found card and a card's new level go to the friends' feed while the player is logged in.
+		/// </summary>
+		private static void TellFriends(Action<TCGFeedController> notify)
+		{
+			var feed = RootController.Instance.GameSparksControllerForever.FeedController;
+			if (feed.Authenticator.IsLoggedIn)
+			{
+				notify(feed);
+			}
 		}
 
 		private void FireCurrenciesChanged()

@@ -1,7 +1,8 @@
 // Stand-in for the GameSparks SDK's client (GameSparks.Core.GS and its Unity driver), written for this
 // port. Requests go to the in-process server stand-in (GameSparksServer); replies and availability
 // changes are delivered on the next frame by a small driver object, as the SDK delivers them on the
-// main thread.
+// main thread. As the SDK, it keeps the authenticated user in the device's PlayerPrefs, so the next
+// start comes back authenticated with that user.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -15,8 +16,11 @@ namespace GameSparks.Core
 
     public static class GS
     {
+        private const string SessionUserIdKey = "gamesparks.userid";
+
         private static readonly List<Action> Pending = new List<Action>();
-        private static GSPlatform _platform = new GSPlatform();
+        private static GSPlatform _platform;
+        private static bool _authenticated;
         private static bool _available = true;
 
         public static event Action<bool> GameSparksAvailable;
@@ -27,11 +31,22 @@ namespace GameSparks.Core
             get { return _available && GameSparks.Server.GameSparksServer.Available; }
         }
 
-        public static bool Authenticated { get; private set; }
+        public static bool Authenticated
+        {
+            get
+            {
+                LoadSession();
+                return _authenticated;
+            }
+        }
 
         public static GSPlatform GSPlatform
         {
-            get { return _platform; }
+            get
+            {
+                LoadSession();
+                return _platform;
+            }
         }
 
         /// <summary>The id the device authenticates with (the SDK uses the device's unique id).</summary>
@@ -43,8 +58,9 @@ namespace GameSparks.Core
         /// <summary>Drops the session: not authenticated, no user; available again on the next frame.</summary>
         public static void Reset()
         {
-            Authenticated = false;
-            _platform.UserId = null;
+            _authenticated = false;
+            GSPlatform.UserId = null;
+            PlayerPrefs.DeleteKey(SessionUserIdKey);
             _available = false;
             Enqueue(() =>
             {
@@ -53,15 +69,26 @@ namespace GameSparks.Core
             });
         }
 
-        /// <summary>Forgets every client state and pending delivery (for test isolation).</summary>
+        /// <summary>A new start of the app: forgets every pending delivery and the session in memory, which
+        /// comes back from PlayerPrefs at its next use.</summary>
         public static void ResetClient()
         {
             Pending.Clear();
-            Authenticated = false;
-            _platform = new GSPlatform();
+            _platform = null;
             _available = true;
             GameSparksAvailable = null;
             GameSparksAuthenticated = null;
+        }
+
+        /// <summary>Reads the session kept in PlayerPrefs at its first use after a start.</summary>
+        private static void LoadSession()
+        {
+            if (_platform == null)
+            {
+                string userId = PlayerPrefs.GetString(SessionUserIdKey, string.Empty);
+                _authenticated = userId.Length > 0;
+                _platform = new GSPlatform { UserId = _authenticated ? userId : null };
+            }
         }
 
         internal static void FireAvailable(bool available)
@@ -72,8 +99,9 @@ namespace GameSparks.Core
 
         internal static void SetAuthenticated(string userId)
         {
-            Authenticated = true;
-            _platform.UserId = userId;
+            _authenticated = true;
+            GSPlatform.UserId = userId;
+            PlayerPrefs.SetString(SessionUserIdKey, userId);
             var handler = GameSparksAuthenticated;
             if (handler != null) handler(userId);
         }

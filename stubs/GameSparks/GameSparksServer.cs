@@ -1,13 +1,18 @@
 // Stand-in for the game's GameSparks server (its cloud code), written for this port and run in-process.
-// It registers and authenticates users (a wrong password is an error), authenticates devices, stores
-// cloud saves with their metadata and per-device indices, gives friend codes and links friends, keeps
-// leaderboard entries posted to it (campaign wins), returns properties set on it, keeps the friends'
-// feed with card requests and donations, and answers every other event with no script data.
+// It registers users (a user name and a password are required) and authenticates them (a wrong password
+// is an error), authenticates devices, stores cloud saves with their metadata and per-device indices,
+// gives friend codes and links friends, keeps each leaderboard's entries apart (campaign wins go to
+// GlobalScoreLB), returns properties set on it or held of its own, keeps the friends' feed with card
+// unlocks, upgrades, requests and donations, and answers every other event with no script data.
+// Its state is kept in the server folder (StandIns.ServerFolder, under "gamesparks"): read at its first
+// use after a start, written after each request. The current user is the one the client's session
+// names, as at a start the client comes back authenticated.
 // Setting Available to false makes every request fail with a timeout, so the offline paths run.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using GameSparks.Core;
+using StandIns;
 
 namespace GameSparks.Server
 {
@@ -22,9 +27,51 @@ namespace GameSparks.Server
             public string FriendCode;
             public readonly List<string> Friends = new List<string>();
             public readonly Dictionary<string, CloudSave> Saves = new Dictionary<string, CloudSave>();
-            public long Points;
+            /// <summary>The points on each leaderboard, by its short code.</summary>
+            public readonly Dictionary<string, long> Points = new Dictionary<string, long>();
             public string Deck = string.Empty;
             public string GameVersion;
+
+            public long PointsOn(string shortCode)
+            {
+                long points;
+                return Points.TryGetValue(shortCode, out points) ? points : 0;
+            }
+
+            public Dictionary<string, object> ToData()
+            {
+                var saves = new Dictionary<string, object>();
+                foreach (var pair in Saves)
+                {
+                    saves[pair.Key] = pair.Value.ToData();
+                }
+                return new Dictionary<string, object>
+                {
+                    { "Id", Id }, { "UserName", UserName }, { "Password", Password }, { "DisplayName", DisplayName },
+                    { "FriendCode", FriendCode }, { "Friends", Friends }, { "Saves", saves }, { "Points", Points },
+                    { "Deck", Deck }, { "GameVersion", GameVersion }
+                };
+            }
+
+            public static User From(GSData data)
+            {
+                var user = new User
+                {
+                    Id = data.GetString("Id"), UserName = data.GetString("UserName"), Password = data.GetString("Password"),
+                    DisplayName = data.GetString("DisplayName"), FriendCode = data.GetString("FriendCode"),
+                    Deck = data.GetString("Deck"), GameVersion = data.GetString("GameVersion")
+                };
+                user.Friends.AddRange(data.GetStringList("Friends"));
+                foreach (var pair in data.GetGSData("Saves").BaseData)
+                {
+                    user.Saves[pair.Key] = CloudSave.From(new GSData((IDictionary<string, object>)pair.Value));
+                }
+                foreach (var pair in data.GetGSData("Points").BaseData)
+                {
+                    user.Points[pair.Key] = (long)pair.Value;
+                }
+                return user;
+            }
         }
 
         private class CloudSave
@@ -32,8 +79,31 @@ namespace GameSparks.Server
             public DateTime Date;
             public Dictionary<string, object> MetaData = new Dictionary<string, object>();
             public string Data = string.Empty;
-            public readonly Dictionary<string, object> DeviceIndices = new Dictionary<string, object>();
+            public Dictionary<string, object> DeviceIndices = new Dictionary<string, object>();
+
+            public Dictionary<string, object> ToData()
+            {
+                return new Dictionary<string, object> { { "Date", Date.Ticks }, { "MetaData", MetaData }, { "Data", Data }, { "DeviceIndices", DeviceIndices } };
+            }
+
+            public static CloudSave From(GSData data)
+            {
+                return new CloudSave
+                {
+                    Date = new DateTime(data.GetLong("Date") ?? 0, DateTimeKind.Utc), Data = data.GetString("Data"),
+                    MetaData = (Dictionary<string, object>)data.GetObject("MetaData"),
+                    DeviceIndices = (Dictionary<string, object>)data.GetObject("DeviceIndices")
+                };
+            }
         }
+
+        private const string StateName = "gamesparks";
+        private const string CampaignLeaderboard = "GlobalScoreLB";
+
+        /// <summary>The server's own 'BattlegroundScoreSettings' property: the victory points of each
+        /// territory's arenas and boss, as the bundled balance data has them.</summary>
+        private const string BattlegroundScoreSettings =
+            "{\"List\":[{\"PointsArena\":1,\"PointsBoss\":3},{\"PointsArena\":2,\"PointsBoss\":6},{\"PointsArena\":3,\"PointsBoss\":6}]}";
 
         private static readonly Dictionary<string, User> UsersById = new Dictionary<string, User>();
         private static readonly Dictionary<string, string> DeviceUsers = new Dictionary<string, string>();
@@ -41,13 +111,15 @@ namespace GameSparks.Server
         private static readonly List<Dictionary<string, object>> FeedRecords = new List<Dictionary<string, object>>();
         private static int _nextId = 1;
         private static string _currentUserId;
+        private static bool _loaded;
 
         public static bool Available = true;
 
         /// <summary>Every event received, in order (event key, attributes as JSON).</summary>
         public static readonly List<KeyValuePair<string, string>> ReceivedEvents = new List<KeyValuePair<string, string>>();
 
-        /// <summary>Forgets every user, save, property and feed record, and resets the client.</summary>
+        /// <summary>A new start: forgets the state in memory, which comes back from the server folder at the
+        /// next use, and resets the client.</summary>
         public static void Reset()
         {
             UsersById.Clear();
@@ -57,6 +129,7 @@ namespace GameSparks.Server
             ReceivedEvents.Clear();
             _nextId = 1;
             _currentUserId = null;
+            _loaded = false;
             Available = true;
             ResetTournament();
             GS.ResetClient();
@@ -65,10 +138,17 @@ namespace GameSparks.Server
         /// <summary>Sets the property GetProperties returns for the short code, with its time to live.</summary>
         public static void SetProperty(string shortCode, string propertyJson, long timeToLiveSeconds)
         {
+            Load();
+            Properties[shortCode] = PropertyEntry(propertyJson, timeToLiveSeconds);
+            Save();
+        }
+
+        private static Dictionary<string, object> PropertyEntry(string propertyJson, long timeToLiveSeconds)
+        {
             var entry = new Dictionary<string, object>();
             entry["Property"] = GSJson.From(propertyJson);
             entry["TimeToLiveSeconds"] = timeToLiveSeconds;
-            Properties[shortCode] = entry;
+            return entry;
         }
 
         internal static GSData Handle(string requestType, GSData request)
@@ -78,6 +158,64 @@ namespace GameSparks.Server
                 return Error("error", "timeout");
             }
 
+            Load();
+            GSData reply = HandleRequest(requestType, request);
+            Save();
+            return reply;
+        }
+
+        private static void Load()
+        {
+            if (_loaded)
+            {
+                return;
+            }
+            _loaded = true;
+            _currentUserId = GS.Authenticated ? GS.GSPlatform.UserId : null;
+            var state = ServerFolder.Load(StateName);
+            if (state == null)
+            {
+                return;
+            }
+            var data = new GSData(state);
+            foreach (var userData in data.GetGSDataList("Users"))
+            {
+                var user = User.From(userData);
+                UsersById[user.Id] = user;
+            }
+            foreach (var pair in data.GetGSData("DeviceUsers").BaseData)
+            {
+                DeviceUsers[pair.Key] = (string)pair.Value;
+            }
+            foreach (var pair in data.GetGSData("Properties").BaseData)
+            {
+                Properties[pair.Key] = (Dictionary<string, object>)pair.Value;
+            }
+            foreach (var record in data.GetGSDataList("FeedRecords"))
+            {
+                FeedRecords.Add((Dictionary<string, object>)record.BaseData);
+            }
+            _nextId = data.GetInt("NextId") ?? 1;
+        }
+
+        private static void Save()
+        {
+            var users = new List<object>();
+            foreach (var user in UsersById.Values)
+            {
+                users.Add(user.ToData());
+            }
+            var state = new Dictionary<string, object>();
+            state["Users"] = users;
+            state["DeviceUsers"] = DeviceUsers;
+            state["Properties"] = Properties;
+            state["FeedRecords"] = FeedRecords;
+            state["NextId"] = _nextId;
+            ServerFolder.Save(StateName, state);
+        }
+
+        private static GSData HandleRequest(string requestType, GSData request)
+        {
             switch (requestType)
             {
                 case "RegistrationRequest":
@@ -109,13 +247,13 @@ namespace GameSparks.Server
                 case "AddFriend":
                     return AddFriend(user, request.GetString("FriendCode"));
                 case "CampaignBattleWon":
-                    user.Points++;
+                    user.Points[CampaignLeaderboard] = user.PointsOn(CampaignLeaderboard) + 1;
                     user.Deck = GSJson.To(request.GetObject("deck"));
                     return Reply(null);
                 case "CampaignBattlesWon":
                     var battles = request.GetGSData("BattlesWon");
                     var events = battles == null ? null : battles.GetGSDataList("Events");
-                    user.Points += events == null ? 0 : events.Count;
+                    user.Points[CampaignLeaderboard] = user.PointsOn(CampaignLeaderboard) + (events == null ? 0 : events.Count);
                     user.Deck = GSJson.To(request.GetObject("deck"));
                     return Reply(null);
                 case "UpdateGameVersion":
@@ -125,9 +263,14 @@ namespace GameSparks.Server
                     return Leaderboard(user, request);
                 case "GetProperties":
                     Dictionary<string, object> property;
-                    return Properties.TryGetValue(request.GetString("ShortCode") ?? string.Empty, out property)
+                    string shortCode = request.GetString("ShortCode") ?? string.Empty;
+                    return Properties.TryGetValue(shortCode, out property)
                         ? Reply(new Dictionary<string, object>(property))
-                        : Reply(new Dictionary<string, object>());
+                        : Reply(shortCode == "BattlegroundScoreSettings" ? PropertyEntry(BattlegroundScoreSettings, 3600) : new Dictionary<string, object>());
+                case "CardUnlocked":
+                    return Post(user, "CardUnlock", request, "CardName", "Source");
+                case "CardUpgraded":
+                    return Post(user, "CardUpgrade", request, "CardName", "CardLevel");
                 case "CardRequested":
                     return RequestCard(user, request);
                 case "CardDonated":
@@ -135,7 +278,7 @@ namespace GameSparks.Server
                 case "CardRequestsClaimed":
                     return Claim(user, request);
                 case "GetFeed":
-                    return Feed(user);
+                    return Feed(user, request);
                 default:
                     return HandleTournament(user, eventKey, request) ?? Reply(null);
             }
@@ -144,6 +287,10 @@ namespace GameSparks.Server
         private static GSData Register(GSData request)
         {
             string userName = request.GetString("userName") ?? string.Empty;
+            if (userName.Length == 0 || string.IsNullOrEmpty(request.GetString("password")))
+            {
+                return Error(userName.Length == 0 ? "userName" : "password", "REQUIRED");
+            }
             foreach (var existing in UsersById.Values)
             {
                 if (existing.UserName == userName)
@@ -266,18 +413,25 @@ namespace GameSparks.Server
 
         private static GSData Leaderboard(User user, GSData request)
         {
+            string board = request.GetString("LeaderboardShortCode") ?? string.Empty;
             var ranked = new List<User>();
             bool friendsOnly = FlagOf(request.GetGSData("FriendsOnly"));
             foreach (var other in UsersById.Values)
             {
-                if (other.Points > 0 && (!friendsOnly || other == user || user.Friends.Contains(other.Id)))
+                if (other.PointsOn(board) > 0 && (!friendsOnly || other == user || user.Friends.Contains(other.Id)))
                 {
                     ranked.Add(other);
                 }
             }
-            ranked.Sort((a, b) => b.Points.CompareTo(a.Points));
+            ranked.Sort((a, b) => b.PointsOn(board).CompareTo(a.PointsOn(board)));
             int offset = (int)(request.GetLong("EntryOffset") ?? 0);
             int count = (int)(request.GetLong("EntryCount") ?? ranked.Count);
+            if (FlagOf(request.GetGSData("AroundMe")))
+            {
+                // The rows around the player's own; none while the player has no entry on the board.
+                int own = ranked.IndexOf(user);
+                offset = own < 0 ? ranked.Count : Math.Max(0, Math.Min(own - count / 2, ranked.Count - count));
+            }
             var rows = new List<object>();
             for (int i = offset; i < ranked.Count && rows.Count < count; i++)
             {
@@ -285,7 +439,7 @@ namespace GameSparks.Server
                 row["userName"] = ranked[i].DisplayName;
                 row["userId"] = ranked[i].Id;
                 row["rank"] = (long)(i + 1);
-                row["Points"] = ranked[i].Points;
+                row["Points"] = ranked[i].PointsOn(board);
                 row["Deck"] = ranked[i].Deck;
                 rows.Add(row);
             }
@@ -343,14 +497,19 @@ namespace GameSparks.Server
             return Reply(null);
         }
 
-        private static GSData Feed(User user)
+        /// <summary>Newest first: the friends' records made up to Before, at most Count of them, and all the
+        /// player's own card requests.</summary>
+        private static GSData Feed(User user, GSData request)
         {
+            long before = request.GetLong("Before") ?? long.MaxValue;
+            long count = request.GetLong("Count") ?? long.MaxValue;
             var feed = new List<object>();
             var requests = new List<object>();
-            foreach (var record in FeedRecords)
+            for (int i = FeedRecords.Count - 1; i >= 0; i--)
             {
+                var record = FeedRecords[i];
                 string owner = (string)record["UserId"];
-                if (user.Friends.Contains(owner))
+                if (user.Friends.Contains(owner) && (long)record["TimeCreated"] <= before && feed.Count < count)
                 {
                     feed.Add(GSJson.From(GSJson.To(record)));
                 }
@@ -363,6 +522,18 @@ namespace GameSparks.Server
             script["Feed"] = feed;
             script["Requests"] = requests;
             return Reply(script);
+        }
+
+        /// <summary>Keeps the event's attributes as a feed record of the type, for the player's friends.</summary>
+        private static GSData Post(User user, string type, GSData request, params string[] attributes)
+        {
+            var entryData = new Dictionary<string, object>();
+            foreach (string attribute in attributes)
+            {
+                entryData[attribute] = request.GetObject(attribute);
+            }
+            NewRecord(user, type, entryData);
+            return Reply(null);
         }
 
         private static Dictionary<string, object> NewRecord(User user, string type, Dictionary<string, object> entryData)

@@ -1,7 +1,9 @@
 /*
  * Feeds the friends feed into a recycling list: one row per cached feed entry, newest first as
  * the server sends them. Each row's label tells what happened: a card upgraded, unlocked or
- * requested, a league reached, a boss battle won. NotifyFeedChanged refills the list.
+ * requested, a league reached, a boss battle won. A request row's button offers donating while
+ * TCGFeedController.CanDonate allows it: a donation gives one copy of the player's card to the
+ * request. NotifyFeedChanged refills the list.
  */
 using IXBERO.Localization;
 using TCG.Controller;
@@ -9,6 +11,7 @@ using TCG.GameSparks;
 using TCG.Properties;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using FeedEntry = global::GameSparks.FeedController.Entry;
 
 namespace TCG.UI.Social
@@ -19,12 +22,29 @@ namespace TCG.UI.Social
 
         public void NotifyFeedChanged()
         {
-            var entries = RootController.Instance.GameSparksControllerForever.FeedController.FriendsFeedCache;
+            var feed = RootController.Instance.GameSparksControllerForever.FeedController;
+            var entries = feed.FriendsFeedCache;
             list.Fill(entries.Count, (index, item) =>
             {
                 var label = item.GetComponent<TextMeshProUGUI>();
                 TextLocalizer.SetOriginalText(label, Describe(entries[index]));
+                var request = entries[index] as TCGFeedController.CardRequestEntry;
+                var donateButton = item.GetComponentInChildren<Button>(true);
+                if (donateButton != null)
+                {
+                    donateButton.gameObject.SetActive(request != null && feed.CanDonate(request));
+                    donateButton.onClick.RemoveAllListeners();
+                    donateButton.onClick.AddListener(() => Donate(feed, request));
+                }
             });
+        }
+
+        private void Donate(TCGFeedController feed, TCGFeedController.CardRequestEntry request)
+        {
+            RootController.Instance.Player.GetCardByName(request.CardName).AddProgress(-1);
+            request.OnCardDonated(feed.Authenticator.UserId);
+            feed.NotifyCardDonated(request.EntryId, request.CardName);
+            NotifyFeedChanged();
         }
 
         public static Localization.RawString Describe(FeedEntry entry)

@@ -1,3 +1,4 @@
+using System;
 using Billing;
 using Facebook.Unity;
 using GameSparks;
@@ -26,6 +27,7 @@ namespace TCG.Tests.Services
         public override void Dispose()
         {
             GameSparksServer.Reset();
+            Environment.SetEnvironmentVariable("TCG_SERVER_DIR", null);
             WWW.Handler = null;
             base.Dispose();
         }
