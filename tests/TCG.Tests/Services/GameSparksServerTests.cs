@@ -48,11 +48,6 @@ namespace TCG.Tests.Services
             return SceneKit.Get<RectTransform>(list, "contentParent");
         }
 
-        private static int CloudPushes()
-        {
-            return GameSparksServer.ReceivedEvents.Count(e => e.Key == "CloudSavePushData");
-        }
-
         [Fact]
         public void ASecondStartFindsTheServerStateAndTheSession()
         {

@@ -99,11 +99,6 @@ namespace TCG.Tests.Services
             Assert.True(EngineLoop.RunUntil(() => CloudPushes() == 3, 10f));
         }
 
-        private static int CloudPushes()
-        {
-            return GameSparksServer.ReceivedEvents.Count(e => e.Key == "CloudSavePushData");
-        }
-
         [Fact]
         public void Friends_Leaderboard_Feed()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Billing;
 using Facebook.Unity;
 using GameSparks;
@@ -47,6 +48,11 @@ namespace TCG.Tests.Services
         protected static WebClient AddWebClient()
         {
             return new GameObject("WebClient").AddComponent<WebClient>();
+        }
+
+        protected static int CloudPushes()
+        {
+            return GameSparksServer.ReceivedEvents.Count(e => e.Key == "CloudSavePushData");
         }
 
         protected static Result Register(string name, string password)

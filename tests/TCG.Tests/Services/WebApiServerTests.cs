@@ -13,12 +13,6 @@ namespace TCG.Tests.Services
 {
     public class WebApiServerTests : ServicesTestBase
     {
-        public override void Dispose()
-        {
-            Environment.SetEnvironmentVariable("TCG_SERVER_DIR", null);
-            base.Dispose();
-        }
-
         [Fact]
         public void APaidStorePurchaseIsValidatedFromTheStoresRecordAndItsDiamondsArriveOnce()
         {
