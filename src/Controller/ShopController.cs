@@ -328,33 +328,40 @@ namespace TCG.Controller
             }
         }
 
-        private bool TryPurchaseCards(CardShopItem item)
+        /// <summary>
+        /// What the copies chosen on a card offer cost now.
+        /// </summary>
+        public long CoinCost(CardShopItem item)
         {
-            var player = RootController.Instance.Player;
-            var card = player.GetCardByName(item.CardName);
-            long amount;
+            // The price comes from the current offer, so a stale item can't buy at an old price.
+            return CreateCardItem(item.CardName).CoinCost(CardAmount(item));
+        }
+
+        private static long CardAmount(CardShopItem item)
+        {
+            var card = RootController.Instance.Player.GetCardByName(item.CardName);
             switch (item.AmountType)
             {
                 case CardShopItem.PurchaseAmountType.Five:
-                    amount = 5;
-                    break;
+                    return 5;
                 case CardShopItem.PurchaseAmountType.Upgrade:
-                    amount = card == null ? 0 : card.RequiredProgressForNextLevel - card.Progress;
-                    break;
+                    return card == null ? 0 : card.RequiredProgressForNextLevel - card.Progress;
                 default:
-                    amount = 1;
-                    break;
+                    return 1;
             }
+        }
 
+        private bool TryPurchaseCards(CardShopItem item)
+        {
+            var player = RootController.Instance.Player;
+            long amount = CardAmount(item);
             long timesBought;
             if (amount <= 0 || !_timesBought.TryGetValue(item.CardName, out timesBought))
             {
                 return false;
             }
 
-            // The price comes from the current offer, so a stale item can't buy at an old price.
-            var current = CreateCardItem(item.CardName);
-            if (!player.SpendCoins(current.CoinCost(amount)))
+            if (!player.SpendCoins(CoinCost(item)))
             {
                 return false;
             }

@@ -38,9 +38,11 @@ namespace TCG.SceneLoading {
 			if (NavigationController.IsAvailable) {
 				NavigationController.Instance.ViewShownEvent -= this.OnViewShown;
 			}
+			RootController.Instance.Player.LevelChangedEvent -= this.OnPlayerLevelChanged;
 		}
 		
 		protected void Start() {
+			RootController.Instance.Player.LevelChangedEvent += this.OnPlayerLevelChanged;
 			this.CheckPurchaseDatabase();
 
 			RootController.Instance.Player.EnsureDeckSizes ();
@@ -108,6 +110,11 @@ namespace TCG.SceneLoading {
 					RootController.Instance.ShopController.PostProcessPurchase(shopItem, entry.OrderId);
 				}
 			});
+		}
+
+		void OnPlayerLevelChanged (int oldLevel, int newLevel)
+		{
+			AlertController.Instance.Show<LevelupAlert>(alert => alert.Init(oldLevel, newLevel));
 		}
 
 		void OnViewShown (ViewController view)

@@ -167,9 +167,7 @@ namespace TCG.UI
             // Clicks are dropped while any alert is up or while the card pack view is not hidden,
             // so a second click can't stack alerts or open a pack over the opening screen.
             bool alreadyShowingAlert = AlertController.Instance.IsAlertShowing();
-            // A pack view that was never shown (None) is as closed as a hidden one.
-            bool isInPackOpeningScreen = !NavigationController.Instance.HasStatus<CardPackView>(ViewStatus.Hidden)
-                && !NavigationController.Instance.HasStatus<CardPackView>(ViewStatus.None);
+            bool isInPackOpeningScreen = !NavigationController.Instance.HasStatus<CardPackView>(ViewStatus.Hidden);
             if(alreadyShowingAlert || isInPackOpeningScreen){
                 return;
             }

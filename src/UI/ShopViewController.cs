@@ -188,7 +188,24 @@ namespace TCG.UI
 
         private void OnItemClicked(ShopItem item)
         {
-            RootController.Instance.ShopController.TryPurchaseShopItem(item);
+            var shopController = RootController.Instance.ShopController;
+            if (shopController.TryPurchaseShopItem(item))
+            {
+                return;
+            }
+            // Refused: packs and coins want diamonds, so the shop moves to the diamonds; a card
+            // offer the coins don't cover asks for more coins, as an upgrade does.
+            var cardItem = item as CardShopItem;
+            if (cardItem == null)
+            {
+                scrollToPosition.ScrollTo(diamondList.transform as RectTransform);
+                return;
+            }
+            long cost = shopController.CoinCost(cardItem);
+            if (cost > RootController.Instance.Player.Coins)
+            {
+                IXBERO.AlertSystem.AlertController.Instance.Show<BuyMoreCoinsAlert>(alert => alert.SetData((int)cost), null);
+            }
         }
         
         private void FillCardsList()

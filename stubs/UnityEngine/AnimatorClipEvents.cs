@@ -1,7 +1,8 @@
 // Plain stand-in for the animation events on the clips of an Animator's controller (Unity's AnimationEvent), which
 // the Animator stand-in has no clips for: a scene adds one per clip event. When the trigger that starts the clip
 // is set on the Animator of this object, the trigger is taken and, the clip's length later, the named function is
-// called with its int argument on every script of the object, as Unity calls an animation event.
+// called on every script of the object with its int argument, or with none when it takes none, as Unity calls an
+// animation event.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -44,7 +45,8 @@ namespace UnityEngine
             {
                 if (component is MonoBehaviour)
                 {
-                    Messages.Send(component, clipEvent.Function, clipEvent.Argument);
+                    bool takesArgument = Messages.Find(component.GetType(), clipEvent.Function, 1) != null;
+                    Messages.Send(component, clipEvent.Function, takesArgument ? new object[] { clipEvent.Argument } : new object[0]);
                 }
             }
         }

@@ -1,5 +1,6 @@
 /*
- * Where a view stands: None before it was ever shown, then Showing, Shown, Hiding and Hidden.
+ * Where a view stands: Hidden (None, before it was ever shown, is the same status), then Showing,
+ * Shown, Hiding and Hidden again.
  */
 namespace IXBERO.UI
 {
@@ -9,6 +10,6 @@ namespace IXBERO.UI
         Showing,
         Shown,
         Hiding,
-        Hidden
+        Hidden = None
     }
 }

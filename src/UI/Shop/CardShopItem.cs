@@ -20,9 +20,10 @@ namespace TCG.UI.Shop
 		public PurchaseAmountType AmountType { get; set; }
 
 		/// <summary>
-		/// Adds one price for each purchase index from 0 to _timesBought + purchaseAmount - 1, each
-		/// price being base + base × index × factor, with the fraction truncated. With base 100,
-		/// factor 0.5, none bought and amount 2, the cost is 100 + 150 = 250.
+		/// Adds one price for each purchase index from _timesBought to _timesBought + purchaseAmount - 1,
+		/// each price being base + base × index × factor, with the fraction truncated. With base 100,
+		/// factor 0.5 and amount 2, the cost is 100 + 150 = 250 with none bought, 200 + 250 = 450
+		/// with two bought.
 		/// </summary>
 		public long CoinCost(long purchaseAmount)
 		{

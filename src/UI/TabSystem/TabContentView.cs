@@ -8,11 +8,13 @@ namespace TCG.UI.TabSystem
 {
     public class TabContentView : MonoBehaviour
     {
-        public bool IsShown { get; private set; }
+        public bool IsShown
+        {
+            get { return gameObject.activeSelf; }
+        }
 
         public virtual void ShowContent(bool show)
         {
-            IsShown = show;
             gameObject.SetActive(show);
         }
     }
