@@ -30,6 +30,9 @@ namespace TCG.Tests.Screens
             _collection = ScreenKit.CollectionView<CardCollectionViewController>(views, prefabs, out _preview);
             _deckSelection = ScreenKit.Build<DeckSelectionController>(_collection.gameObject, "Decks");
             _collection.Set("deckSelectionController", _deckSelection);
+            // The preview's use clip calls it back as it ends.
+            _collection.Set("previewAnimator", _preview.gameObject.AddComponent<Animator>());
+            _preview.gameObject.AddComponent<AnimatorClipEvents>().Add("Use", "OnUseAnimationFinish", 0, 0.5f);
             var navigation = ScreenKit.Navigation(views, _collection);
             main.SetActive(true);
             EngineLoop.Step();
@@ -54,7 +57,8 @@ namespace TCG.Tests.Screens
             Assert.True(_collection.IsUsingCard);
             var deckSlot = presenters.Single(p => p.Card == deckCard);
             deckSlot.OnCardClicked();
-            _preview.OnUseAnimationFinish();
+            Assert.True(_collection.IsUsingCard);
+            EngineLoop.Run(1f);
             Assert.False(_collection.IsUsingCard);
             return deckSlot;
         }

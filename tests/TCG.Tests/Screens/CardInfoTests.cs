@@ -1,4 +1,3 @@
-using TCG.Battle;
 using TCG.Model;
 using TCG.Tests.UIFoundation;
 using TCG.UI;
@@ -29,15 +28,10 @@ namespace TCG.Tests.Screens
             ScreenKit.Audio(main);
             var prefabs = SceneKit.Child(main, "Prefabs");
             prefabs.SetActive(false);
-            var atLevel = ScreenKit.Build<CardAtLevelPresenter>(prefabs, "CardAtLevel");
-            atLevel.Set("icons", ScreenKit.Build<TraitIconController>(atLevel.gameObject, "Traits"));
 
             var views = SceneKit.Child(main, "Views");
-            _info = ScreenKit.Build<CardInfoViewController>(views, "CardInfo").Set("cardAtLevelPrefab", atLevel);
-            var upgradeCard = ScreenKit.Build<UpgradeCardPresenter>(views, "UpgradeCard")
-                .Set("traitIcons", ScreenKit.Build<TraitIconController>(views, "UpgradeTraits"));
-            _upgradeView = ScreenKit.Build<CardUpgradeView>(views, "CardUpgrade").Set("upgradeCard", upgradeCard);
-            _compare = ScreenKit.Build<CardCompareViewController>(views, "CardCompare").Set("cardAtLevelPrefab", atLevel);
+            _info = ScreenKit.CardInfo(views, prefabs, out _upgradeView);
+            _compare = ScreenKit.Build<CardCompareViewController>(views, "CardCompare").Set("cardAtLevelPrefab", SceneKit.Get<CardAtLevelPresenter>(_info, "cardAtLevelPrefab"));
             _navigation = ScreenKit.Navigation(views, _info, _upgradeView, _compare);
             _upgradeButton = ScreenKit.Bind(_info, "upgradeButton", _info.OnUpgradeClicked);
             _redUpgradeButton = ScreenKit.Bind(_info, "redUpgradeButton", _info.OnUpgradeClicked);

@@ -214,6 +214,37 @@ namespace TCG.Tests.Screens
         }
 
         /// <summary>
+        /// The card info view, with its card-at-level prefab, and the upgrade view it opens.
+        /// </summary>
+        public static CardInfoViewController CardInfo(GameObject views, GameObject prefabs, out CardUpgradeView upgradeView)
+        {
+            var atLevel = Build<CardAtLevelPresenter>(prefabs, "CardAtLevel");
+            atLevel.Set("icons", Build<TCG.Battle.TraitIconController>(atLevel.gameObject, "Traits"));
+            var upgradeCard = Build<UpgradeCardPresenter>(views, "UpgradeCard")
+                .Set("traitIcons", Build<TCG.Battle.TraitIconController>(views, "UpgradeTraits"));
+            upgradeView = Build<CardUpgradeView>(views, "CardUpgrade").Set("upgradeCard", upgradeCard);
+            return Build<CardInfoViewController>(views, "CardInfo").Set("cardAtLevelPrefab", atLevel);
+        }
+
+        /// <summary>
+        /// The main scene with the shop shown, and the given alerts under the (inactive) alerts root.
+        /// </summary>
+        public static ShopViewController Shop(GameObject alerts, params Alert[] registered)
+        {
+            var main = SceneKit.Inactive("Main");
+            Audio(main);
+            var views = SceneKit.Child(main, "Views");
+            var shopView = Build<ShopViewController>(views, "Shop");
+            var navigation = Navigation(views, shopView);
+            Alerts(alerts, registered);
+            main.SetActive(true);
+            EngineLoop.Step();
+            navigation.Show(ViewController.ViewType.Shop);
+            EngineLoop.Run(1f);
+            return shopView;
+        }
+
+        /// <summary>
         /// The campaign view with its four card pack slots.
         /// </summary>
         public static CampaignViewController Campaign(GameObject views, out CardPackSlotPresenter[] slots)

@@ -16,18 +16,9 @@ namespace TCG.Tests.Screens
             var player = root.Player;
             player.AddCoins(10000);
 
-            var main = SceneKit.Inactive("Main");
-            ScreenKit.Audio(main);
-            var views = SceneKit.Child(main, "Views");
-            var shopView = ScreenKit.Build<ShopViewController>(views, "Shop");
-            var navigation = ScreenKit.Navigation(views, shopView);
             var alerts = SceneKit.Inactive("Alerts");
             var purchase = ScreenKit.Alert<PurchaseCardAlert>(alerts);
-            ScreenKit.Alerts(alerts, purchase);
-            main.SetActive(true);
-            EngineLoop.Step();
-            navigation.Show(ViewController.ViewType.Shop);
-            EngineLoop.Run(1f);
+            var shopView = ScreenKit.Shop(alerts, purchase);
 
             var offer = SceneKit.Get<CardShopItemPresenterList>(shopView, "cardList").Presenters[0];
             var card = player.GetCardByName(offer.Item.CardName);
