@@ -1,8 +1,12 @@
 /*
  * Runs a tournament battle: a regular timed battle against another player's deck, set up from the
- * tournament scene data. The result names the online opponent; the player's result is applied and
- * saved.
+ * tournament scene data. The result holds both online players, the league before the battle and
+ * the trophies before and after it: a win adds the opponent's TrophiesDeltaWin, a loss takes away
+ * its TrophiesDeltaLose. The trophies are applied to the current tournament, which sends them to
+ * the server, and the player's result is applied and saved.
  */
+using System.Collections.Generic;
+using TCG.Model;
 using TCG.SceneLoading;
 
 namespace TCG.Controller
@@ -19,11 +23,25 @@ namespace TCG.Controller
 
 		protected override void FillBattleResult()
 		{
-			_result.OnlineOpponent = _sceneData.OnlineOpponent;
+			var tournament = RootController.Instance.GameSparksControllerGame.TournamentController.CurrentTournament;
+			var opponent = _sceneData.OnlineOpponent;
+			var player = RootController.Instance.Player;
+			_result.OnlineOpponent = opponent;
+			_result.OnlinePlayer = new OnlinePlayer
+			{
+				Name = RootController.Instance.GameSparksControllerForever.Authenticator.DisplayName,
+				Trophies = tournament.Trophies,
+				Level = player.Level,
+				Deck = new List<PlayerCard>(player.ActiveBattleDeck)
+			};
+			_result.PreviousLeague = tournament.CurrentLeagueIndex;
+			_result.TrophiesBefore = tournament.Trophies;
+			_result.TrophiesAfter = tournament.Trophies + (_result.PlayerWon ? opponent.TrophiesDeltaWin : -opponent.TrophiesDeltaLose);
 		}
 
 		protected override void ApplyBattleResults()
 		{
+			RootController.Instance.GameSparksControllerGame.TournamentController.ApplyBattleResult(_result);
 			RootController.Instance.Player.OnBattleEnded(_result);
 			RootController.Instance.SaveAll();
 		}

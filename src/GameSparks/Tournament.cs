@@ -70,6 +70,15 @@ namespace TCG.GameSparks
             }
         }
 
+        /// <summary>
+        /// The player's trophies after a tournament battle; the first result enters the player.
+        /// </summary>
+        public void SetTrophies(int trophies)
+        {
+            Trophies = trophies;
+            Entered = true;
+        }
+
         public int LeagueIconIndex(League league)
         {
             return league.Index;

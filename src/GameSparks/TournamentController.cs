@@ -1,6 +1,7 @@
 /*
- * Follows the current tournament: fetches it from the server whenever the player logs in or
- * GameSparks authenticates, and keeps the last one seen. Reaching a higher league owes its
+ * Follows the current tournament: fetches it from the server whenever the player logs in,
+ * registers or GameSparks authenticates, and keeps the last one seen. A tournament battle's result
+ * sets the player's trophies and is sent to the server. Reaching a higher league owes its
  * rewards; rewards the server sends for a finished tournament ("TournamentRewards", shaped like a
  * league) are owed as well. Both are kept by the rewards controller until collected.
  */
@@ -9,6 +10,7 @@ using System.Collections.Generic;
 using GameSparks;
 using GameSparks.Api.Requests;
 using GameSparks.Core;
+using TCG.Battle;
 using TCG.Controller;
 using TCG.Properties;
 using TCG.Utilities;
@@ -68,6 +70,7 @@ namespace TCG.GameSparks
         public void Initialize()
         {
             _authenticator.LoggedInEvent += FetchTournament;
+            _authenticator.RegisteredEvent += FetchTournament;
             GS.GameSparksAuthenticated += OnAuthenticated;
         }
 
@@ -75,6 +78,7 @@ namespace TCG.GameSparks
         {
             _destroyed = true;
             _authenticator.LoggedInEvent -= FetchTournament;
+            _authenticator.RegisteredEvent -= FetchTournament;
             GS.GameSparksAuthenticated -= OnAuthenticated;
         }
 
@@ -109,6 +113,29 @@ namespace TCG.GameSparks
                     if (tournamentData != null)
                     {
                         SetTournament(new Tournament(tournamentData));
+                    }
+                });
+        }
+
+        /// <summary>
+        /// Applies a tournament battle's trophies to the current tournament, owes the rewards of a
+        /// higher league reached, and sends the trophies to the server.
+        /// </summary>
+        public void ApplyBattleResult(BattleResult result)
+        {
+            CurrentTournament.SetTrophies((int)result.TrophiesAfter);
+            RewardsController.AwardLeaguesUpTo(CurrentTournament, CurrentTournament.CurrentLeagueIndex);
+
+            new LogEventRequest_TournamentBattleEnded()
+                .SetMaxResponseTimeInSeconds(RequestTimeoutSeconds)
+                .Set_TournamentId(CurrentTournament.Id)
+                .Set_Trophies(result.TrophiesAfter)
+                .SetDurable(true)
+                .Send(response =>
+                {
+                    if (!_destroyed)
+                    {
+                        LogErrors(response);
                     }
                 });
         }

@@ -60,6 +60,15 @@ namespace TCG.UI
             Tournaments.TournamentChangedEvent -= UpdateContent;
         }
 
+        /// <summary>
+        /// A scene unload destroys the view without hiding it.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            Tournaments.TournamentChangedEvent -= UpdateContent;
+        }
+
         public void OnBattleClicked()
         {
             if (_searchingOpponent)

@@ -220,6 +220,13 @@ namespace GameSparks.Api.Requests
         public LogEventRequest_GetTournament() : base("GetTournament") { }
     }
 
+    public class LogEventRequest_TournamentBattleEnded : LogEventRequestBase<LogEventRequest_TournamentBattleEnded>
+    {
+        public LogEventRequest_TournamentBattleEnded() : base("TournamentBattleEnded") { }
+        public LogEventRequest_TournamentBattleEnded Set_TournamentId(string value) { return Set("TournamentId", value); }
+        public LogEventRequest_TournamentBattleEnded Set_Trophies(long value) { return Set("Trophies", value); }
+    }
+
     public class LogEventRequest_TrackEvent : LogEventRequestBase<LogEventRequest_TrackEvent>
     {
         public LogEventRequest_TrackEvent() : base("TrackEvent") { }

@@ -318,6 +318,7 @@ namespace TCG.Tests.Battle
             SceneKit.Set(endOfBattle, "cardPackImages", ScriptableObject.CreateInstance<CardPackImages>());
             SceneKit.Set(endOfBattle, "noFreeSlotIndicator", Child(victory.transform, "NoFreeSlot"));
             SceneKit.Set(endOfBattle, "goodyCoinsText", Text(victory.transform, "Goody"));
+            SceneKit.Set(endOfBattle, "trophiesText", Text(endOfBattle.transform, "Trophies"));
             var defeat = Child(endOfBattle.transform, "Defeat");
             defeat.SetActive(false);
             var defeatScreen = defeat.AddComponent<DefeatScreenPresenter>();

@@ -28,6 +28,26 @@ namespace TCG.Tests.Screens
             return RootController.Instance;
         }
 
+        /// <summary>
+        /// A session of a player whose save has every tutorial finished but the given ones, with
+        /// the boot scene's tracking and web client.
+        /// </summary>
+        public static RootController StartSessionAfterTutorials(params string[] unfinished)
+        {
+            var finished = new List<object>(TCG.Tutorial.TutorialController.Tutorials);
+            finished.RemoveAll(key => Array.IndexOf(unfinished, key) >= 0);
+            var save = new Dictionary<string, object>();
+            save["TutorialController"] = new Dictionary<string, object> { { "FinishedTutorials", finished } };
+            RootController.Create(Resources.Load<TextAsset>("BalanceProperties").text, save);
+            // The boot scene's always-on objects, kept across scene loads.
+            var initializers = new GameObject("Initializers");
+            initializers.AddComponent<DontDestroyOnLoad>();
+            initializers.AddComponent<TCG.Track.Tracking>();
+            StudioWebApi.WebApiServer.Reset();
+            initializers.AddComponent<TCG.Webservice.WebClient>();
+            return RootController.Instance;
+        }
+
         public static T Add<T>(GameObject parent, string name) where T : Component
         {
             return SceneKit.Child(parent, name).AddComponent<T>();

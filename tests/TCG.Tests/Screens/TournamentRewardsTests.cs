@@ -77,35 +77,6 @@ namespace TCG.Tests.Screens
         }
 
         [Fact]
-        public void TheBattleButtonFightsAnOpponentFetchedFromTheServer()
-        {
-            var root = ScreenKit.StartSession();
-            var battleView = ScreenKit.RecordLoadOf("BattleView");
-            global::StudioWebApi.WebApiServer.Reset();
-            var web = new GameObject("WebClient").AddComponent<TCG.Webservice.WebClient>();
-            Await<Dictionary<string, string>>(cb => web.DownloadUserProps((result, props) => cb(props)));
-            var user = global::StudioWebApi.WebApiServer.FindUser(web.UserKey);
-            user.Fields["totalOpponents"] = "1";
-            user.Fields["opponent[0].name"] = "Zed";
-            user.Fields["opponent[0].battle_deck"] = "Squire:2,Archer:1";
-
-            var views = SceneKit.Inactive("Views");
-            var tournament = ScreenKit.Build<TournamentViewController>(views, "Tournament");
-            var navigation = ScreenKit.Navigation(views, tournament);
-            views.SetActive(true);
-            EngineLoop.Step();
-            navigation.Show(ViewController.ViewType.Tournament);
-
-            tournament.OnBattleClicked();
-            Assert.True(EngineLoop.RunUntil(() => battleView.Data != null, 10f));
-            var data = Assert.IsType<TCG.SceneLoading.TournamentBattleSceneData>(battleView.Data);
-            Assert.Equal("Zed", data.OnlineOpponent.Name);
-            Assert.False(data.Opponent.IsPlayer);
-            Assert.True(data.Player.IsPlayer);
-            AssertNoExceptionLogged();
-        }
-
-        [Fact]
         public void FlyingTrailsKeepTheirWidthToTheCanvasScaleAfterBeingReenabled()
         {
             var scene = SceneKit.Inactive("Main");

@@ -137,7 +137,7 @@ namespace TCG.Tests.Tutorial
                 }
                 else
                 {
-                    SceneKit.Set(entryPoint, "_regularBattleController", scene.Controller);
+                    SceneKit.Set(entryPoint, scene.Controller is BattleControllerTournament ? "_tournamentBattleController" : "_regularBattleController", scene.Controller);
                 }
                 entry.SetActive(true);
 
