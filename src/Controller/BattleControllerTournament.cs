@@ -1,9 +1,9 @@
 /*
  * Runs a tournament battle: a regular timed battle against another player's deck, set up from the
  * tournament scene data. The result holds both online players, the league before the battle and
- * the trophies before and after it: a win adds the opponent's TrophiesDeltaWin, a loss takes away
- * its TrophiesDeltaLose. The trophies are applied to the current tournament, which sends them to
- * the server, and the player's result is applied and saved.
+ * the trophies before and after it, moved by the opponent's signed TrophiesDeltaWin on a win and
+ * TrophiesDeltaLose otherwise. The trophies are applied to the current tournament, which sends
+ * them to the server, and the player's result is applied and saved.
  */
 using System.Collections.Generic;
 using TCG.Model;
@@ -36,7 +36,7 @@ namespace TCG.Controller
 			};
 			_result.PreviousLeague = tournament.CurrentLeagueIndex;
 			_result.TrophiesBefore = tournament.Trophies;
-			_result.TrophiesAfter = tournament.Trophies + (_result.PlayerWon ? opponent.TrophiesDeltaWin : -opponent.TrophiesDeltaLose);
+			_result.TrophiesAfter = tournament.Trophies + (_result.PlayerWon ? opponent.TrophiesDeltaWin : opponent.TrophiesDeltaLose);
 		}
 
 		protected override void ApplyBattleResults()

@@ -75,7 +75,7 @@ namespace TCG.Tests.Screens
             web.Fields["totalOpponents"] = "1";
             web.Fields["opponent[0].name"] = "Zed";
             web.Fields["opponent[0].trophiesDeltaWin"] = "60";
-            web.Fields["opponent[0].trophiesDeltaLost"] = "20";
+            web.Fields["opponent[0].trophiesDeltaLost"] = "-20";
             web.Fields["opponent[0].xp_level"] = "1";
             web.Fields["opponent[0].battle_deck"] = "Squire:1";
 
