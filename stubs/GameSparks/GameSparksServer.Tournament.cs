@@ -20,9 +20,9 @@ namespace GameSparks.Server
         private const long TournamentMilliseconds = 7L * 24 * 60 * 60 * 1000;
         private const string TournamentLeagues = @"[
             { ""MinTrophies"": 0, ""Rewards"": {}, ""TournamentRewards"": { ""Coins"": 100 } },
-            { ""MinTrophies"": 50, ""Rewards"": { ""Diamonds"": 10 }, ""TournamentRewards"": { ""Coins"": 300, ""Diamonds"": 10 } },
-            { ""MinTrophies"": 150, ""Rewards"": { ""Diamonds"": 20, ""Pack"": ""Bronze"" }, ""TournamentRewards"": { ""Coins"": 600, ""Diamonds"": 20, ""Pack"": ""Bronze"" } },
-            { ""MinTrophies"": 400, ""Rewards"": { ""Diamonds"": 50, ""Pack"": ""Silver"" }, ""TournamentRewards"": { ""Coins"": 1000, ""Diamonds"": 50, ""Pack"": ""Silver"" } }
+            { ""MinTrophies"": 30, ""Rewards"": { ""Diamonds"": 10 }, ""TournamentRewards"": { ""Coins"": 300, ""Diamonds"": 10 } },
+            { ""MinTrophies"": 100, ""Rewards"": { ""Diamonds"": 20, ""Pack"": ""Bronze"" }, ""TournamentRewards"": { ""Coins"": 600, ""Diamonds"": 20, ""Pack"": ""Bronze"" } },
+            { ""MinTrophies"": 300, ""Rewards"": { ""Diamonds"": 50, ""Pack"": ""Silver"" }, ""TournamentRewards"": { ""Coins"": 1000, ""Diamonds"": 50, ""Pack"": ""Silver"" } }
         ]";
 
         private static Dictionary<string, object> _tournamentState;

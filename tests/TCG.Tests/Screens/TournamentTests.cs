@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using GameSparks;
 using GameSparks.Server;
-using StudioWebApi;
 using TCG.Controller;
 using TCG.EndOfBattle;
 using TCG.Model;
@@ -22,15 +22,21 @@ namespace TCG.Tests.Screens
 {
     public class TournamentTests : ScreenTest
     {
+        public override void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TCG_SERVER_DIR", null);
+            base.Dispose();
+        }
+
         /// <summary>
-        /// A player who has finished the tutorials, known to the web API and signed up as "ann".
+        /// A player who has finished the tutorials, known to the web API and signed up.
         /// </summary>
-        private static RootController SignedUpPlayer()
+        private static RootController SignedUpPlayer(string name)
         {
             var root = ScreenKit.StartSessionAfterTutorials();
             Await<Dictionary<string, string>>(cb => WebClient.Instance.DownloadUserProps((result, props) => cb(props)));
             var auth = root.GameSparksControllerForever.Authenticator;
-            Assert.True(Await<Result>(cb => auth.Register("ann", "ann", "pw", cb)).Success);
+            Assert.True(Await<Result>(cb => auth.Register(name, name, "pw", cb)).Success);
             return root;
         }
 
@@ -65,19 +71,22 @@ namespace TCG.Tests.Screens
         [Fact]
         public void TheBattleButtonFightsAServedOpponentAndTheWinsTrophiesAreShownAndKept()
         {
-            var root = SignedUpPlayer();
+            // Zed plays on another phone that shares the servers, and uploads the stats.
+            Environment.SetEnvironmentVariable("TCG_SERVER_DIR", Path.Combine(DataDir, "server"));
+            SignedUpPlayer("Zed");
+            PlayerDataServerCallHandler.SendGameStats();
+            EngineLoop.Run(1f);
+            RootController.Delete();
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("TCG_DATA_DIR", Path.Combine(DataDir, "ann"));
+            IXBERO.Storage.Storage.NewSession();
+
+            var root = SignedUpPlayer("Ann");
             UnityEngine.Random.InitState(3);
             PlayerCard.LevelupCards(root.Player.FoundCardCollection, 4);
             var tournaments = root.GameSparksControllerGame.TournamentController;
             // Registering brings the server's tournament.
             Assert.True(EngineLoop.RunUntil(() => tournaments.CurrentTournament != null, 5f));
-            var web = WebApiServer.FindUser(WebClient.Instance.UserKey);
-            web.Fields["totalOpponents"] = "1";
-            web.Fields["opponent[0].name"] = "Zed";
-            web.Fields["opponent[0].trophiesDeltaWin"] = "60";
-            web.Fields["opponent[0].trophiesDeltaLost"] = "-20";
-            web.Fields["opponent[0].xp_level"] = "1";
-            web.Fields["opponent[0].battle_deck"] = "Squire:1";
 
             var view = ShowTournamentView();
             var battleButton = ScreenKit.Bind(view, "battleButton", view.OnBattleClicked);
@@ -99,8 +108,8 @@ namespace TCG.Tests.Screens
 
             // The win adds the opponent's delta, shown on the end screen; the first league above
             // the start owes its rewards.
-            Assert.Equal(60, tournaments.CurrentTournament.Trophies);
-            Assert.Equal("60 (+60)", battle.EndOfBattle.transform.Find("Trophies").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(30, tournaments.CurrentTournament.Trophies);
+            Assert.Equal("30 (+30)", battle.EndOfBattle.transform.Find("Trophies").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal(1, tournaments.RewardsController.HighestAwardedLeague);
             Assert.True(tournaments.RewardsController.HasPendingRewards);
 
@@ -108,7 +117,7 @@ namespace TCG.Tests.Screens
             var fetched = tournaments.CurrentTournament;
             tournaments.FetchTournament();
             Assert.True(EngineLoop.RunUntil(() => tournaments.CurrentTournament != fetched, 5f));
-            Assert.Equal(60, tournaments.CurrentTournament.Trophies);
+            Assert.Equal(30, tournaments.CurrentTournament.Trophies);
 
             // Going on returns to the tournament view.
             ISceneData main = null;
@@ -123,7 +132,7 @@ namespace TCG.Tests.Screens
         [Fact]
         public void AfterTheTournamentsEndTheNextFetchBringsItsRewardsOnceAndANewTournament()
         {
-            var root = SignedUpPlayer();
+            var root = SignedUpPlayer("Ann");
             var tournaments = root.GameSparksControllerGame.TournamentController;
             Assert.True(EngineLoop.RunUntil(() => tournaments.CurrentTournament != null, 5f));
             var ended = tournaments.CurrentTournament;
