@@ -35,7 +35,10 @@ namespace TCG.CardPacks
 		public CardPackProperties Properties { get; private set; }
 		public bool SeenByPlayer { get; set; }
 
-		public bool IsUnlocking { get { return _unlockEnd.HasValue && !IsAvailable; } }
+		/// <summary>
+		/// From the start of its unlocking until it is opened, a ready pack included.
+		/// </summary>
+		public bool IsUnlocking { get { return _unlockEnd.HasValue; } }
 
 		public bool IsAvailable { get { return _unlockEnd.HasValue && DateTime.UtcNow >= _unlockEnd.Value; } }
 

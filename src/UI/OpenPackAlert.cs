@@ -1,7 +1,8 @@
 /*
  * Shown for a pack slot whose pack is still locked. It shows the pack and its remaining time,
  * starts unlocking it when no other slot is unlocking, and otherwise offers to open it at once for
- * the speed-up diamonds, which opens it like a ready pack. The time and cost refresh every second while it is shown.
+ * the speed-up diamonds, which opens it like a ready pack; a pack that became ready meanwhile opens at once.
+ * The time and cost refresh every second while it is shown.
  */
 using System;
 using System.Collections;
@@ -65,8 +66,16 @@ namespace TCG.UI
         public void OnOpenNowClicked()
         {
             var slot = Promise.OccupiedSlotIndex;
+            var controller = RootController.Instance.CardPackController;
             Hide();
-            RootController.Instance.CardPackController.OpenPackWithDiamonds(slot);
+            if (Promise.IsAvailable)
+            {
+                controller.OpenPack(slot);
+            }
+            else
+            {
+                controller.OpenPackWithDiamonds(slot);
+            }
         }
 
         public void OnCloseClicked()

@@ -27,14 +27,11 @@ namespace TCG.Tests.Screens
             var prefabs = SceneKit.Child(main, "Prefabs");
             prefabs.SetActive(false);
 
-            var views = SceneKit.Child(main, "Views");
-            CardPackSlotPresenter[] slots;
-            var campaign = ScreenKit.Campaign(views, out slots);
             Button continueButton;
-            var packView = ScreenKit.PackView(views, prefabs, out continueButton);
+            var navigation = ScreenKit.CampaignAndPackViews(main, prefabs, out continueButton);
+            var campaign = navigation.GetViewOfType<CampaignViewController>();
+            var packView = navigation.GetViewOfType<CardPackView>();
             var summary = SceneKit.Get<PackSummaryPresenter>(packView, "summary");
-            var navigation = ScreenKit.Navigation(views, campaign, packView);
-            ScreenKit.TabBar(main, navigation);
 
             var alerts = SceneKit.Inactive("Alerts");
             var openPack = ScreenKit.Alert<OpenPackAlert>(alerts);
@@ -49,7 +46,7 @@ namespace TCG.Tests.Screens
             var shown = new List<CardPackEffect>();
             packView.EffectShownEvent += shown.Add;
             long copies = player.FoundCardCollection.Sum(c => (long)c.Progress);
-            slots[0].OnSlotClicked();
+            campaign.CardPackController.GetSlotPresenter(0).OnSlotClicked();
             Assert.True(EngineLoop.RunUntil(() => openPack.isActiveAndEnabled, 5f));
             ScreenKit.Click(openNow);
             Assert.True(EngineLoop.RunUntil(() => navigation.CurrentView == packView, 5f));
@@ -98,12 +95,9 @@ namespace TCG.Tests.Screens
                 ScreenKit.Audio(main);
                 var prefabs = SceneKit.Child(main, "Prefabs");
                 prefabs.SetActive(false);
-                var views = SceneKit.Child(main, "Views");
-                CardPackSlotPresenter[] slots;
-                var campaign = ScreenKit.Campaign(views, out slots);
-                packView = ScreenKit.PackView(views, prefabs, out continueButton);
-                navigation = ScreenKit.Navigation(views, campaign, packView);
-                ScreenKit.TabBar(main, navigation);
+                navigation = ScreenKit.CampaignAndPackViews(main, prefabs, out continueButton);
+                var campaign = navigation.GetViewOfType<CampaignViewController>();
+                packView = navigation.GetViewOfType<CardPackView>();
                 var feed = ScreenKit.Build<FeedView>(main, "Feed");
                 SceneKit.Get<TCG.UI.Social.FeedAdapter>(feed, "adapter").Set("list", ScreenKit.RecyclingList<VerticalRecyclingList>(feed.gameObject, "List", ScreenKit.Add<TMPro.TextMeshProUGUI>(prefabs, "FeedRow").gameObject));
                 main.AddComponent<MainSceneEntryPoint>().Set("cardPackController", SceneKit.Get<CardPackController>(campaign, "cardPackController")).Set("friendsFeed", feed).Set("defaultView", ViewController.ViewType.Campaign);

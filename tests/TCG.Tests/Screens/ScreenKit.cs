@@ -296,6 +296,20 @@ namespace TCG.Tests.Screens
         }
 
         /// <summary>
+        /// The main scene's views: the campaign view with its pack slots and the pack opening
+        /// view, under the navigation controller, and the tab bar.
+        /// </summary>
+        public static NavigationController CampaignAndPackViews(GameObject main, GameObject prefabs, out Button continueButton)
+        {
+            var views = SceneKit.Child(main, "Views");
+            CardPackSlotPresenter[] slots;
+            var campaign = Campaign(views, out slots);
+            var navigation = Navigation(views, campaign, PackView(views, prefabs, out continueButton));
+            TabBar(main, navigation);
+            return navigation;
+        }
+
+        /// <summary>
         /// A recycling list in its scroll view, filled with copies of the row prefab.
         /// </summary>
         public static T RecyclingList<T>(GameObject parent, string name, GameObject rowPrefab) where T : RecyclingListBase
