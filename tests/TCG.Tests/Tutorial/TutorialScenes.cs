@@ -129,7 +129,8 @@ namespace TCG.Tests.Tutorial
                 var entryPoint = entry.AddComponent<BattleSceneEntryPoint>();
                 if (scene.Controller is BattleControllerTutorial)
                 {
-                    scene.Ai.enabled = false;
+                    // Gone, not just disabled: a disabled AI still hears the battle's events and plays.
+                    UnityEngine.Object.Destroy(scene.Ai);
                     var ai = scene.Controller.gameObject.AddComponent<AiControllerTutorial>();
                     SceneKit.Set(ai, "battleController", scene.Controller);
                     SceneKit.Set(scene.Controller, "aiController", ai);
