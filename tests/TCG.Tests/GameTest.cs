@@ -20,6 +20,15 @@ namespace TCG.Tests
             Environment.SetEnvironmentVariable("TCG_DATA_DIR", DataDir);
             // The game's storage keeps loaded saves in static memory until a new session.
             IXBERO.Storage.Storage.NewSession();
+            ForgetCulture();
+        }
+
+        /// <summary>
+        /// As at a start: the culture is read back from PlayerPrefs at its next use.
+        /// </summary>
+        protected static void ForgetCulture()
+        {
+            typeof(IXBERO.Localization.Localization).GetField("_currentCulture", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         /// <summary>

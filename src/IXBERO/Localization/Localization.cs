@@ -4,6 +4,7 @@
  * so a label can be filled again after the culture changes. Keys are looked up in the culture's
  * texts file (Resources/Localization/<Name>.txt, lines of key=value, '#' starts a comment line,
  * "\n" in a value is a line break); a key missing there falls back to English, then to the key.
+ * The current culture is kept in PlayerPrefs and read back at the first use after a start.
  */
 using System;
 using System.Collections.Generic;
@@ -22,10 +23,15 @@ namespace IXBERO.Localization
         public static event CurrentCultureChangedEventHandler CurrentCultureChangedEvent;
 
         private const string TextsFolder = "Localization/";
+        private const string CultureIdentifierKey = "CultureIdentifier";
+        private const string CultureNameKey = "CultureName";
 
         private static readonly Culture DefaultCulture = new Culture("en", "English");
 
-        private static Culture _currentCulture = DefaultCulture;
+        /// <summary>
+        /// Null until read back from PlayerPrefs.
+        /// </summary>
+        private static Culture _currentCulture;
 
         private static readonly Dictionary<string, Dictionary<string, string>> _textsByCulture =
             new Dictionary<string, Dictionary<string, string>>();
@@ -34,11 +40,24 @@ namespace IXBERO.Localization
 
         public static Culture CurrentCulture
         {
-            get { return _currentCulture; }
+            get
+            {
+                if (_currentCulture == null)
+                {
+                    _currentCulture = PlayerPrefs.HasKey(CultureNameKey)
+                        ? new Culture(PlayerPrefs.GetString(CultureIdentifierKey), PlayerPrefs.GetString(CultureNameKey))
+                        : DefaultCulture;
+                }
+                return _currentCulture;
+            }
             set
             {
                 Culture culture = value ?? DefaultCulture;
-                if (culture.Equals(_currentCulture))
+                bool unchanged = culture.Equals(CurrentCulture);
+                // Written even when unchanged, as a new game clears PlayerPrefs and writes it back.
+                PlayerPrefs.SetString(CultureIdentifierKey, culture.Identifier);
+                PlayerPrefs.SetString(CultureNameKey, culture.Name);
+                if (unchanged)
                 {
                     return;
                 }
