@@ -1,8 +1,9 @@
 /*
  * The checkpoint battle popup of the world map. SetData shows the battleground's name, the
- * checkpoint's place in it, the opponent's level and the coin reward; the previous and next
- * buttons raise events that the map turns into another checkpoint, and the fight button loads the
- * battle scene with the player's deck against this checkpoint's opponent.
+ * checkpoint's place in it, the opponent's level and, while the checkpoint holds its goody (the
+ * only way a checkpoint pays coins), the coin reward; the previous and next buttons raise events
+ * that the map turns into another checkpoint, and the fight button loads the battle scene with the
+ * player's deck against this checkpoint's opponent.
  */
 using System;
 using IXBERO.AlertSystem;
@@ -43,6 +44,7 @@ namespace TCG.UI.WorldMap
                 Localization.Format("{0}/{1}", Localization.Integer(checkpoint.CheckpointIndex + 1), Localization.Integer(territory.Checkpoints.Count)));
             TextLocalizer.SetOriginalText(opponentLevelLabel, Localization.Integer(properties.OpponentXPLevel));
             TextLocalizer.SetOriginalText(coinRewardLabel, Localization.Integer(properties.CoinRewardAmount));
+            coinRewardLabel.gameObject.SetActive(checkpoint.HasGoody);
             bossMarker.SetActive(checkpoint.IsBossCheckpoint());
         }
 

@@ -52,6 +52,8 @@ namespace TCG.Tests.Screens
             Assert.True(EngineLoop.RunUntil(() => alert.isActiveAndEnabled, 5f));
             var checkpoint = root.CampaignController.Territories[0].CurrentCheckpointData;
             Assert.Same(checkpoint, alert.Checkpoint);
+            // No coins are shown: the checkpoint holds no goody, the only way it pays coins.
+            Assert.False(SceneKit.Get<TMPro.TextMeshProUGUI>(alert, "coinRewardLabel").gameObject.activeSelf);
 
             ScreenKit.Click(fightButton);
             Assert.True(EngineLoop.RunUntil(() => battleView.Data != null, 10f));
