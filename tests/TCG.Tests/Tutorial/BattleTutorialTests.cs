@@ -29,13 +29,7 @@ namespace TCG.Tests.Tutorial
         [Fact]
         public void TheLastBattleTutorialLostIsReplayedOrGivesTheTutorialPackAndGoesToMain()
         {
-            UnityEngine.Random.InitState(1);
-            Start(BundledProperties);
-            Tutorials.EndCurrentTutorial();
-            Tutorials.StartNextBattleTutorial();
-            Tutorials.EndCurrentTutorial();
-            WaitForLoad(() => RegularLoader.LoadScene("BattleView", null));
-            Assert.IsType<BattleTutorial_03>(Tutorials.CurrentTutorial);
+            StartThirdBattleTutorial();
 
             // The player lets the opponent's cards through and loses; the tutorial offers a replay.
             var lost = AlertController.Instance.GetAlert<GenericAlert>();

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using IXBERO.AlertSystem;
-using TCG.SceneLoading;
-using TCG.Tutorial;
-using UnityEngine;
 using Xunit;
 
 namespace TCG.Tests.Tutorial
@@ -12,13 +9,7 @@ namespace TCG.Tests.Tutorial
         [Fact]
         public void TheThirdBattleTutorialsOpponentPlaysEachTraitCardItsScriptOrdersAndTheBattleEnds()
         {
-            UnityEngine.Random.InitState(1);
-            Start(BundledProperties);
-            Tutorials.EndCurrentTutorial();
-            Tutorials.StartNextBattleTutorial();
-            Tutorials.EndCurrentTutorial();
-            WaitForLoad(() => RegularLoader.LoadScene("BattleView", null));
-            Assert.IsType<BattleTutorial_03>(Tutorials.CurrentTutorial);
+            StartThirdBattleTutorial();
             var played = new List<string>();
             Battle.Controller.OnOpponentCardPlayedEvent += slot => played.Add(Battle.Controller.Opponent.Table[slot].OriginalCard.Name);
 

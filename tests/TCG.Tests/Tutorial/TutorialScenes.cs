@@ -366,6 +366,20 @@ namespace TCG.Tests.Tutorial
         }
 
         /// <summary>
+        /// Starts the game with the first two battle tutorials ended and loads the third one's battle.
+        /// </summary>
+        protected void StartThirdBattleTutorial()
+        {
+            UnityEngine.Random.InitState(1);
+            Start(BundledProperties);
+            Tutorials.EndCurrentTutorial();
+            Tutorials.StartNextBattleTutorial();
+            Tutorials.EndCurrentTutorial();
+            WaitForLoad(() => RegularLoader.LoadScene("BattleView", null));
+            Assert.IsType<BattleTutorial_03>(Tutorials.CurrentTutorial);
+        }
+
+        /// <summary>
         /// Ends the running battle tutorial and the ones after it as finished.
         /// </summary>
         protected void FinishBattleTutorials()
