@@ -198,7 +198,7 @@ namespace TCG.UI
             var cardItem = item as CardShopItem;
             if (cardItem == null)
             {
-                scrollToPosition.ScrollTo(diamondList.transform as RectTransform);
+                ScrollToDiamonds();
                 return;
             }
             long cost = shopController.CoinCost(cardItem);
