@@ -2,7 +2,7 @@
 // port. Requests go to the in-process server stand-in (GameSparksServer); replies and availability
 // changes are delivered on the next frame by a small driver object, as the SDK delivers them on the
 // main thread. As the SDK, it keeps the authenticated user in the device's PlayerPrefs, so the next
-// start comes back authenticated with that user.
+// start comes back authenticated with that user and announces it (GameSparksAuthenticated).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -88,6 +88,14 @@ namespace GameSparks.Core
                 string userId = PlayerPrefs.GetString(SessionUserIdKey, string.Empty);
                 _authenticated = userId.Length > 0;
                 _platform = new GSPlatform { UserId = _authenticated ? userId : null };
+                if (_authenticated)
+                {
+                    // The connection made at the start announces the kept session on the next frame.
+                    Enqueue(() =>
+                    {
+                        if (_authenticated && _platform.UserId == userId) SetAuthenticated(userId);
+                    });
+                }
             }
         }
 

@@ -61,6 +61,8 @@ namespace TCG.Tests.Services
             var gs = root.GameSparksControllerForever;
             Assert.True(gs.Authenticator.IsLoggedIn);
             Assert.Equal(userId, gs.Authenticator.UserId);
+            // The kept session is announced, so the start fetches what the game fetches at a login.
+            Assert.True(EngineLoop.RunUntil(() => GameSparksServer.ReceivedEvents.Exists(e => e.Key == "GetTournament"), 5f));
             var board = Await<LeaderboardsController.LeaderboardResult>(cb => gs.LeaderboardsController.GetLeaderboardData(10, 0, false, false, cb));
             Assert.Equal(userId, board.Leaderboard.Entries.Single().UserId);
             Assert.Equal(1, board.Leaderboard.Entries[0].Primary);
