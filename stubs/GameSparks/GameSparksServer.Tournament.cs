@@ -35,7 +35,7 @@ namespace GameSparks.Server
         /// <summary>Moves the current tournament's end time (for a test of a tournament's end).</summary>
         public static void SetTournamentEnd(DateTime endUtc)
         {
-            CurrentTournament()["EndTime"] = TournamentMillis(endUtc);
+            CurrentTournament()["EndTime"] = Millis(endUtc);
             ServerFolder.Save(TournamentFile, _tournamentState);
         }
 
@@ -110,7 +110,7 @@ namespace GameSparks.Server
                 _tournamentState["Owed"] = new Dictionary<string, object>();
                 StartTournament();
             }
-            else if ((long)((Dictionary<string, object>)_tournamentState["Tournament"])["EndTime"] <= TournamentMillis(DateTime.UtcNow))
+            else if ((long)((Dictionary<string, object>)_tournamentState["Tournament"])["EndTime"] <= Millis(DateTime.UtcNow))
             {
                 EndTournament();
             }
@@ -147,17 +147,12 @@ namespace GameSparks.Server
             long number = (long)_tournamentState["Number"] + 1;
             var tournament = new Dictionary<string, object>();
             tournament["Id"] = "tournament" + number;
-            tournament["EndTime"] = TournamentMillis(DateTime.UtcNow) + TournamentMilliseconds;
+            tournament["EndTime"] = Millis(DateTime.UtcNow) + TournamentMilliseconds;
             tournament["Leagues"] = GSJson.From(TournamentLeagues);
             _tournamentState["Number"] = number;
             _tournamentState["Tournament"] = tournament;
             _tournamentState["Leaderboard"] = new List<object>();
             ServerFolder.Save(TournamentFile, _tournamentState);
-        }
-
-        private static long TournamentMillis(DateTime utc)
-        {
-            return (long)(utc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
         }
 
         private static Dictionary<string, object> LeaderboardEntry(string userId)

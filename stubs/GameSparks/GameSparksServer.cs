@@ -362,8 +362,7 @@ namespace GameSparks.Server
             script["GameVersion"] = user.GameVersion;
             if (hasSave)
             {
-                var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                script["LastSyncDate"] = (long)(save.Date - epoch).TotalMilliseconds;
+                script["LastSyncDate"] = Millis(save.Date);
                 script["LastSyncDateDiff"] = (long)(save.Date - DateTime.UtcNow).TotalMilliseconds;
                 script["LastSyncMetaData"] = new Dictionary<string, object>(save.MetaData);
                 script["DeviceSyncIndices"] = new Dictionary<string, object>(save.DeviceIndices);
@@ -542,10 +541,16 @@ namespace GameSparks.Server
             record["Id"] = "entry" + _nextId++;
             record["UserId"] = user.Id;
             record["Type"] = type;
-            record["TimeCreated"] = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            record["TimeCreated"] = Millis(DateTime.UtcNow);
             record["EntryData"] = entryData;
             FeedRecords.Add(record);
             return (Dictionary<string, object>)GSJson.From(GSJson.To(record));
+        }
+
+        /// <summary>Milliseconds since 1970 (UTC), as the server's times are sent.</summary>
+        private static long Millis(DateTime utc)
+        {
+            return (long)(utc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
         }
 
         private static bool FlagOf(GSData data)
