@@ -14,8 +14,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 using Billing;
+using GameSparks.Core;
 using StandIns;
 using UnityEngine;
 
@@ -146,7 +146,7 @@ namespace StudioWebApi
                 user.Undelivered.Clear();
             }
             Save();
-            return ToJson(reply);
+            return GSJson.To(reply);
         }
 
         private static void AddOpponents(User user, Dictionary<string, string> reply)
@@ -194,7 +194,7 @@ namespace StudioWebApi
                 }
                 Save();
             }
-            return ToJson(reply);
+            return GSJson.To(reply);
         }
 
         private static void Load()
@@ -246,24 +246,6 @@ namespace StudioWebApi
                 });
             }
             ServerFolder.Save(FolderName, new Dictionary<string, object> { { "NextUserId", _nextUserId }, { "Users", users } });
-        }
-
-        private static string ToJson(Dictionary<string, string> values)
-        {
-            var sb = new StringBuilder("{");
-            bool first = true;
-            foreach (var pair in values)
-            {
-                if (!first) sb.Append(',');
-                first = false;
-                sb.Append(Quote(pair.Key)).Append(':').Append(Quote(pair.Value));
-            }
-            return sb.Append('}').ToString();
-        }
-
-        private static string Quote(string s)
-        {
-            return "\"" + (s ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
         }
     }
 }
