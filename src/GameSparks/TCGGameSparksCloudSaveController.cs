@@ -117,8 +117,10 @@ namespace TCG.GameSparks
 				}
 				// Adopts the server's map only after FetchCloudSaveMetaData has compared it with
 				// the old local one; assigning it earlier would compare the server with itself and
-				// find no conflict. A failed fetch carries no map and keeps the local one.
-				if (meta.Success)
+				// find no conflict. A failed fetch carries no map and keeps the local one, and a
+				// conflict adopts it only when the player keeps the local save, so a conflict not
+				// asked or not answered yet is found again at the next sync.
+				if (meta.Success && conflict != ConflictType.Conflict)
 					_cloudSaveDeviceIndices = meta.DeviceSyncIndices;
 				switch (conflict)
 				{
@@ -128,7 +130,7 @@ namespace TCG.GameSparks
 					PromptUpdateRequired(meta);
 					break;
 				case ConflictType.Conflict:	
-					AskToReplaceSaveGame(meta, () => { OverwriteRemoteWithLocal(callback); }, OverwriteLocalWithRemote);
+					AskToReplaceSaveGame(meta, () => { _cloudSaveDeviceIndices = meta.DeviceSyncIndices; OverwriteRemoteWithLocal(callback); }, OverwriteLocalWithRemote);
 					break;
 				case ConflictType.None:
 				{
@@ -234,7 +236,7 @@ namespace TCG.GameSparks
 		{
 			var alertController = AlertController.Instance;
 			// With no alert controller, nothing is shown and neither action runs, so the sync
-			// stops here.
+			// stops here, and the next sync finds the conflict again.
 			if (alertController != null)
 			{
 				alertController.Show<GenericAlert>(alert =>

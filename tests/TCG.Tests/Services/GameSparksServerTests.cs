@@ -10,12 +10,15 @@ using TCG.CardPacks;
 using TCG.Controller;
 using TCG.GameSparks;
 using TCG.Model;
+using TCG.SceneLoading;
 using TCG.Tests.Screens;
+using TCG.Tests.Tutorial;
 using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TCG.UI.Social;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -25,13 +28,15 @@ namespace TCG.Tests.Services
     {
         /// <summary>A new start of the app on the phone whose data folder is given: the game saves and goes, the
         /// engine and the GameSparks stand-ins start again from what they keep.</summary>
-        private static RootController Restart(string dataDir)
+        private static RootController Restart(string dataDir, Func<RootController> start = null)
         {
-            EndSession();
-            Environment.SetEnvironmentVariable("TCG_DATA_DIR", dataDir);
+            // As on a phone, the app's objects go before its RootController.
+            RootController.Instance.SaveAll();
             EngineLoop.Reset();
+            RootController.Delete();
+            Environment.SetEnvironmentVariable("TCG_DATA_DIR", dataDir);
             GameSparksServer.Reset();
-            return ScreenKit.StartSession();
+            return (start ?? ScreenKit.StartSession)();
         }
 
         /// <summary>The friends' feed as the friends screen holds it, its rows with their donate button.</summary>
@@ -68,31 +73,59 @@ namespace TCG.Tests.Services
             Assert.Equal(1, board.Leaderboard.Entries[0].Primary);
         }
 
+        /// <summary>A new start of the app through the boot object as host/ builds it, on the phone whose data folder
+        /// is given; only the Main scene that the boot goes on to holds the alerts. Returns Main's question alert.</summary>
+        private static GenericAlert StartThroughBoot(string dataDir)
+        {
+            Restart(dataDir, () =>
+            {
+                TutorialScenes.LoadingScreens();
+                TutorialScenes.MainView(data => { }, typeof(CampaignViewController));
+                TutorialTest.WaitForLoad(() => TutorialScenes.Boot(BundledProperties));
+                return RootController.Instance;
+            });
+            return SceneKit.Get<List<Alert>>(AlertController.Instance, "alerts").OfType<GenericAlert>().Single();
+        }
+
         [Fact]
         public void AnOlderPhoneGetsTheConflictPromptAtItsStart_TheNewerCloudSaveStays()
         {
             // Two phones, one server.
             Environment.SetEnvironmentVariable("TCG_SERVER_DIR", Path.Combine(DataDir, "server"));
             string phoneA = DataDir, phoneB = Path.Combine(DataDir, "phone-b");
-            StartSession();
+            ScreenKit.StartSessionAfterTutorials();
             Register("ann", "secret");
             Assert.True(EngineLoop.RunUntil(() => CloudPushes() == 1, 10f));
 
             // Phone B keeps its own save over the cloud's, and saves again later.
-            var cloud = Restart(phoneB).GameSparksControllerGame.CloudSaveController;
+            var root = Restart(phoneB, () => ScreenKit.StartSessionAfterTutorials());
             Assert.True(Login("ann", "secret").Success);
-            cloud.OverwriteRemoteWithLocal();
-            cloud.SynchronizeCloudSave();
+            root.Player.AddCoins(500);
+            long coinsOnB = root.Player.Coins;
+            root.GameSparksControllerGame.CloudSaveController.OverwriteRemoteWithLocal();
+            root.GameSparksControllerGame.CloudSaveController.SynchronizeCloudSave();
             Assert.True(EngineLoop.RunUntil(() => CloudPushes() == 2, 10f));
 
-            // Phone A starts again, with the cloud save syncing as at every start.
-            Restart(phoneA);
-            var alerts = SceneKit.Inactive("Alerts");
-            var question = ScreenKit.Alert<GenericAlert>(alerts);
-            ScreenKit.Alerts(alerts, question);
-            new GameObject("Initializers").AddComponent<CloudSaveRoutineController>();
-            Assert.True(EngineLoop.RunUntil(() => question.Status == AlertStatus.Shown, 20f));
+            // Phone A starts again: the sync at its start finds no alerts, the first sync with Main's alerts up asks,
+            // and nothing is pushed before the answer, however long it takes. "Keep mine" pushes.
+            var question = StartThroughBoot(phoneA);
+            Assert.True(EngineLoop.RunUntil(() => question.Status == AlertStatus.Shown, 70f));
+            EngineLoop.Run(70f);
             Assert.Equal(0, CloudPushes());
+            question.OnSecondButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => CloudPushes() == 1, 10f));
+            long coinsOnA = RootController.Instance.Player.Coins;
+
+            // Phone B, now the older one, is asked at its start too; "keep the cloud's" pulls phone A's save.
+            question = StartThroughBoot(phoneB);
+            ScreenKit.RecordLoadOf("Restart");
+            SceneManager.SceneContent["Restart"] = () => new GameObject("Restart").AddComponent<RestartSceneEntryPoint>();
+            SceneManager.SceneContent["Boot"] = () => TutorialScenes.Boot(BundledProperties);
+            Assert.True(EngineLoop.RunUntil(() => question.Status == AlertStatus.Shown, 70f));
+            Assert.Equal(0, CloudPushes());
+            Assert.Equal(coinsOnB, RootController.Instance.Player.Coins);
+            question.OnFirstButtonClicked();
+            Assert.True(EngineLoop.RunUntil(() => RootController.Instance != null && RootController.Instance.Player.Coins == coinsOnA, 10f));
         }
 
         [Fact]
