@@ -148,6 +148,12 @@ namespace TCG.UI
             }
 
             ShowCardCollection(true);
+
+            // A use from card info left the tab bar out; it comes back when the use ends.
+            if (TabBarController.IsAvailable)
+            {
+                TabBarController.Instance.SlideIn();
+            }
         }
 
         public void CardClicked(BaseCollectionCardPresenter presenter)

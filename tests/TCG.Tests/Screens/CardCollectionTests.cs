@@ -4,6 +4,7 @@ using TCG.Model;
 using TCG.Tests.UIFoundation;
 using TCG.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TCG.Tests.Screens
@@ -14,10 +15,13 @@ namespace TCG.Tests.Screens
         private CardCollectionViewController _collection;
         private PreviewCard _preview;
         private DeckSelectionController _deckSelection;
+        private CardInfoViewController _info;
+        private NavigationController _navigation;
+        private TabBarController _tabBar;
 
         /// <summary>
-        /// The main scene's card collection view, shown for a player with a ninth card, so that
-        /// cards can be used.
+        /// The main scene's card collection view, with card info and the tab bar, shown for a player
+        /// with a ninth card, so that cards can be used.
         /// </summary>
         private PlayerCard ShowCollection()
         {
@@ -33,12 +37,15 @@ namespace TCG.Tests.Screens
             // The preview's use clip calls it back as it ends.
             _collection.Set("previewAnimator", _preview.gameObject.AddComponent<Animator>());
             _preview.gameObject.AddComponent<AnimatorClipEvents>().Add("Use", "OnUseAnimationFinish", 0, 0.5f);
-            var navigation = ScreenKit.Navigation(views, _collection);
+            CardUpgradeView upgradeView;
+            _info = ScreenKit.CardInfo(views, prefabs, out upgradeView);
+            _navigation = ScreenKit.Navigation(views, _collection, _info, upgradeView);
+            _tabBar = ScreenKit.TabBar(main, _navigation);
             main.SetActive(true);
             EngineLoop.Step();
 
             var newCard = _player.AddCard(TCG.Properties.CardProperties.AllCardNames.First(n => _player.GetCardByName(n) == null), 1, CardFoundSource.Campaign);
-            navigation.Show(ViewController.ViewType.CardCollection);
+            _navigation.Show(ViewController.ViewType.CardCollection);
             EngineLoop.Run(1f);
             return newCard;
         }
@@ -94,6 +101,37 @@ namespace TCG.Tests.Screens
             Assert.Equal(deck[3], _player.ActiveBattleDeck[0]);
             Assert.Equal(deck[0], _player.ActiveBattleDeck[3]);
             Assert.Equal(8, _player.ActiveBattleDeck.Distinct().Count());
+            AssertNoExceptionLogged();
+        }
+
+        [Fact]
+        public void AUseFromCardInfoBringsTheTabBarBack_WhenADeckSlotIsChosenOrTheUseIsCancelled()
+        {
+            var newCard = ShowCollection();
+            var campaign = SceneKit.Get<Button>(SceneKit.Get<TabBarButton>(_tabBar, "campaignButton"), "button");
+            var replaced = _player.ActiveBattleDeck[2];
+            foreach (bool cancel in new[] { false, true })
+            {
+                ((CardInfoViewController)_navigation.Show(ViewController.ViewType.CardInfo)).Init(newCard);
+                EngineLoop.Run(1f);
+                Assert.False(campaign.enabled);
+                _info.OnUseClicked();
+                EngineLoop.Run(1f);
+                Assert.True(_collection.IsUsingCard);
+                if (cancel)
+                {
+                    _preview.OnCancelClicked();
+                }
+                else
+                {
+                    Object.FindObjectsOfType<CollectionCardPresenter>().Single(p => p.Card == replaced).OnCardClicked();
+                }
+                EngineLoop.Run(1f);
+                Assert.False(_collection.IsUsingCard);
+                Assert.True(campaign.enabled);
+                Assert.True(_tabBar.IsFullyShown);
+            }
+            Assert.Equal(newCard, _player.ActiveBattleDeck[2]);
             AssertNoExceptionLogged();
         }
     }
