@@ -10,7 +10,6 @@ using TCG.CardPacks;
 using TCG.Controller;
 using TCG.GameSparks;
 using TCG.Model;
-using TCG.SceneLoading;
 using TCG.Tests.Screens;
 using TCG.Tests.Tutorial;
 using TCG.Tests.UIFoundation;
@@ -18,7 +17,6 @@ using TCG.UI;
 using TCG.UI.Social;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -118,9 +116,7 @@ namespace TCG.Tests.Services
 
             // Phone B, now the older one, is asked at its start too; "keep the cloud's" pulls phone A's save.
             question = StartThroughBoot(phoneB);
-            ScreenKit.RecordLoadOf("Restart");
-            SceneManager.SceneContent["Restart"] = () => new GameObject("Restart").AddComponent<RestartSceneEntryPoint>();
-            SceneManager.SceneContent["Boot"] = () => TutorialScenes.Boot(BundledProperties);
+            BuildRestartScenes();
             Assert.True(EngineLoop.RunUntil(() => question.Status == AlertStatus.Shown, 70f));
             Assert.Equal(0, CloudPushes());
             Assert.Equal(coinsOnB, RootController.Instance.Player.Coins);

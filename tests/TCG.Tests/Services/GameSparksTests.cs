@@ -8,14 +8,12 @@ using GameSparks.Server;
 using IXBERO.AlertSystem;
 using TCG.Controller;
 using TCG.GameSparks;
-using TCG.SceneLoading;
 using TCG.Tests.Screens;
 using TCG.Tests.UIFoundation;
 using TCG.UI;
 using TCG.UI.Social;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace TCG.Tests.Services
@@ -64,14 +62,7 @@ namespace TCG.Tests.Services
             var alerts = SceneKit.Inactive("Alerts");
             var question = ScreenKit.Alert<GenericAlert>(alerts);
             ScreenKit.Alerts(alerts, question);
-            ScreenKit.RecordLoadOf("Restart");
-            SceneManager.SceneContent["Restart"] = () => new GameObject("Restart").AddComponent<RestartSceneEntryPoint>();
-            SceneManager.SceneContent["Boot"] = () =>
-            {
-                var boot = SceneKit.Inactive("Boot");
-                boot.AddComponent<First>().Set("propertiesAsset", new TextAsset(BundledProperties)).Set("initializers", SceneKit.Child(boot, "Initializers"));
-                boot.SetActive(true);
-            };
+            BuildRestartScenes();
             root.GameSparksControllerGame.CloudSaveController.SynchronizeCloudSave();
             Assert.True(EngineLoop.RunUntil(() => question.Status == AlertStatus.Shown, 10f));
             Assert.StartsWith("A saved game from", SceneKit.Get<TextMeshProUGUI>(question, "messageText").text);

@@ -6,8 +6,12 @@ using GameSparks;
 using GameSparks.Server;
 using StudioWebApi;
 using TCG.Controller;
+using TCG.SceneLoading;
+using TCG.Tests.Screens;
+using TCG.Tests.UIFoundation;
 using TCG.Webservice;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace TCG.Tests.Services
 {
@@ -43,6 +47,22 @@ namespace TCG.Tests.Services
         {
             RootController.Instance.SaveAll();
             RootController.Delete();
+        }
+
+        /// <summary>
+        /// The "Restart" scene that a pulled cloud save loads, and the boot scene it goes on to,
+        /// whose First starts the game again with the pulled save.
+        /// </summary>
+        protected static void BuildRestartScenes()
+        {
+            ScreenKit.RecordLoadOf("Restart");
+            SceneManager.SceneContent["Restart"] = () => new GameObject("Restart").AddComponent<RestartSceneEntryPoint>();
+            SceneManager.SceneContent["Boot"] = () =>
+            {
+                var boot = SceneKit.Inactive("Boot");
+                boot.AddComponent<First>().Set("propertiesAsset", new TextAsset(BundledProperties)).Set("initializers", SceneKit.Child(boot, "Initializers"));
+                boot.SetActive(true);
+            };
         }
 
         protected static WebClient AddWebClient()
