@@ -450,6 +450,8 @@ namespace TCG.Controller
                 CurrentDifficulty = EnduranceModeProperties.GetDifficultyForCollectionProgress(RootController.Instance.Player.FoundCardCollection.Count);
                 // Only a rise sets the flag; an unchanged or lower difficulty clears it.
                 _hasIncreasedDifficultyLevel = CurrentDifficulty > old;
+                if (CurrentDifficulty != old)
+                    InitializeRewards();
             }
         }
 

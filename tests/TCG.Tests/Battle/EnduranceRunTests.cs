@@ -187,6 +187,23 @@ namespace TCG.Tests.Battle
             AssertNoExceptionLogged();
         }
 
+        [Fact]
+        public void CardsFoundBeforeTheFirstBattleRaiseTheDifficultyAndTheTierRewardsWithIt()
+        {
+            var endurance = StartSession();
+            Assert.Equal(0, endurance.CurrentDifficulty);
+            // Twelve found cards open the second difficulty, whose first tier gives a silver pack.
+            foreach (var name in new[] { "Guardian", "Alchemist", "Hunter", "Monk" })
+            {
+                RootController.Instance.Player.AddCard(name, 1, CardFoundSource.Campaign);
+            }
+            Assert.Equal(1, endurance.CurrentDifficulty);
+            endurance.StartBattle();
+            endurance.BattleWon();
+            Assert.Equal(CardPackType.EnduranceSilver, endurance.UnevenPackTypeReward);
+            AssertNoExceptionLogged();
+        }
+
         private static List<BaseCollectionCardPresenter> Presenters()
         {
             return Object.FindObjectsOfType<BaseCollectionCardPresenter>().Where(p => p.gameObject.activeInHierarchy && p.Card != null).ToList();
