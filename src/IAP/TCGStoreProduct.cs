@@ -19,7 +19,8 @@ namespace TCG.IAP
 			get
 			{
 				decimal value;
-				if(this.StoreProduct.CustomProperties.ContainsKey("cash_value")
+				if(this.StoreProduct.CustomProperties != null
+				   && this.StoreProduct.CustomProperties.ContainsKey("cash_value")
 				   && Decimal.TryParse(this.StoreProduct.CustomProperties["cash_value"], out value))
 				{
 					return value;
@@ -36,7 +37,8 @@ namespace TCG.IAP
 			get
 			{
 				decimal value;
-				if(this.StoreProduct.CustomProperties.ContainsKey("diamonds_value")
+				if(this.StoreProduct.CustomProperties != null
+					&& this.StoreProduct.CustomProperties.ContainsKey("diamonds_value")
 					&& Decimal.TryParse(this.StoreProduct.CustomProperties["diamonds_value"], out value))
 				{
 					return value;
@@ -62,7 +64,8 @@ namespace TCG.IAP
 			{
 				// True whenever the key exists, even if its value does not parse and
 				// DiamondsAmount is 0.
-				return this.StoreProduct.CustomProperties.ContainsKey("diamonds_value");
+				return this.StoreProduct.CustomProperties != null
+					&& this.StoreProduct.CustomProperties.ContainsKey("diamonds_value");
 			}
 		}
 
