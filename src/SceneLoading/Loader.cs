@@ -275,7 +275,7 @@ namespace TCG.SceneLoading
 		{
 			if (seconds > 0.0f)
 			{
-				yield return new WaitForSeconds(seconds);
+				yield return new WaitForSecondsRealtime(seconds);
 			}
 
 			_minWaitingTimePassed = true;
