@@ -256,10 +256,13 @@ namespace TCG.Swiping
             if (currentView == null)
                 return;
             var currentIndex = _tabButtons.IndexOf(currentView);
-            // At the first or last tab, a swipe past the end does nothing; it does not snap
-            // either.
+            // At the first or last tab, a swipe past the end does not page; it snaps back to the
+            // most visible view instead.
             if (currentIndex < 0 || currentIndex + direction <0 || currentIndex + direction >= _tabButtons.Count)
+            {
+                SnapToMostVisibleView();
                 return;
+            }
             _navigationController.Show(_tabButtons[currentIndex + direction].Type);
         }
     }

@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using IXBERO.AlertSystem.Animation;
 using IXBERO.UI;
 using TCG.Controller;
+using TCG.Swiping;
 using TCG.UI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -111,6 +113,41 @@ namespace TCG.Tests.UIFoundation
             Assert.Same(shop, navigation.CurrentView);
             Assert.True(IsMarked(shopButton));
             Assert.False(IsMarked(campaignButton));
+        }
+
+        [Fact]
+        public void ASwipePastTheFirstTabSnapsBackAPagerThatTheDragMoved()
+        {
+            var root = SceneKit.Inactive("Canvas");
+            var navigationObject = SceneKit.Child(root, "Navigation");
+            var campaign = MakeTab(navigationObject, ViewController.ViewType.Campaign);
+            var shop = MakeTab(navigationObject, ViewController.ViewType.Shop);
+            var navigation = navigationObject.AddComponent<NavigationController>()
+                .Set("background", SceneKit.Child(navigationObject, "Background").AddComponent<Image>())
+                .Set("canvasGroup", navigationObject.AddComponent<CanvasGroup>())
+                .Set("viewControllers", new List<ViewController> { campaign, shop });
+            root.SetActive(true);
+            EngineLoop.Step();
+            var swipes = navigationObject.AddComponent<ViewSwipeHandler>();
+            EngineLoop.Step();
+            float pager = -1f;
+            navigation.PagerPositionChangedEvent += (from, to) => pager = to;
+            navigation.Show(ViewController.ViewType.Campaign);
+            Assert.True(EngineLoop.RunUntil(() => campaign.ViewStatus == ViewStatus.Shown, 5f));
+
+            // The finger goes right, where no tab is, then back part of the way, which moves the
+            // pager toward the shop. A fast drag's end reaches the handler as a swipe alone.
+            var drag = new PointerEventData(EventSystem.current) { pointerId = 1, position = new Vector2(500, 300) };
+            swipes.OnBeginDrag(drag);
+            foreach (float move in new[] { 400f, -300f })
+            {
+                drag.delta = new Vector2(move, 0);
+                drag.position += drag.delta;
+                swipes.OnDrag(drag);
+            }
+            Assert.True(pager > 0f);
+            swipes.OnSwipe(new SwipeEventData(EventSystem.current) { pointerId = 1, start = new Vector2(500, 300), end = drag.position });
+            Assert.True(EngineLoop.RunUntil(() => pager == 0f && campaign.ViewStatus == ViewStatus.Shown, 5f));
         }
 
         private static bool IsMarked(TabBarButton button)
