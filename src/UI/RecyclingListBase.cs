@@ -448,6 +448,11 @@ namespace TCG.UI
             // below and, through the subclasses, item sizes and positions.
             this.updateValuesByExpandMode();
 
+            if (this._rows.Count > 0 && this._rows.First.Value.Items.Length != this.actualItemsPerRow)
+            {
+                this.Clear();
+            }
+
             this.entryCount = count;
             // Example: 10 entries at 3 per row give ceil(3.33) = 4 rows, the last holding one
             // entry.
@@ -533,6 +538,15 @@ namespace TCG.UI
                 // Resetting every index forces CalculateLayout to re-place and refill all pooled
                 // items, so a new count or callback also reaches rows that did not move.
                 row.Index = int.MinValue;
+
+                foreach (var pooled in row.Items)
+                {
+                    var pooledTransform = pooled.GameObject.transform as RectTransform;
+                    pooledTransform.anchorMin = this.getItemAnchorPosition();
+                    pooledTransform.anchorMax = this.getItemAnchorPosition();
+                    pooledTransform.pivot = this.getItemPivot();
+                    pooledTransform.sizeDelta = this.getItemSizeDelta();
+                }
             }
 
             this.CalculateLayout();
