@@ -187,7 +187,8 @@ namespace TCG.Webservice
                 string deviceUUID = NativeBindings.Instance.DeviceUUID;
                 parameters.Add("serial", deviceUUID == null ? string.Empty : deviceUUID);
                 parameters.Add("version_release", NativeBindings.Instance.DeviceOSVersion);
-                parameters.Add("referer", Referrer);
+                string referrer = Referrer;
+                parameters.Add("referer", referrer == null ? string.Empty : referrer);
                 parameters.Add("brand", "Unity");
                 parameters.Add("device", SystemInfo.deviceName);
                 parameters.Add("manufacturer", SystemInfo.graphicsDeviceVendor);
