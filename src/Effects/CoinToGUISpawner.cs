@@ -45,7 +45,7 @@ namespace TCG.Effects
             }
 
             var coin = Instantiate(coinPrefab);
-            coin.transform.SetParent(targetParent != null ? (Transform)targetParent : transform, false);
+            coin.transform.SetParent(targetParent != null ? targetParent : transform, false);
             coin.transform.position = transform.position;
             Destroy(coin, coinLifetime);
         }

@@ -228,7 +228,7 @@ namespace TCG.UI
 			//Fill up the presenter list as needed (prefab instantiation)
 			for (int i = _cardComparePresenters.Count; i < _cards.Count; i++)
 			{
-				var newPresenter = Instantiate(cardAtLevelPrefab) as CardAtLevelPresenter;
+				var newPresenter = Instantiate(cardAtLevelPrefab);
 				newPresenter.transform.SetParent(cardsScrollViewContent, false);
 				_cardComparePresenters.Add(newPresenter);
 			}

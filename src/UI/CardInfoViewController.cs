@@ -609,7 +609,7 @@ namespace TCG.UI
 			if (!_autoScrolling)
 			{
 				// Rounds to the nearest presenter so that the stats follow a manual drag.
-				var discreteScroll = ((int) Mathf.RoundToInt(scroll));
+				var discreteScroll = Mathf.RoundToInt(scroll);
 				ShowStatsForIndex(discreteScroll);
 			}
 		}

@@ -114,7 +114,7 @@ namespace TCG.UI
 			// path hides it before showing an error or sharing.
 			FriendsController.GetInviteCode(result =>
 			{
-				BusyWaitingAlert spinner = AlertController.Instance.GetAlert<BusyWaitingAlert>() as BusyWaitingAlert;
+				BusyWaitingAlert spinner = AlertController.Instance.GetAlert<BusyWaitingAlert>();
 
 				if (!result.Success)
 				{

@@ -50,7 +50,7 @@ namespace UnityEngine
 
         private string _text;
 
-        public WWW(string url) : this(url, (WWWForm)null)
+        public WWW(string url) : this(url, null)
         {
         }
 
