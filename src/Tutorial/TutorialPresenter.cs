@@ -486,8 +486,7 @@ namespace TCG.Tutorial
             relativePos.Scale(rect.size);
             relativeOffset.Scale(rect.size);
             var newPointerPos = rect.position + relativePos + relativeOffset;
-            var worldPos = newPointerPos;
-            return worldPos;
+            return newPointerPos;
         }
 
         private static Vector3 PointerLocationFromWorldRect(Rect worldRect, Vector2 relativeOffset)
@@ -497,8 +496,7 @@ namespace TCG.Tutorial
             relativePos.Scale(worldRect.size);
             relativeOffset.Scale(worldRect.size);
             var newPointerPos = worldRect.position + relativePos + relativeOffset;
-            var worldPos = newPointerPos;
-            return worldPos;
+            return newPointerPos;
         }
 
         public Vector3 ViewportToWorldPoint(Vector2 viewportPoint)
