@@ -46,6 +46,14 @@ namespace TCG.Tests.UIFoundation
             return view.Set("isPagerTab", true);
         }
 
+        private static NavigationController MakeNavigation(GameObject navigationObject, params ViewController[] views)
+        {
+            return navigationObject.AddComponent<NavigationController>()
+                .Set("background", SceneKit.Child(navigationObject, "Background").AddComponent<Image>())
+                .Set("canvasGroup", navigationObject.AddComponent<CanvasGroup>())
+                .Set("viewControllers", new List<ViewController>(views));
+        }
+
         private static TabBarButton MakeButton(GameObject parent, ViewController.ViewType type)
         {
             var go = SceneKit.Child(parent, type + "Button");
@@ -71,10 +79,7 @@ namespace TCG.Tests.UIFoundation
             var transition = info.gameObject.AddComponent<UIAnimation>().Set("duration", 0.3f);
             transition.enabled = false;
             info.Set("openTransition", transition);
-            var navigation = navigationObject.AddComponent<NavigationController>()
-                .Set("background", SceneKit.Child(navigationObject, "Background").AddComponent<Image>())
-                .Set("canvasGroup", navigationObject.AddComponent<CanvasGroup>())
-                .Set("viewControllers", new List<ViewController> { campaign, shop, info });
+            var navigation = MakeNavigation(navigationObject, campaign, shop, info);
 
             var barObject = SceneKit.Child(root, "TabBar");
             var campaignButton = MakeButton(barObject, ViewController.ViewType.Campaign);
@@ -122,10 +127,7 @@ namespace TCG.Tests.UIFoundation
             var navigationObject = SceneKit.Child(root, "Navigation");
             var campaign = MakeTab(navigationObject, ViewController.ViewType.Campaign);
             var shop = MakeTab(navigationObject, ViewController.ViewType.Shop);
-            var navigation = navigationObject.AddComponent<NavigationController>()
-                .Set("background", SceneKit.Child(navigationObject, "Background").AddComponent<Image>())
-                .Set("canvasGroup", navigationObject.AddComponent<CanvasGroup>())
-                .Set("viewControllers", new List<ViewController> { campaign, shop });
+            var navigation = MakeNavigation(navigationObject, campaign, shop);
             root.SetActive(true);
             EngineLoop.Step();
             var swipes = navigationObject.AddComponent<ViewSwipeHandler>();
