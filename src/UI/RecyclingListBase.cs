@@ -506,10 +506,7 @@ namespace TCG.UI
 
                         // Anchor min and max are the same point, so sizeDelta is the item's real
                         // size and anchoredPosition is an offset from that corner.
-                        rectTransform.anchorMin = this.getItemAnchorPosition();
-                        rectTransform.anchorMax = this.getItemAnchorPosition();
-                        rectTransform.pivot = this.getItemPivot();
-                        rectTransform.sizeDelta = this.getItemSizeDelta();
+                        this.setItemLayout(rectTransform);
 
                         newLineInstance.Items[j] = new Item() { GameObject = obj };
                     }
@@ -541,15 +538,19 @@ namespace TCG.UI
 
                 foreach (var pooled in row.Items)
                 {
-                    var pooledTransform = pooled.GameObject.transform as RectTransform;
-                    pooledTransform.anchorMin = this.getItemAnchorPosition();
-                    pooledTransform.anchorMax = this.getItemAnchorPosition();
-                    pooledTransform.pivot = this.getItemPivot();
-                    pooledTransform.sizeDelta = this.getItemSizeDelta();
+                    this.setItemLayout(pooled.GameObject.transform as RectTransform);
                 }
             }
 
             this.CalculateLayout();
+        }
+
+        private void setItemLayout(RectTransform rectTransform)
+        {
+            rectTransform.anchorMin = this.getItemAnchorPosition();
+            rectTransform.anchorMax = this.getItemAnchorPosition();
+            rectTransform.pivot = this.getItemPivot();
+            rectTransform.sizeDelta = this.getItemSizeDelta();
         }
 
         /// <summary>
