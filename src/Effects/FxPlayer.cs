@@ -2,8 +2,9 @@
  * Instantiates effect prefabs under this object and tracks every instance, so all of them are
  * destroyed when the component is disabled or destroyed. One-shot effects with non-looping
  * particles remove themselves once the particles stop. Timed effects run while a remaining-time
- * counter, keyed by the prefab name, stays above zero. A second timed request for the same name
- * spawns no new instance; the remaining time becomes the larger of the two.
+ * counter, keyed by the prefab name, stays above zero, and non-looping ones no longer than their
+ * particles. A second timed request for the same name spawns no new instance; the remaining
+ * time becomes the larger of the two.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -107,15 +108,13 @@ namespace TCG.Effects {
 		}
 
 		private IEnumerator DestroyAfterDuration(GameObject instance, ParticleSystem particles) {
-			if (particles.main.loop) {
-				// Counts down by frame time and stops once the instance is gone, its entry is
-				// removed, or the time reaches zero.
-				while (instance != null && _fxDurations.ContainsKey(instance.name) && _fxDurations[instance.name] > 0f) {
-					_fxDurations[instance.name] -= Time.deltaTime;
-					yield return null;
-				}
-				DestroyFxInstance(instance);
+			// Counts down by frame time and stops once the instance is gone, its entry is removed,
+			// the time reaches zero, or a non-looping system has stopped.
+			while (instance != null && _fxDurations.ContainsKey(instance.name) && _fxDurations[instance.name] > 0f && (particles.main.loop || particles.isPlaying)) {
+				_fxDurations[instance.name] -= Time.deltaTime;
+				yield return null;
 			}
+			DestroyFxInstance(instance);
 		}
 
 		#endregion

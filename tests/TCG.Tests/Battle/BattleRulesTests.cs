@@ -87,6 +87,19 @@ namespace TCG.Tests.Battle
             fx.ReceiveStun(5f, false);
 
             Assert.Equal(1, card.transform.childCount);
+
+            // A non-looping effect ends with its particles, and the next stun shows a new one.
+            SceneKit.Set(stun.GetComponent<ParticleSystem>(), "m_Loop", false);
+            card.SetActive(false);
+            EngineLoop.Step();
+            card.SetActive(true);
+            fx.ReceiveStun(10f, false);
+            GameObject burst = card.transform.GetChild(0).gameObject;
+            EngineLoop.Run(6f);
+            fx.ReceiveStun(10f, false);
+
+            Assert.True(burst == null);
+            Assert.Equal(1, card.transform.childCount);
         }
 
         [Fact]
