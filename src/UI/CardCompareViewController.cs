@@ -167,7 +167,7 @@ namespace TCG.UI
 
 		public void ShowStatsForCard(int cardIndex)
 		{
-			if (_cards == null) return;
+			if (_cards == null || _cards.Count == 0) return;
 			compareStats.SetStats(_cards[cardIndex]);
 
 			compareStats.CompareStats(_card);
@@ -281,7 +281,7 @@ namespace TCG.UI
 
 		public void OnSwitchClicked()
 		{
-			Init(_cards[_showingCardIndex], false);
+			Init(_cards[_showingCardIndex], true);
 		}
 
 		public void OnCloseClicked()

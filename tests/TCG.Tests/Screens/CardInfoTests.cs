@@ -109,6 +109,27 @@ namespace TCG.Tests.Screens
             AssertSnapsBack(_compare, _compare.OnBeginDrag, _compare.OnEndDrag);
         }
 
+        [Fact]
+        public void TheSwapButtonComparesTheSwappedCards_AScrollBeforeTheCardIsSetIsIgnored()
+        {
+            var compare = (CardCompareViewController)_navigation.Show(ViewController.ViewType.CardCompare);
+            // The scroll view reports its position before the view is given its card.
+            compare.OnScrollChanged(Vector2.zero);
+            var card = _player.FoundCardCollection[0];
+            compare.Init(card, true);
+            EngineLoop.Run(1f);
+            var compareStats = SceneKit.Get<CardStatsPresenter>(compare, "compareStats");
+            var other = SceneKit.Get<PlayerCard>(compareStats, "_card");
+            Assert.NotSame(card, other);
+
+            // The carousel card becomes the chosen one, and another card is compared with it.
+            compare.OnSwitchClicked();
+            EngineLoop.Run(1f);
+            Assert.Same(other, SceneKit.Get<PlayerCard>(SceneKit.Get<CardStatsPresenter>(compare, "cardStats"), "_card"));
+            Assert.NotSame(other, SceneKit.Get<PlayerCard>(compareStats, "_card"));
+            AssertNoExceptionLogged();
+        }
+
         private static void AssertSnapsBack(ViewController view, System.Action<BaseEventData> beginDrag, System.Action<BaseEventData> endDrag)
         {
             var scroll = SceneKit.Get<ScrollRect>(view, "cardsScrollView");
