@@ -83,7 +83,7 @@ namespace GameSparks
 			var storage = new Dictionary<string, object>();
 			storage.Set( UsernameKey, CurrentUsername );
 			storage.Set( LastUsernameKey, LastUsername );
-			storage.Set( PasswordKey, _usingPassword );
+			// The password stays in memory only; GS keeps its own session between starts.
 			storage.Set( DisplayNameKey, DisplayName );
 			storage.Set( DeviceUserIdKey, DeviceUserId );
 			return storage;

@@ -37,6 +37,7 @@ namespace TCG.Tests.Services
             Assert.False(auth.IsLoggedIn);
             Assert.True(Login("ann", "secret").Success);
             Assert.True(auth.IsLoggedIn);
+            Assert.DoesNotContain("secret", auth.Serialize().Values);
         }
 
         [Fact]
